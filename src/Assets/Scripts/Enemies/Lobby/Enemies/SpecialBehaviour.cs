@@ -1,0 +1,13 @@
+using System;
+using UnityEngine;
+using UnityEngine.Serialization;
+
+namespace Lobby
+{
+    [Serializable]
+    public enum SpecialBehaviour
+    {
+        None,
+        Kamikaze
+    }
+}

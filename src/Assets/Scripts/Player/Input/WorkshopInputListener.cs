@@ -1,0 +1,28 @@
+using Assets.Scripts.Enums;
+
+namespace Assets.Scripts.Player.Input
+{
+	public class WorkshopInputListener : InputListener
+	{
+
+		public WorkshopInputListener(PlayerControl playerControl) : base(playerControl)
+		{
+		}
+
+		public override void OnPrimaryInput(InputState inputState)
+		{
+			switch (inputState)
+			{
+				case InputState.Down:
+					m_playerControl.TryInteractWithObject(false);
+					break;
+				case InputState.Hold:
+					m_playerControl.EnableDrag();
+					break;
+				case InputState.Up:
+					m_playerControl.DisableDrag();
+					break;
+			}
+		}
+	}
+}

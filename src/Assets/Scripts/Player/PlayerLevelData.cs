@@ -1,0 +1,13 @@
+namespace Assets.Scripts.Player
+{
+    public class PlayerLevelData
+    {
+        public int Level { get; set; }
+        public int CurrentExperience { get; set; }
+        
+        public override string ToString()
+        {
+            return "Level: " + Level + " | CurrentExperience: " + CurrentExperience;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Assets.Scripts.UI.Button
+{
+    public abstract class WandsButtonHighlighter : MonoBehaviour
+    {
+        public abstract void LookEnter();
+
+        public abstract void LookExit();
+    }
+}

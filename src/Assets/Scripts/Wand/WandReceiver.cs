@@ -1,0 +1,52 @@
+using UnityEngine;
+using System.Collections;
+using Assets.Scripts.Player;
+using Assets.Scripts.Enums;
+
+namespace Assets.Scripts.Wand
+{
+    public class WandReceiver : WandBase
+    {
+        private PlayerControl Player { get { return Wielder.Player; } }
+
+        public IEnumerator DrainManaContinuous(int drainAmount)
+        {
+            photonView.RPC("DrainMana", PhotonTargets.Others, drainAmount / 10);
+            yield return new WaitForSeconds(0.1f);
+            StartCoroutine(DrainManaContinuous(drainAmount));
+        }
+
+        [PunRPC]
+        public void DrainMana(int drainAmount)
+        {
+            if (Player == null)
+                return;
+
+            Player.Wielder.ChangeMana(-drainAmount, false);
+            FadeHandler.Instance.ScreenFlash(Color.blue);
+        }
+
+        public IEnumerator DrainHPContinuous(int drainAmount)
+        {
+            photonView.RPC("DrainHP", PhotonTargets.Others, drainAmount / 10);
+            yield return new WaitForSeconds(0.1f);
+            StartCoroutine(DrainHPContinuous(drainAmount));
+        }
+
+        [PunRPC]
+        public void DrainHP(int dmg)
+        {
+            if (Player == null)
+                return;
+
+            Player.Wielder.TakeDamage(DamageType.Continuous, dmg, Vector3.forward);
+        }
+
+        private IEnumerator ActivateTeleportBlock(float timeframe)
+        {
+            Player.Wielder.SetTeleportActive(false);
+            yield return new WaitForSeconds(timeframe);
+            Player.Wielder.SetTeleportActive(true);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+[System.Serializable]
+public class TileVisualizer
+{
+    #region Properties
+
+    #endregion
+
+    #region Fields
+    [SerializeField]
+    public Tile m_tile;
+    [SerializeField]
+    public List<Tile> m_visibleTiles = new List<Tile>();
+    #endregion
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace BinarySerializationAnalysis
+{
+    internal interface ValueHoldingThing
+    {
+        object Value { get; set; }
+        object ValueRefID { get; set; }
+    }
+}

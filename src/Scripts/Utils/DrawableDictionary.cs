@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Assets.Scripts.Utils
+{
+    public abstract class DrawableDictionary
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Assets.Scripts.WandsInput {
+	
+	public class PicoController : MonoBehaviour {
+
+		void Update() {
+			transform.rotation = Pvr_UnitySDKAPI.Controller.ControllerQua;
+		}
+	}
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class Shield : SpellBase_Defense {
+    protected override void OnPress() {
+    }
+
+    protected override void OnHold() {
+		m_casting = true;
+        Wand.Wielder.ChangeMana(-m_manaCost, false);
+		SetActive (true);
+		InvokeRepeating ("DrainMana", 0.2f, 0.2f);
+    }
+
+    protected override void OnRelease() {
+        AbortSpellCasting();
+    }
+
+    protected override void SetActive(bool active, bool playSound = true, bool playAnimation = true) {
+		base.SetActive (active, playSound, playAnimation);
+		Col.enabled = active;
+
+        if (playSound) {
+            SoundManager.Instance.PlaySoundAtPoint(active ? "shield_start" : "shield_end", 0.8f, transform.position);
+        }
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Assets.Scripts.WandsInput
+{
+    public class WandsDebugInput : MonoBehaviour
+    {
+    }
+}
