@@ -1,6 +1,6 @@
 namespace Assets.Scripts.Platform
 {
-    using Viveport.Api;
+    using static Viveport.Api;
     using Viveport.Core;
 
     internal class ViveportLicenseChecker : LicenseChecker

@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 namespace Assets.Scripts.UI
 {
     [RequireComponent(typeof(InteractableButton))]
-    public class BtnMirusDuelFriend : MonoBehaviour
+    public class BtnMirusDuelFriend : UnityEngine.MonoBehaviour
     {
         public void JoinFriend()
         {

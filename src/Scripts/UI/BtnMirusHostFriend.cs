@@ -10,7 +10,7 @@ using UnityEngine.SceneManagement;
 namespace Assets.Scripts.UI
 {
     [RequireComponent(typeof(InteractableButton))]
-    public class BtnMirusHostFriend : MonoBehaviour
+    public class BtnMirusHostFriend : UnityEngine.MonoBehaviour
     {
         public void InviteOnly()
         {

@@ -10,7 +10,7 @@ using UnityEngine.SceneManagement;
 namespace Assets.Scripts.UI
 {
     [RequireComponent(typeof(InteractableButton))]
-    public class BtnMirusPlay : MonoBehaviour
+    public class BtnMirusPlay : UnityEngine.MonoBehaviour
     {
         public void StartDuel()
         {

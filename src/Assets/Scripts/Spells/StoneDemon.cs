@@ -1,6 +1,6 @@
 using Assets.Scripts.Controllers;
 using Assets.Scripts.Enums;
-using Assets.Scripts.HUD;
+using Assets.Scripts.UI.HUD;
 using Assets.Scripts.Tiles;
 using UnityEngine;
 using System.Collections;

@@ -3,13 +3,6 @@ using UnityEngine;
 using BeautifyEffect;
 using Photon;
 
-public enum CameraModes
-{
-    FreeFly,
-    FirstPerson,
-    SplitScreen
-};
-
 public class Spectator : Photon.MonoBehaviour
 {
     [Header("General")]

@@ -11,7 +11,7 @@ using Assets.Scripts.Utils.Tweeners;
 
 namespace Assets.Scripts.UI.Lobby
 {
-	public class PlayerInfoUI : MonoBehaviour
+	public class PlayerInfoUI : UnityEngine.MonoBehaviour
 	{
 		[SerializeField]
 		private WandsTweenerController m_ratingTweener;

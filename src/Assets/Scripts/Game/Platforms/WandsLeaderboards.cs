@@ -6,13 +6,6 @@ using UnityEngine;
 /// </summary>
 public class WandsLeaderboards : MonoBehaviour
 {
-    public struct LeaderboardEntry
-    {
-        public string Name;
-        public int Rank;
-        public int Score;
-    }
-
     private Dictionary<int, List<LeaderboardEntry>> m_entries;
     public Dictionary<int, List<LeaderboardEntry>> Entries
     {

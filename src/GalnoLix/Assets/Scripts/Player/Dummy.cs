@@ -42,7 +42,7 @@ namespace Assets.Scripts.Player {
         private CharacterType m_characterType;
         private OutfitType m_outfitType;
 
-        public static event Action<MonoBehaviour> DestructableSpawned;
+        public static event Action<UnityEngine.MonoBehaviour> DestructableSpawned;
 
         #region Properties
         public bool IsPaused { get; set; }

@@ -107,7 +107,7 @@ namespace Assets.Scripts.PlayFab
             }
         }
 
-        private void Success(PlayFab.SharedModels.PlayFabResultCommon result, PlayFabRequestItem request)
+        private void Success(global::PlayFab.SharedModels.PlayFabResultCommon result, PlayFabRequestItem request)
         {
             _lock = false;
             _stopwatch.Stop();

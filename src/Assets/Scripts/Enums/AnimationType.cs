@@ -1,0 +1,19 @@
+namespace Assets.Scripts.Enums
+{
+    public enum AnimationType
+    {
+        WalkForward,
+        WalkRight,
+        HitSmallForward,
+        HitSmallBack,
+        HitSmallRight,
+        HitSmallLeft,
+        CastSmall,
+        CastMedium,
+        CastLarge,
+        CastArea,
+        CastCharge,
+        CastShield,
+        Dead
+    }
+}

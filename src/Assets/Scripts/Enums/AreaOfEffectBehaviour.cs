@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Enums
+{
+    public enum AreaOfEffectBehaviour
+    {
+        OneShot,
+        Mine,
+        Timed
+    }
+}

@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Enums
+{
+    public enum AssetBundleType
+    {
+        Default,
+        Vanity,
+        CombinedVanity,
+        Spells,
+        Platform
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Enums
+{
+    public enum CostType
+    {
+        Mana = 0,
+        Health = 1
+    }
+}

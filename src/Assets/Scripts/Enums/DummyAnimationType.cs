@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Enums
+{
+    public enum DummyAnimationType
+    {
+        VanityMirusPose,
+        VanitySelectWand,
+        VanitySelectStart,
+        VanitySelectLoop
+    }
+}

@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Enums
+{
+    public enum DummyMaterialType
+    {
+        Default,
+        Rim,
+        Highlight,
+        Player,
+        Transparent
+    }
+}

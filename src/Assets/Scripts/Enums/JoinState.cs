@@ -1,0 +1,11 @@
+namespace Assets.Scripts.Enums
+{
+    public enum JoinState
+    {
+        Ranked,
+        HostPublic,
+        HostInviteOnly,
+        Exploration,
+        Join
+    }
+}

@@ -1,0 +1,14 @@
+namespace Assets.Scripts.Enums
+{
+    public enum Option
+    {
+        None,
+        Menu,
+        Options,
+        Music,
+        VoIP,
+        Grip,
+        Quit,
+        Ready
+    }
+}

@@ -1,0 +1,14 @@
+namespace Assets.Scripts.Enums
+{
+    public enum ProjectileBehaviour
+    {
+        Arching,
+        Straight,
+        Threaded,
+        Homing,
+        Scatter,
+        Instant,
+        Arrow,
+        Tile
+    }
+}

@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Enums
+{
+    public enum RelicStates
+    {
+        Active = 0,
+        InActive = 1,
+        Highlighted = 2,
+        Invisible = 3
+    }
+}

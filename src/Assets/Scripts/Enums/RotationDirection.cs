@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Enums
+{
+    public enum RotationDirection
+    {
+        Left,
+        Right,
+        Back
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Enums
+{
+    public enum VibrateController
+    {
+        Primary,
+        Secondary,
+        Both
+    }
+}

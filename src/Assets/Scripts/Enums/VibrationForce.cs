@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Enums
+{
+    public enum VibrationForce
+    {
+        Light,
+        Medium,
+        Hard
+    }
+}

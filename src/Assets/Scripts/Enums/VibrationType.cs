@@ -1,0 +1,10 @@
+namespace Assets.Scripts.Enums
+{
+    public enum VibrationType
+    {
+        None,
+        Continuous,
+        Timed,
+        TimedIncreasing
+    }
+}

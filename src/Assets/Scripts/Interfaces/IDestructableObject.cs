@@ -1,0 +1,7 @@
+namespace Assets.Scripts.Interfaces
+{
+    public interface IDestructableObject
+    {
+        void OnHit(float damage);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Interfaces
+{
+    public interface IPauseObject
+    {
+        bool IsPaused { get; }
+
+        void OnPause(bool pause);
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Assets.Scripts.Enums;
+
+namespace Assets.Scripts.Interfaces
+{
+    public interface IPlatform
+    {
+        List<Language> GetAvailableLanguages();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Platform
+{
+    public struct LeaderboardEntry
+    {
+        public string Name;
+        public int Rank;
+        public int Score;
+    }
+}

@@ -1,0 +1,14 @@
+namespace Assets.Scripts.SaveLoad
+{
+    public enum PlayFabSaveField
+    {
+        ClientVersion,
+        IsMigrated,
+        LevelData,
+        Loadouts,
+        LootCaches,
+        MatchData,
+        UnlockedData,
+        VirtualCurrency
+    }
+}

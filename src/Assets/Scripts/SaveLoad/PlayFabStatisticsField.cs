@@ -1,0 +1,8 @@
+namespace Assets.Scripts.SaveLoad
+{
+    public enum PlayFabStatisticsField
+    {
+        Rating,
+        HighestRating
+    }
+}

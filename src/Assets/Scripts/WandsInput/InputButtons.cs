@@ -1,0 +1,12 @@
+namespace Assets.Scripts.WandsInput
+{
+    public enum InputButtons
+    {
+        ActionMain,
+        ActionSecond,
+        SecTrigBtn,
+        HAND_TRIGGER,
+        Shift,
+        LeftTrigger
+    }
+}

@@ -1,0 +1,6 @@
+public enum CameraModes
+{
+    FreeFly,
+    FirstPerson,
+    SplitScreen
+};

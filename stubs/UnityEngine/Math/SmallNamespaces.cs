@@ -1,0 +1,54 @@
+// Stand-in for small Unity namespaces: UnityEngine.CrashLog, UnityEngine.Analytics, UnityEngine.PostProcessing (stack v1), all inert.
+namespace UnityEngine.CrashLog
+{
+    public static class CrashReporting
+    {
+        public static void Init(string cloudProjectId, string appVersion = "", string userId = "")
+        {
+        }
+    }
+}
+
+namespace UnityEngine.Analytics
+{
+    public enum Gender
+    {
+        Male = 0,
+        Female = 1,
+        Unknown = 2,
+    }
+}
+
+namespace UnityEngine.PostProcessing
+{
+    public class PostProcessingBehaviour : MonoBehaviour
+    {
+        public PostProcessingProfile profile;
+    }
+
+    public class PostProcessingProfile : ScriptableObject
+    {
+        public ColorGradingModel colorGrading = new ColorGradingModel();
+    }
+
+    public class ColorGradingModel
+    {
+        public struct BasicSettings
+        {
+            public float postExposure;
+            public float temperature;
+            public float tint;
+            public float hueShift;
+            public float saturation;
+            public float contrast;
+        }
+
+        public struct Settings
+        {
+            public BasicSettings basic;
+        }
+
+        public bool enabled { get; set; }
+        public Settings settings { get; set; } = new Settings { basic = new BasicSettings { saturation = 1f, contrast = 1f } };
+    }
+}
