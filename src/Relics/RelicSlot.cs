@@ -1,4 +1,6 @@
 using UnityEngine;
+using Assets.Scripts.InteractObjects;
+using Assets.Scripts.WandsInput;
 
 /// <summary>
 /// A <see cref="RelicSlot"/> holds a <see cref="RadialElement_Spell"/> within the workshop radial<para />

@@ -445,8 +445,6 @@ public class SceneControl : PunSingleton<SceneControl>
             OnMatchEndResult?.Invoke(EndState.Draw);
 
             OnMatchEnd?.Invoke();
-
-            return;
         }
         else
         {
@@ -728,7 +726,7 @@ public class SceneControl : PunSingleton<SceneControl>
         else
         {
             CountdownHandler.Instance.SetWarmupNotificationActive(false);
-            HUD.Instance.UpdateNotificationMessage("STATUS_CAUSE", m_opponentLeftWillingly ? ScriptLocalization.HUD_Notification_Status.OpponentLeft : ScriptLocalization.HUD_Notification_Status.OpponentDisconnected);
+            HUD.Instance.UpdateNotificationMessage("STATUS_CAUSE", m_opponentLeftWillingly ? ScriptLocalization.HUD_Notification_Status.OpponentLeft : ScriptLocalization.HUD_Notification_Status.OpponentDisconnected, false);
             ResetStats();
             HUD.Instance.ShowNotification("HUD/Notification/NoOpponentMsg", "STATUS_EFFECT", ScriptLocalization.HUD_Notification_Status.Waiting, 5f);
         }

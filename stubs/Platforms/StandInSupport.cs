@@ -47,9 +47,18 @@ namespace StandIns.Platforms
 
             List<Action> due = s_queued;
             s_queued = new List<Action>();
-            foreach (Action action in due)
+            for (int i = 0; i < due.Count; i++)
             {
-                action();
+                try
+                {
+                    due[i]();
+                }
+                catch
+                {
+                    // Like the SDK's own pump: a callback that throws stops this pump; the answers after it stay queued.
+                    s_queued.InsertRange(0, due.GetRange(i + 1, due.Count - i - 1));
+                    throw;
+                }
             }
         }
 

@@ -353,7 +353,7 @@ namespace Assets.Scripts
         /// <summary>Leave the tower game and load into workshop, always calls Photon Network.LeaveRoom(), experiences loss on leavers option.</summary>
         /// <param name="waitTime">Time (s) delay for load into workshop.</param>
         /// <param name="penalizePlayer">Should the player be penalized for leaving game.</param>
-        public void LeaveGame(float waitTime, bool penalizePlayer, bool returnToOculusRooms)
+        public void LeaveGame(float waitTime, bool penalizePlayer = false, bool returnToOculusRooms = false)
         {
             // Spectators always return to their menu
             if (Platform.Type == PlatformType.Spectator)
@@ -486,7 +486,7 @@ namespace Assets.Scripts
 
         public void BuySpell(Spell spell)
         {
-            Player.BuySpell(spell, purchased: true);
+            Player.BuySpell(spell, shouldSaveData: true);
 
             if (Player.HaveUnlockedAllSpells())
             {
@@ -503,7 +503,7 @@ namespace Assets.Scripts
 
         public void BuyWand(WandType wand)
         {
-            Player.BuyWand(wand, purchased: true);
+            Player.BuyWand(wand, shouldSaveData: true);
             if (Player.HaveUnlockedAllWands())
                 UnlockAchievement(WandsAchievement.Wands);
         }
@@ -521,7 +521,7 @@ namespace Assets.Scripts
 
                 spellsList.Add(spell);
             }
-            Player.UnlockSpells(spellsList, purchased: true);
+            Player.UnlockSpells(spellsList, shouldSaveData: true);
         }
 
         public void IncrementAchievement(WandsAchievement achievementType, int incrementValue)

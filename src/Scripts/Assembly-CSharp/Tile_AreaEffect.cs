@@ -95,7 +95,7 @@ public class Tile_AreaEffect : SpellBase_Tile
 		}
 		else
 		{
-			SetHoldEffectActive(active: true);
+			SetHoldEffectActive(enable: true);
 		}
 	}
 
@@ -126,7 +126,7 @@ public class Tile_AreaEffect : SpellBase_Tile
 		{
 			m_activeEffectHandler.Initialize(this, m_newTile);
 		}
-		SetHoldEffectActive(active: false);
+		SetHoldEffectActive(enable: false);
 		m_casting = false;
 		m_newTile = null;
 	}

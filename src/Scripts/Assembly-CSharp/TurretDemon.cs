@@ -186,7 +186,7 @@ public class TurretDemon : TurretBase
 		}
 		Summoned.PlaySound("stone_demon_shoot");
 		Summoned.OnHit(m_castCostFirst);
-		FireStraight(-1, bounce: false, networked: false, GetFirePos(), MathUtils.GetMidPoint(GetFirePos(), targetPoint), targetPoint);
+		FireStraight(-1, forceRelease: false, drainEnergy: false, GetFirePos(), MathUtils.GetMidPoint(GetFirePos(), targetPoint), targetPoint);
 		UpdateTarget();
 		m_currentChargeTime = 0f;
 		t = 0f;

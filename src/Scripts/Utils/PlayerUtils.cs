@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace Assets.Scripts.Utils
 {
-    public class PlayerUtils
+    public static class PlayerUtils
     {
         public static int NumberOfSpellsToLevel(int numberOfSpells)
         {
@@ -22,7 +22,7 @@ namespace Assets.Scripts.Utils
             return 1;
         }
 
-        public static int LevelToNumberOfSpellUnlocks(int level)
+        public static int LevelToNumberOfSpellUnlocks(this int level)
         {
             var spells = Constants.DefaultSpells.Count;
             var spellUnlocksPerLevel = Constants.SpellUnlocksPerLevel;
@@ -38,7 +38,7 @@ namespace Assets.Scripts.Utils
             return spells;
         }
 
-        public static int LevelToXp(int level)
+        public static int LevelToXp(this int level)
         {
             var multiplier = level / 100 + 1;
             level = Mathf.Clamp(level, 0, Constants.ExperiencePerLevel.Length - 1);
@@ -63,7 +63,7 @@ namespace Assets.Scripts.Utils
                 (LevelToLoadouts(level) > 0 ? RewardType.Loadout : RewardType.None);
         }
 
-        public static RatingTitle RatingToTitle(int rating)
+        public static RatingTitle RatingToTitle(this int rating)
         {
             var title = RatingTitle.Unranked;
             foreach (var pair in Constants.RatingTitles)

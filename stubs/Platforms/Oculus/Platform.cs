@@ -219,6 +219,14 @@ namespace Oculus.Platform
 
     public static class Users
     {
+        static Users()
+        {
+            PlatformLoop.OnReset(StandInFriends.Clear);
+        }
+
+        /// <summary>Test knob: the user's friends (the logged-in user's friends, and the users a room invite can go to).</summary>
+        public static readonly List<User> StandInFriends = new List<User>();
+
         /// <summary>The signed-in user: the machine's user name, a stable id hashed from machine + user name.</summary>
         internal static User Me
         {
@@ -254,7 +262,7 @@ namespace Oculus.Platform
 
         public static Request<UserList> GetLoggedInUserFriends()
         {
-            return Request.Answer(Message.MessageType.User_GetLoggedInUserFriends, () => new UserList());
+            return Request.Answer(Message.MessageType.User_GetLoggedInUserFriends, () => new UserList(StandInFriends));
         }
 
         public static Request<UserProof> GetUserProof()
@@ -434,7 +442,7 @@ namespace Oculus.Platform
 
         public static Request<UserList> GetInvitableUsers()
         {
-            return Request.Answer(Message.MessageType.Room_GetInvitableUsers, () => new UserList());
+            return Request.Answer(Message.MessageType.Room_GetInvitableUsers, () => new UserList(Users.StandInFriends));
         }
 
         private static Request<Room> Change(Message.MessageType type, ulong roomID, Action<Room> change)

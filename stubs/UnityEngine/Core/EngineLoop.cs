@@ -51,6 +51,10 @@ namespace UnityEngine
         /// <summary>Scene names by build index, for SceneManager.LoadScene(int) (the host fills it).</summary>
         public static readonly List<string> ScenesInBuild = new List<string>();
 
+        /// <summary>What a scene holds, by scene name (the host or a test fills it): run when the scene loads, after the old
+        /// scene's objects are gone and before sceneLoaded, as Unity wakes a scene's objects first. Cleared by Reset.</summary>
+        public static readonly Dictionary<string, Action> SceneContents = new Dictionary<string, Action>();
+
         /// <summary>True while a Tick runs.</summary>
         public static bool InTick { get { return s_phase != PhaseOutside; } }
 
@@ -118,6 +122,10 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears scenes, time, coroutines, PlayerPrefs in memory and input; raises Resetting.</summary>
         public static void Reset()
         {
+            // the scene unloads first (OnDisable, OnDestroy), so scripts drop their static event handlers as at a scene change
+            foreach (GameObject go in s_objects.ToArray())
+                if (!go.m_destroyed && !go.m_isAsset && go.transform.m_parent == null)
+                    DestroyNow(go);
             foreach (GameObject go in s_objects)
             {
                 go.m_destroyed = true;
@@ -137,6 +145,7 @@ namespace UnityEngine
             QuitRequested = false;
             s_phase = PhaseOutside;
             SceneManagement.SceneManager.ResetScenes();
+            SceneContents.Clear();
             Resources.ResetCache();
             PlayerPrefs.ResetMemory();
             Input.ResetState();
@@ -173,6 +182,7 @@ namespace UnityEngine
         internal static Component CreateComponent(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
+            UnitySerialization.FillEmpty(c);
             if (c is MonoBehaviour mb)
                 s_behaviours.Add(mb);
             return c;

@@ -109,6 +109,8 @@ namespace UnityEngine.SceneManagement
                     s_active = scene;
                     Time.timeSinceLevelLoad = 0f;
                 }
+                if (EngineLoop.SceneContents.TryGetValue(load.name, out Action build))
+                    build();
                 load.op.Complete();
                 Action<Scene, LoadSceneMode> handlers = sceneLoaded;
                 if (handlers != null)

@@ -282,7 +282,7 @@ public class AreaEffectHandler : PunBehaviour, IPauseObject, IEffectEmitter
 		LatentDestroyHandler(0.0f, true);
 	}
 
-	protected void LatentDestroyHandler(float waitTime, bool immediate, bool stopAllCoroutines = false)
+	protected void LatentDestroyHandler(float waitTime, bool immediate = false, bool stopAllCoroutines = false)
 	{
 		if (stopAllCoroutines)
 			StopAllCoroutines();

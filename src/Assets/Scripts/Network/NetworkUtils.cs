@@ -21,7 +21,7 @@ public class NetworkUtils
 	/// <summary>
 	/// Instantiates a prefab from a given path. This prefab will be owned by this client, will determine if to be owned by scene or not by caller
 	/// </summary>
-	public static GameObject Instantiate(string path, Vector3 pos, Quaternion rot, int group, object[] data)
+	public static GameObject Instantiate(string path, Vector3 pos, Quaternion rot, int group = 0, object[] data = null)
 	{
 		GameObject go = null;
 		if (ConnectedToGame)

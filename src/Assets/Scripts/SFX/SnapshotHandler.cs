@@ -8,6 +8,11 @@ public class SnapshotHandler : MonoSingleton<SnapshotHandler>
     AudioMixerSnapshot[ ] m_transitionSnaps;
     int m_currentIndex = 99;
 
+    public static class MusicParam
+    {
+        public const int VOLUME_LOW = 1;
+    }
+
     public void TransitionTo( int snapShotIndex )
     {
         TransitionTo( snapShotIndex, 0.01f );

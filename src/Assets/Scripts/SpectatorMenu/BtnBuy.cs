@@ -1,3 +1,4 @@
+using Assets.Scripts;
 using Assets.Scripts.Enums;
 using Assets.Scripts.UI;
 using Assets.Scripts.WandsInput;

@@ -555,7 +555,7 @@ public class SpectatorMenuUI : MonoBehaviour
 		m_spectatorInfo[0].text = message;
 	}
 
-	public void FadeIn(float time, int panelIndex)
+	public void FadeIn(float time, int panelIndex = 0)
     {
         if (m_fadePanels == null)
         {

@@ -184,7 +184,7 @@ namespace Assets.Scripts.Spells
 
             SetWandChargeEffectActive(enable);
 
-			Wielder.SetAnimationState(AnimationType.CastCharge, enable);
+			Wielder.SetAnimationState(AnimationType.CastCharge, enable, 0f);
 
             DrawFlame();
 

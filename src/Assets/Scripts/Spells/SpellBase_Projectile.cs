@@ -225,7 +225,7 @@ namespace Assets.Scripts.Spells
                     break;
                 case ProjectileBehaviour.Homing:
                     Wielder opponent;
-                    if (PlayerManager.Instance.CanGetOpponent(out opponent, Wand.Wielder))
+                    if (PlayerManager.Instance.CanGetOpponent(out opponent, Wand.Wielder, false))
                     {
                         FireStraight(opponent.photonView.viewID, forceRelease, true);
                     }

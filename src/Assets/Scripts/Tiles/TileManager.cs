@@ -252,7 +252,7 @@ namespace Assets.Scripts.Tiles
 		/// Retrieve a random Tile for Elevator-Launched players to land on.
 		/// Removes them from the list of unfilled tiles.
 		/// </summary>
-		public Tile GetRandomTile(List<Tile> excludeTiles, bool blockElevatorTiles)
+		public Tile GetRandomTile(List<Tile> excludeTiles, bool blockElevatorTiles = false)
 		{
 			if (sm_freeTiles.IsNullOrEmpty())
 			{
@@ -432,7 +432,7 @@ namespace Assets.Scripts.Tiles
 		/// <summary>
 		/// Occupies a tile, checks if it is valid and broadcasts to peers to occupy tile.
 		/// </summary>
-		public void OccupyTile(Tile tile, bool occupy, PhotonView occupant = null, Action<Tile, bool> onOccupyDone = null, bool buffered = false)
+		public void OccupyTile(Tile tile, bool occupy = false, PhotonView occupant = null, Action<Tile, bool> onOccupyDone = null, bool buffered = false)
 		{
 			if (GameControl.Instance.Platform.Type == PlatformType.Spectator)
 			{

@@ -1,5 +1,6 @@
 using Assets.Scripts.UI.SpellSelection;
 using Assets.Scripts.Utils;
+using Oculus.Platform;
 using System;
 using System.Collections;
 using UnityEngine;

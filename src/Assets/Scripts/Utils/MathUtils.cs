@@ -33,4 +33,10 @@ public static class MathUtils
         float dz = a.z - b.z;
         return Mathf.Sqrt(dx * dx + dz * dz);
     }
+
+    /// <summary>Whether a and b differ by no more than tolerance.</summary>
+    public static bool AlmostEquals(this float a, float b, float tolerance)
+    {
+        return Mathf.Abs(a - b) <= tolerance;
+    }
 }

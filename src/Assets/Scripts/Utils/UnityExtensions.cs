@@ -92,6 +92,13 @@ public static class UnityExtensions
         return string.Format(format, args);
     }
 
+    /// <summary>False for a zero (never set) or NaN quaternion, which can't be used as a rotation.</summary>
+    public static bool IsValid(this Quaternion rotation)
+    {
+        float sqr = rotation.x * rotation.x + rotation.y * rotation.y + rotation.z * rotation.z + rotation.w * rotation.w;
+        return !float.IsNaN(sqr) && sqr > 1e-6f;
+    }
+
     private static bool NameMatches(string candidate, string name, bool partialMatch, bool ignoreCase)
     {
         var comparison = ignoreCase ? System.StringComparison.OrdinalIgnoreCase : System.StringComparison.Ordinal;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
+using Assets.Scripts.Tiles;
 
 public class TileHandler : MonoSingleton<TileHandler>
 {

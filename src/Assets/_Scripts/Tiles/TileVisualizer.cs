@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Assets.Scripts.Tiles;
 
 [System.Serializable]
 public class TileVisualizer

@@ -47,7 +47,7 @@ public class Spell_FlamingPhoenix : SpellBase_Projectile
 		m_spellArcPoints[0] = SpawnPosition;
 		m_spellArcPoints[2] = m_player.Aim.AimRay.GetPoint(m_tempRunway);
 		m_spellArcPoints[1] = MathUtils.GetMidPoint(m_spellArcPoints[0], m_spellArcPoints[2]);
-		Wand.CalculateProjectileCurve(m_spellArcPoints, showOrbs: false, arc: true, m_offset);
+		Wand.CalculateProjectileCurve(m_spellArcPoints, bounceActive: false, showProjection: true, m_offset);
 	}
 
 	protected override void FireStraight(int wielderId, bool forceRelease, bool drainEnergy)

@@ -19,7 +19,7 @@ public class Spell_Riccarang : SpellBase_Projectile
 	protected override void OnHold()
 	{
 		m_tapHold = !m_readyToFire;
-		SetHoldEffectActive(active: true);
+		SetHoldEffectActive(enable: true);
 		SetTrajectoryLinesActive(enable: true);
 		CalculateTrajectory(m_maxBounces + 1, SpawnPosition, Wand.GetCurrentHitPoint(m_collisionRadius));
 		m_readyToFire = true;

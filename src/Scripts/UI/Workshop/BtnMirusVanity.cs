@@ -147,7 +147,7 @@ namespace Assets.Scripts.UI.Workshop
             SetTooltip(string.Empty, false);
         }
 
-        public void UpdateItemInfo(Vanity.VanityObject vanityObj, bool unlocked)
+        public void UpdateItemInfo(Assets.Scripts.Vanity.VanityObject vanityObj, bool unlocked)
         {
             SetTooltip(ScriptLocalization.Get(vanityObj.Name));
             SetText(unlocked ? ScriptLocalization.Workshop_Mirus.Equip : vanityObj.Cost.ToString());

@@ -1,12 +1,13 @@
 using UnityEngine;
 using Photon;
+using Assets.Scripts.Network;
 using Galvivio.Framework.Logging;
 
 public class NetworkBasement : NetworkMain {
 	private static readonly Galvivio.Framework.Logging.Logger Log = L.O.G(typeof(NetworkBasement));
 	
 	#region Unity Methods
-	protected override void Start () {
+	protected void Start () {
 		ConnectToServer( CloudRegionCode.us );
 	}
 	#endregion

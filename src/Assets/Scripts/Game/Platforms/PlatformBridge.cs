@@ -1,6 +1,8 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using Assets.Scripts;
+using Assets.Scripts.Enums;
 
 /// <summary>
 /// Common form of initiation with the PlatformBridge. Primarily used as a sort of info center.
@@ -9,7 +11,7 @@ using System.Collections.Generic;
 public abstract class PlatformBridge : MonoBehaviour
 {
     #region Getters
-    public abstract PlatformTypes Type { get; } // Used to trigger things within the game based on different platforms
+    public abstract PlatformType Type { get; } // Used to trigger things within the game based on different platforms
     public abstract string AccountID { get; protected set; } // Returns a uid string to the current user of the service utilized
     public abstract Texture AccountImage { get; protected set; } // Used to display a user's picture on the spell selection screen
     public abstract int LaunchType { get; }
@@ -33,7 +35,7 @@ public abstract class PlatformBridge : MonoBehaviour
 
     protected virtual void SetEncryptionKey(string encryptKey)
     {
-        GameControl.Instance.PrintDebug(string.Format("Key: {0} | Length: {1}", (object)encryptKey, (object)encryptKey.Length), debug: false);
+        GameControl.PrintDebug(string.Format("Key: {0} | Length: {1}", (object)encryptKey, (object)encryptKey.Length), persistant: false);
         EncryptionID = encryptKey;
     }
 }

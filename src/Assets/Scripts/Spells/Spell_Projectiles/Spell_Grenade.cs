@@ -1,4 +1,5 @@
 using UnityEngine;
+using Assets.Scripts.Spells;
 
 public class Spell_Grenade : SpellBase_Projectile
 {

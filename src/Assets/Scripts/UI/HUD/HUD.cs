@@ -1,5 +1,6 @@
 using Assets.Scripts.InteractObjects;
 using Assets.Scripts.Player;
+using Assets.Scripts.Utils;
 using System.Collections;
 using System.Collections.Generic;
 using TMPro;
@@ -123,7 +124,7 @@ namespace Assets.Scripts.UI.HUD
             ResetNotification();
         }
 
-        public void ShowNotification(string term, string paramName, string paramValue, float time, float delay = 0.01f)
+        public void ShowNotification(string term, string paramName = null, string paramValue = null, float time = 5f, float delay = 0.01f)
         {
             if (IsEndMenuActive)
                 return;

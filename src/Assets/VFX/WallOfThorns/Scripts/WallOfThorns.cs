@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Assets.Scripts.Tiles;
 
 public class WallOfThorns : AreaEffectHandler
 {
@@ -77,7 +78,7 @@ public class WallOfThorns : AreaEffectHandler
         }
 
         if (!NetworkUtils.ConnectedToGame || photonView.isMine) {
-            NetworkUtils.DestroyObject(gameObject);
+            NetworkUtils.DestroyObject(photonView);
         }
     }
     #endregion

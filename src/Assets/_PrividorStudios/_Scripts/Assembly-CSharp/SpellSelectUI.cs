@@ -102,13 +102,13 @@ public class SpellSelectUI : MonoSingleton<SpellSelectUI> {
 		}
 	}
 
-	public static void EndDrag(SpellSlot spellSlot, WandSlot wandSlot) {
+	public static void EndDrag(SpellSlot spellSlot, WandSlot wandSlot = null) {
 		if (SpellSelectUI.onDragEnd != null) {
 			SpellSelectUI.onDragEnd(spellSlot, wandSlot);
 		}
 	}
 
-	public static void ShowInfo(SpellSlot spellSlot, WandSlot wandSlot) {
+	public static void ShowInfo(SpellSlot spellSlot, WandSlot wandSlot = null) {
 		if (SpellSelectUI.onShowInfo != null) {
 			SpellSelectUI.onShowInfo(spellSlot, wandSlot);
 		}

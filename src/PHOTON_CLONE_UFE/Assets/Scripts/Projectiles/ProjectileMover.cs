@@ -719,11 +719,11 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 			{
 				if (sfxIndex == 2)
 				{
-					componentInChildren.SetAudioClip(ProjectileSfxPlayer.SfxTypes.Avatar);
+					componentInChildren.SetAudioClip(ProjectileSfxPlayer.SfxTypes.Player);
 				}
 				else
 				{
-					componentInChildren.SetAudioClip(ProjectileSfxPlayer.SfxTypes.Spell);
+					componentInChildren.SetAudioClip(ProjectileSfxPlayer.SfxTypes.Object);
 				}
 			}
 		}

@@ -23,7 +23,7 @@ namespace Assets.Scripts.Utils.Tweeners
 			ResetTweener();
 		}
 		
-		public void Initiate(Action onComplete)
+		public void Initiate(Action onComplete = null)
 		{
 			OnComplete = onComplete;
 			StartTweener();

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Assets.Scripts.Spells;
 
 public class Shield : SpellBase_Defense {
     protected override void OnPress() {
@@ -6,12 +7,12 @@ public class Shield : SpellBase_Defense {
 
     protected override void OnHold() {
 		m_casting = true;
-        Wand.Wielder.ChangeMana(-m_manaCost, false);
+        Wand.Wielder.ChangeMana(-GetCastCost(), false);
 		SetActive (true);
 		InvokeRepeating ("DrainMana", 0.2f, 0.2f);
     }
 
-    protected override void OnRelease() {
+    protected override void OnRelease(bool forceRelease = false) {
         AbortSpellCasting();
     }
 

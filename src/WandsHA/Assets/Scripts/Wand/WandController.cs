@@ -276,7 +276,7 @@ namespace Assets.Scripts.Wand
             // Instantiate spells from loadout
             for (int i = 0; i < 5; i++)
             {
-                Enums.Spell spellType = i == 0 ? Enums.Spell.Spell_Projectile : Wielder.m_currentSpells[i - 1];
+                Enums.Spell spellType = i == 0 ? Enums.Spell.Spell_Teleport : Wielder.m_currentSpells[i - 1];
 
                 // Set for complete loadout here
                 if (i == 0)

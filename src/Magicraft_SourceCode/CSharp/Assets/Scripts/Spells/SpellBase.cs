@@ -432,7 +432,7 @@ namespace Assets.Scripts.Spells
 			PlaySfx(Vector3.zero);
 		}
 
-		protected void PlaySfx(Vector3 position, bool playUnique = false)
+		protected void PlaySfx(Vector3 position, bool playUnique = false, bool networked = true)
 		{
 			if (m_initAudioSource == null || m_initAudioSource.clip == null)
 			{
@@ -442,7 +442,7 @@ namespace Assets.Scripts.Spells
 			{
 				return;
 			}
-			if (NetworkUtils.ConnectedToGame)
+			if (networked && NetworkUtils.ConnectedToGame)
 			{
 				photonView.RPC("PunPlaySfx", PhotonTargets.All, position);
 			}

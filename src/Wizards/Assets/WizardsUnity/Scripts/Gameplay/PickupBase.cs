@@ -1,5 +1,14 @@
 using System.Collections;
+using Assets.Scripts.Enums;
+using Assets.Scripts.InteractObjects;
+using Assets.Scripts.Network;
+using Assets.Scripts.Player;
+using Assets.Scripts.Tiles;
+using Assets.Scripts.WandsInput;
 using UnityEngine;
+
+namespace Assets.Scripts.Pickup
+{
 
 /// <summary>
 /// This class controls the behaviour of all power up pickups
@@ -72,26 +81,26 @@ public class PickupBase : InteractObject
     {
         get
         {
-            return SceneControl.Instance.LocalPlayer;
+            return PlayerManager.Instance.LocalPlayer;
         }
     }
 
     protected override void OnEnable()
     {
         base.OnEnable();
-        SceneControl.onReset += ResetPickup;
-        SceneControl.onMatchEnd += OnMatchEnd;
-        SceneControl.onSuddenDeath += OnSuddenDeath;
-        WandUI.onActivate += OnLookExit;
+        PunSingleton<SceneControl>.Instance.OnMatchReset += ResetPickup;
+        PunSingleton<SceneControl>.Instance.OnMatchEnd += OnMatchEnd;
+        PunSingleton<SceneControl>.Instance.OnSuddenDeath += OnSuddenDeath;
+        Assets.Scripts.Wand.WandUI.OnActivate += OnLookExit;
     }
 
     protected override void OnDisable()
     {
         base.OnDisable();
-        SceneControl.onReset -= ResetPickup;
-        SceneControl.onMatchEnd -= OnMatchEnd;
-        SceneControl.onSuddenDeath -= OnSuddenDeath;
-        WandUI.onActivate -= OnLookExit;
+        PunSingleton<SceneControl>.Instance.OnMatchReset -= ResetPickup;
+        PunSingleton<SceneControl>.Instance.OnMatchEnd -= OnMatchEnd;
+        PunSingleton<SceneControl>.Instance.OnSuddenDeath -= OnSuddenDeath;
+        Assets.Scripts.Wand.WandUI.OnActivate -= OnLookExit;
     }
 
     private void OnMatchEnd()
@@ -112,7 +121,7 @@ public class PickupBase : InteractObject
                 }
                 else if (!m_isGazing)
                 {
-                    if (m_interactable && m_breakAudio != null && m_breakFX != null)
+                    if (IsInteractable && m_breakAudio != null && m_breakFX != null)
                     {
                         m_breakFX.SetActive(true);
                         m_breakAudio.Play();
@@ -308,10 +317,10 @@ public class PickupBase : InteractObject
         {
             return;
         }
-        GameControl.Instance.Achievements.IncrementAchievement(WandsAchievements.WandsAchievement.ACH_ADDICT);
+        GameControl.Instance.IncrementAchievement(WandsAchievement.Addict, 1);
         if (m_connectedTile.Occupant != null)
         {
-            PlayerProperty.AddPlayerProperty("G4", 1, m_connectedTile.Occupant.Owner);
+            PlayerProperty.AddPlayerProperty("G4", 1, m_connectedTile.Occupant.owner);
         }
         if (NetworkUtils.ConnectedToGame)
         {
@@ -326,7 +335,7 @@ public class PickupBase : InteractObject
             case PowerUpTypes.Health:
                 if (Player.Wand != null)
                 {
-                    Player.Wand.UI.SetBarActive((int)WandDisplay.BarIndex.Health);
+                    Player.StatsHandler.ShowStat(0);
                 }
                 Player.Wielder.UpdateHP(m_pickupAmount);
                 break;
@@ -350,4 +359,5 @@ public class PickupBase : InteractObject
         tile = t != null && t.Length > 0 ? t[0].GetComponent<Tile>() : null;
         return tile != null;
     }
+}
 }

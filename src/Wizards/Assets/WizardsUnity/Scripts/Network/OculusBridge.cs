@@ -1,52 +1,45 @@
 using System;
 using System.Collections.Generic;
+using Assets.Scripts.Enums;
+using Assets.Scripts.Interfaces;
+using Assets.Scripts.Network;
+using Assets.Scripts.PlayFab;
+using Assets.Scripts.UI.HUD;
 using UnityEngine;
 
-public class OculusBridge : PlatformBridge
-{
-    private int m_launchType;
+namespace Assets.Scripts.Platform;
 
-    public override PlatformTypes Type
-    {
-        get
-        {
-            return PlatformTypes.GearVR;
-        }
-    }
-    public override int LaunchType
+/// <summary>
+/// Oculus Platform sign-in, entitlement, rooms and invites, voice chat, achievements and leaderboards: the base of RiftPlatform and GearVrPlatform.
+/// </summary>
+public abstract class OculusPlatform : Platform, IPlatformVoip, IPlatformFriendInvite, IPlatformAchievements
+{
+    private LaunchType m_launchType = LaunchType.Normal;
+    private Action m_onJoinedRoom;
+    private FriendInformation[] m_invitableUsers;
+    private ulong m_voipPeerID;
+    protected IPlatformInput m_inputController;
+
+    public override LaunchType LaunchType
     {
         get
         {
             return m_launchType;
         }
     }
-    public override string AccountID
-    {
-        get;
-        protected set;
-    }
-    public override Texture AccountImage
-    {
-        get;
-        protected set;
-    }
-    public override List<string> FriendNamesList
-    {
-        get;
-        protected set;
-    }
-    public override bool IsInitialized
+    public override bool HasInitialized
     {
         get
         {
             return Oculus.Platform.Core.IsInitialized();
         }
     }
-    public override bool IsFriendsUpdated
-    {
-        get;
-        protected set;
-    }
+    public override CloudRegionCode[] AvailableRegions { get { return new[] { CloudRegionCode.us }; } }
+    public override string SignInErrorMessage => "Sign-in fail Oculus";
+    /// <summary>The device's own id: the key of the OVR account made when Oculus sign-in failed (GameControl migrates its save).</summary>
+    public string OculusPlatformSpecificID { get { return SystemInfo.deviceUniqueIdentifier; } }
+    public bool InRoom { get { return CurrentRoomID != 0; } }
+    public bool IsVoipEnabled { get { return WandsSave.GetBoolPref("V0", true); } }
     public Oculus.Platform.Models.Room CurrentRoom
     {
         get;
@@ -57,7 +50,7 @@ public class OculusBridge : PlatformBridge
         get;
         private set;
     }
-    public string[] RoomUsersList
+    public Oculus.Platform.Models.UserList RoomUsersList
     {
         get;
         protected set;
@@ -65,7 +58,11 @@ public class OculusBridge : PlatformBridge
 
     public override void InitializeCore()
     {
+        gameObject.SetActive(true);
         Oculus.Platform.Core.Initialize("YOUR_OCULUS_APP_ID");
+        CheckEntitlement();
+        Oculus.Platform.Rooms.SetRoomInviteAcceptedNotificationCallback(RoomInviteAcceptedCallback);
+        Oculus.Platform.Voip.SetVoipConnectRequestCallback(VoipConnectRequestCallback);
 
         CheckLaunchDetails();        
     }
@@ -84,7 +81,7 @@ public class OculusBridge : PlatformBridge
         Oculus.Platform.Request.RunCallbacks();
     }
 
-    public void CheckEntitlement()
+    public override void CheckEntitlement()
     {
         if (Oculus.Platform.Core.IsInitialized())
         {
@@ -107,15 +104,16 @@ public class OculusBridge : PlatformBridge
         Oculus.Platform.Users.GetLoggedInUserFriends().OnComplete(GetFriendsCallback);
     }
 
-    void GetInvitableUsers()
+    public void GetInvitableUsers()
     {
+        m_invitableUsers = null;
         Oculus.Platform.Rooms.GetInvitableUsers().OnComplete(GetInvitableUsersCallback);
     }
 
-    public void InviteUser(string roomID, string inviteToken)
+    public void InviteUser(ulong roomID, string inviteToken)
     {
         PrintDebug("Trying to invite token " + inviteToken + " to room " + roomID);
-        Oculus.Platform.Rooms.InviteUser(System.Convert.ToUInt64(roomID), inviteToken).OnComplete(InviteUserCallback);
+        Oculus.Platform.Rooms.InviteUser(roomID, inviteToken).OnComplete(InviteUserCallback);
     }
 
     public void GetUserNonce()
@@ -150,7 +148,7 @@ public class OculusBridge : PlatformBridge
     {
         Oculus.Platform.Leaderboards.GetEntries(leaderboardName, limit, filter, startAt).OnComplete(callback);
     }
-    public override void WriteLeaderboardEntry(int value, string leaderboardName = null)
+    public void WriteLeaderboardEntry(int value, string leaderboardName = null)
     {
         if (string.IsNullOrEmpty(leaderboardName))
         {
@@ -214,37 +212,34 @@ public class OculusBridge : PlatformBridge
             return;
         }
         CurrentRoomID = launchDetails.RoomID;
-        Oculus.Platform.Models.UserList users = launchDetails.Users;
-        RoomUsersList = new string[users.Count];
-        for (int i = 0; i < users.Count; i++)
-        {
-            RoomUsersList[i] = users[i].OculusID;
-        }
+        RoomUsersList = launchDetails.Users;
         switch (launchDetails.LaunchType)
         {
             case Oculus.Platform.LaunchType.Unknown:
-                m_launchType = (int)UserLaunchType.Unknown;
+                m_launchType = LaunchType.Normal;
                 break;
             case Oculus.Platform.LaunchType.Normal:
-                m_launchType = (int)UserLaunchType.Normal;
+                m_launchType = LaunchType.Normal;
                 break;
             case Oculus.Platform.LaunchType.Invite:
-                m_launchType = (int)UserLaunchType.Invited;
+                m_launchType = LaunchType.Invite;
                 break;
             case Oculus.Platform.LaunchType.Coordinated:
-                m_launchType = (int)UserLaunchType.Social;
+                m_launchType = LaunchType.Coordinated;
                 break;
         }
 
     }
-    public void LeaveSocialRoom()
+    public void LeaveRoom()
     {
-        if(LaunchType != (int)UserLaunchType.Social || string.IsNullOrEmpty(CurrentRoomID.ToString()))
+        m_launchType = LaunchType.Normal;
+        if(CurrentRoomID == 0)
         {
             return;
         }
-        m_launchType = (int)UserLaunchType.Normal;
-        LeaveRoom(CurrentRoomID.ToString());
+        LeaveRoom(CurrentRoomID);
+        CurrentRoom = null;
+        CurrentRoomID = 0;
     }
     private void AddFieldsAchievement(string achievementName, string fields)
     {
@@ -275,20 +270,23 @@ public class OculusBridge : PlatformBridge
         {
             Oculus.Platform.Models.User user = msg.Data;
             AccountID = user.OculusID;
-            SetEncryptionKey(user.ID.ToString());
+            EncryptionID = user.ID.ToString();
+            UserUniqueID = user.ID;
             PlayerProperty.SetPlayerProperty("ID", user.ID.ToString());
+            GameControl.Instance.AccountIDFetchComplete(new PlayFabManager(), "OC_" + AccountID, EncryptionID, true);
         }
         else
         {
             Oculus.Platform.Models.Error e = msg.GetError();
             PrintDebug(string.Format("Received get user error: {0}", e.Message));
+            GameControl.Instance.AccountIDFetchFailed(Type, SystemInfo.deviceUniqueIdentifier, e.Message);
         }
-        GameControl.Instance.AccountIDFetchComplete();
     }
 
-    public void CreateAndJoinPrivateRoom(Oculus.Platform.RoomJoinPolicy joinPolicy, string maxUsers)
+    public void CreateAndJoinPrivateRoom(Action onJoinedRoom)
     {
-        Oculus.Platform.Rooms.CreateAndJoinPrivate((Oculus.Platform.RoomJoinPolicy)System.Convert.ToUInt32(joinPolicy), System.Convert.ToUInt32(maxUsers), false).OnComplete(CreateAndJoinPrivateRoomCallback);
+        m_onJoinedRoom = onJoinedRoom;
+        Oculus.Platform.Rooms.CreateAndJoinPrivate(Oculus.Platform.RoomJoinPolicy.InvitedUsers, 2, true).OnComplete(CreateAndJoinPrivateRoomCallback);
     }
 
     private void getCurrentRoom()
@@ -303,21 +301,46 @@ public class OculusBridge : PlatformBridge
         Oculus.Platform.Rooms.Get(System.Convert.ToUInt64(roomID)).OnComplete(getCurrentRoomCallback);
     }
 
-    private void joinRoom(string roomID)
+    public void JoinRoom(ulong roomID, Action onJoinedRoom)
     {
         PrintDebug("Trying to join room " + roomID);
-        Oculus.Platform.Rooms.Join(System.Convert.ToUInt64(roomID), true).OnComplete(joinRoomCallback);
+        m_onJoinedRoom = onJoinedRoom;
+        Oculus.Platform.Rooms.Join(roomID, true).OnComplete(joinRoomCallback);
     }
 
-    private void LeaveRoom(string roomID)
+    private void LeaveRoom(ulong roomID)
     {
-        Oculus.Platform.Rooms.Leave(System.Convert.ToUInt64(roomID)).OnComplete(leaveRoomCallback);
+        Oculus.Platform.Rooms.Leave(roomID).OnComplete(leaveRoomCallback);
     }
 
-    private void setRoomDescription(string roomID, string description)
+    public void SetRoomDescription(string description)
     {
-        PrintDebug("Trying to set description " + description + " to room " + roomID);
-        Oculus.Platform.Rooms.SetDescription(System.Convert.ToUInt64(roomID), description).OnComplete(getCurrentRoomCallback);
+        PrintDebug("Trying to set description " + description + " to room " + CurrentRoomID);
+        Oculus.Platform.Rooms.SetDescription(CurrentRoomID, description).OnComplete(getCurrentRoomCallback);
+    }
+
+    public string GetRoomDescription()
+    {
+        return CurrentRoom == null ? null : CurrentRoom.Description;
+    }
+
+    public FriendInformation[] GetUserList()
+    {
+        return m_invitableUsers;
+    }
+
+    /// <summary>Joins the Photon room named in the Oculus room's description ("room@£$€region").</summary>
+    public void AcceptInvite()
+    {
+        string[] roomInfo = (GetRoomDescription() ?? string.Empty).Split(new[] { "@£$€" }, StringSplitOptions.None);
+        if (roomInfo.Length < 2)
+        {
+            return;
+        }
+
+        CloudRegionCode code = CloudRegionCode.us;
+        Enum.TryParse(roomInfo[1], out code);
+        NetworkMain.Instance.JoinInvite(roomInfo[0], code);
     }
 
     private void updateRoomDataStore(string roomID, string key, string value)
@@ -330,18 +353,7 @@ public class OculusBridge : PlatformBridge
 
     private void PrintDebug(string msg)
     {
-        if (MonoSingleton<MainMenuLogo>.Instance != null)
-        {
-            // We are in Main menu so skip debug print in debug console
-        }
-        else if (MonoSingleton<CribController>.Instance != null)
-        {
-            MonoSingleton<CribController>.Instance.WriteDebug(msg);
-        }
-        else if (SceneControl.Instance != null)
-        {
-            SceneControl.Instance.LocalPlayer.Wielder.WriteDebug(msg);
-        }
+        GameControl.PrintDebug(msg);
     }
 
     private void OutputRoomDetails(Oculus.Platform.Models.Room room)
@@ -477,7 +489,9 @@ public class OculusBridge : PlatformBridge
         {
             PrintDebug("Received create and join room success");
             CurrentRoom = msg.Data;
+            CurrentRoomID = CurrentRoom.ID;
             OutputRoomDetails(CurrentRoom);
+            m_onJoinedRoom?.Invoke();
         }
         else
         {
@@ -492,6 +506,10 @@ public class OculusBridge : PlatformBridge
         if (!msg.IsError)
         {
             PrintDebug("Received get room success");
+            if (msg.Data.ID == CurrentRoomID)
+            {
+                CurrentRoom = msg.Data;
+            }
             OutputRoomDetails(msg.Data);
         }
         else
@@ -507,7 +525,10 @@ public class OculusBridge : PlatformBridge
         if (!msg.IsError)
         {
             PrintDebug("Received join room success");
+            CurrentRoom = msg.Data;
+            CurrentRoomID = CurrentRoom.ID;
             OutputRoomDetails(msg.Data);
+            m_onJoinedRoom?.Invoke();
         }
         else
         {
@@ -532,7 +553,7 @@ public class OculusBridge : PlatformBridge
         }
     }
 
-    private void GetFriendsCallback(Oculus.Platform.Message<Oculus.Platform.Models.UserList> msg)
+    protected void GetFriendsCallback(Oculus.Platform.Message<Oculus.Platform.Models.UserList> msg)
     {
 
         if (!msg.IsError)
@@ -573,12 +594,14 @@ public class OculusBridge : PlatformBridge
             PrintDebug("Received get invitable users success");
             Oculus.Platform.Models.UserList inviteableUsers = msg.Data;
             OutputUserArray(inviteableUsers);
+            m_invitableUsers = inviteableUsers.Data.ConvertAll(user => new FriendInformation { OculusID = user.OculusID, InviteToken = user.InviteToken, SmallImageUrl = user.SmallImageUrl, PresenceStatus = user.PresenceStatus }).ToArray();
         }
         else
         {
             PrintDebug("Received get invitable users error");
             Oculus.Platform.Models.Error e = msg.GetError();
             PrintDebug("Error: " + e.Message);
+            m_invitableUsers = new FriendInformation[0];
         }
     }
 
@@ -595,6 +618,156 @@ public class OculusBridge : PlatformBridge
             PrintDebug("Error: " + e.Message);
         }
     }
+
+    /// <summary>The user accepted an invite from outside the game: join that room, then its Photon room.</summary>
+    private void RoomInviteAcceptedCallback(Oculus.Platform.Message<string> msg)
+    {
+        if (msg.IsError)
+        {
+            return;
+        }
+
+        if (GameControl.InMainMenu)
+        {
+            m_launchType = LaunchType.Invite;
+        }
+        else if (PlayerManager.Instance.IsGameFull)
+        {
+            return;
+        }
+
+        JoinRoom(Convert.ToUInt64(msg.Data), AcceptInvite);
+    }
+
+    /// <summary>Updates the rating once the user is verified (a user proof), as the Oculus rating tracker did.</summary>
+    public override void UpdateRating(int newRating)
+    {
+        GetUserNonce(msg =>
+        {
+            if (!msg.IsError)
+            {
+                GameControl.Instance.UpdateELO(newRating, true);
+            }
+        });
+    }
+
+    public override void OnSystemMenuPress(bool inWorkshop, bool applicationPaused)
+    {
+        if (inWorkshop || HUD.Instance == null)
+        {
+            return;
+        }
+
+        if (HUD.Instance.IsEndMenuActive)
+        {
+            HUD.Instance.UpdatePosition();
+        }
+        else if (!applicationPaused)
+        {
+            HUD.Instance.DisableNotification(true);
+            HUD.Instance.ToggleMenuActive(true);
+        }
+    }
+
+    #region (Interface) IPlatformAchievements
+
+    public void LoadAchievements()
+    {
+        Oculus.Platform.Achievements.GetAllDefinitions().OnComplete(achievementDefinitionCallback);
+        Oculus.Platform.Achievements.GetAllProgress().OnComplete(achievementProgressCallback);
+    }
+
+    public void UnlockAchievement(WandsAchievement achievementType)
+    {
+        Oculus.Platform.Achievements.Unlock(achievementType.ToString()).OnComplete(achievementUnlockCallback);
+    }
+
+    public void IncrementAchievement(WandsAchievement achievementType, int increment)
+    {
+        AddCountAchievement(achievementType.ToString(), increment.ToString());
+    }
+
+    #endregion
+
+    #region (Interface) IPlatformVoip
+
+    public void SetVoipEnabled(bool enable)
+    {
+        WandsSave.SetPlayerPref("V0", enable);
+        if (enable)
+        {
+            TryConnectVoip();
+        }
+        else
+        {
+            DisconnectVoip();
+        }
+    }
+
+    /// <summary>Connects to the opponent in the Photon room (its player property "ID" holds its Oculus user id).</summary>
+    public void TryConnectVoip()
+    {
+        ConnectVoip(GetOpponentID(), true);
+    }
+
+    /// <param name="startConnection">Start the connection; else wait for the peer's connect request.</param>
+    public void ConnectVoip(ulong userID, bool startConnection)
+    {
+        if (!IsVoipEnabled || userID == 0)
+        {
+            return;
+        }
+
+        m_voipPeerID = userID;
+        if (startConnection)
+        {
+            Oculus.Platform.Voip.Start(userID);
+        }
+    }
+
+    public void DisconnectVoip()
+    {
+        if (m_voipPeerID == 0)
+        {
+            return;
+        }
+
+        Oculus.Platform.Voip.Stop(m_voipPeerID);
+        m_voipPeerID = 0;
+    }
+
+    public void MuteOpponent(bool mute)
+    {
+        WandsSave.SetPlayerPref("V1", !mute);
+    }
+
+    private void VoipConnectRequestCallback(Oculus.Platform.Message<Oculus.Platform.Models.NetworkingPeer> msg)
+    {
+        ulong userID = msg.Data.ID;
+        if (!IsVoipEnabled || (userID != m_voipPeerID && userID != GetOpponentID()))
+        {
+            return;
+        }
+
+        m_voipPeerID = userID;
+        Oculus.Platform.Voip.Accept(userID);
+    }
+
+    private ulong GetOpponentID()
+    {
+        foreach (PhotonPlayer player in PhotonNetwork.otherPlayers)
+        {
+            ulong userID;
+            if (ulong.TryParse(PlayerProperty.GetPlayerProperty("ID", player) as string, out userID))
+            {
+                return userID;
+            }
+        }
+
+        return 0;
+    }
+
+    #endregion
 
 
 
