@@ -1,10 +1,13 @@
 using System;
 using System.Collections;
+using Assets.Scripts.Network;
 using UnityEngine;
 
 /// <summary>
 /// The countdown before a duel starts (lobby: when both players are ready; arena: after each match reset)
 /// and the warm-up period before it. Stopping its coroutines (StopAllCoroutines) aborts a running countdown.
+/// In a room the master client's countdown end goes to the room (COUNTDOWN_TIME, in server time), so the other player
+/// counts down to the same moment (in the lobby only the master client starts it).
 /// </summary>
 public class CountdownHandler : MonoBehaviour
 {
@@ -105,11 +108,32 @@ public class CountdownHandler : MonoBehaviour
             return false;
         }
 
+        if (PhotonNetwork.inRoom && PhotonNetwork.isMasterClient)
+        {
+            RoomProperty.SetRoomProperty(RoomProperty.COUNTDOWN_TIME, (float)PhotonNetwork.time + m_countdownTime);
+        }
+
+        StartCountdown(m_countdownTime);
+        return true;
+    }
+
+    private void StartCountdown(float duration)
+    {
         StopCoroutine("Countdown");
         m_countdownRunning = true;
         m_lastTickFrame = Time.frameCount;
-        StartCoroutine("Countdown");
-        return true;
+        StartCoroutine("Countdown", duration);
+    }
+
+    // Called by PUN: the master client started a countdown in the room.
+    private void OnPhotonCustomRoomPropertiesChanged(ExitGames.Client.Photon.Hashtable changed)
+    {
+        if (!(changed[RoomProperty.COUNTDOWN_TIME] is float endTime) || PhotonNetwork.isMasterClient || IsCountdownActive)
+        {
+            return;
+        }
+
+        StartCountdown(Mathf.Max(0f, endTime - (float)PhotonNetwork.time));
     }
 
     public void CancelCountdown()
@@ -130,7 +154,7 @@ public class CountdownHandler : MonoBehaviour
         Debug.Log(active ? "Warm-up started" : "Warm-up ended");
     }
 
-    private IEnumerator Countdown()
+    private IEnumerator Countdown(float duration)
     {
         m_lastTickFrame = Time.frameCount;
         IsWarmupActive = false;
@@ -140,7 +164,7 @@ public class CountdownHandler : MonoBehaviour
             OnCountdownStart();
         }
 
-        float endTime = Time.time + m_countdownTime;
+        float endTime = Time.time + duration;
         while (Time.time < endTime)
         {
             m_lastTickFrame = Time.frameCount;

@@ -14,7 +14,7 @@ public class Spell_StoneDemon : Tile_AreaEffect
 
     #region Internals
 
-    protected override void OnRelease(bool forceRelease = false)
+    protected override void OnRelease()
     {
         if (m_newTile == null || m_newTile.GetEffectEnabled(this))
         {
@@ -23,7 +23,7 @@ public class Spell_StoneDemon : Tile_AreaEffect
 
         m_player.ResetHighlightedTile();
 
-        Wand.Wielder.ChangeMana(-GetCastCost(), false);
+        Wand.Wielder.ChangeMana(-m_manaCost, false);
         InstantiateAreaEffect();
     }
 

@@ -182,7 +182,6 @@ namespace UnityEngine
         internal static Component CreateComponent(Type type)
         {
             var c = (Component)Activator.CreateInstance(type, true);
-            UnitySerialization.FillEmpty(c);
             if (c is MonoBehaviour mb)
                 s_behaviours.Add(mb);
             return c;

@@ -203,22 +203,6 @@ namespace UnityEngine
                 && (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
         }
 
-        // As Unity's serializer does for a new component: serialized arrays, lists and [Serializable] classes left null get an empty value.
-        internal static void FillEmpty(object target)
-        {
-            for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    Type ft = f.FieldType;
-                    if (!IsSerializedField(f) || ft.IsValueType || ft == typeof(string) || typeof(Object).IsAssignableFrom(ft) || !IsSerializableType(ft) || f.GetValue(target) != null)
-                        continue;
-                    if (ft.IsArray)
-                        f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
-                    else if (ft.GetConstructor(Type.EmptyTypes) != null)
-                        f.SetValue(target, Activator.CreateInstance(ft));
-                }
-        }
-
         internal static bool IsSerializableType(Type t)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || t.IsValueType || typeof(Object).IsAssignableFrom(t))

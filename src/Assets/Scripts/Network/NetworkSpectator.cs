@@ -24,7 +24,7 @@ namespace Assets.Scripts.Network
 		{
 			Log.Debug("Connected region: {0}", m_connectedRegion);
 			PhotonNetwork.player.name = "Spectator";
-			PhotonNetwork.JoinLobby();
+			PhotonNetwork.JoinLobby(m_sqlLobby);
 		}
 
 		public override void OnJoinedLobby()

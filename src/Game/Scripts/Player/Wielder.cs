@@ -176,7 +176,7 @@ public class Wielder : Photon.PunBehaviour, IPauseObject
 
     public void UpdateIndex()
     {
-        m_index = Mathf.Clamp(PunSingleton<NetworkMain>.Instance.GetActivePlayerIndex() + 1, 1, 2);
+        m_index = Mathf.Clamp(PunSingleton<NetworkMain>.Instance.GetActivePlayers().IndexOf(Owner) + 1, 1, 2);
     }
 
     #region PausedMonoBehavior Methods

@@ -653,7 +653,7 @@ public abstract class OculusPlatform : Platform, IPlatformVoip, IPlatformFriendI
 
     public override void OnSystemMenuPress(bool inWorkshop, bool applicationPaused)
     {
-        if (inWorkshop || HUD.Instance == null)
+        if (inWorkshop || LobbyManager.Instance != null || HUD.Instance == null)
         {
             return;
         }

@@ -1,0 +1,296 @@
+using System.Linq;
+using Assets.Scripts;
+using Assets.Scripts.Enums;
+using Assets.Scripts.Network;
+using Assets.Scripts.Player;
+using Assets.Scripts.Spells;
+using Assets.Scripts.UI.Basement;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// Job 19: the duel's flow in an arena, the local client being the master and the opponent a remote client;
+// job 27: the Basement's training dummy; job 28: survival waves; job 29: spectating.
+public class MatchFlowTests : WandsTest
+{
+    const int SceneControlView = 1;
+
+    [Fact]
+    public void DuelResetsCountsDownGoesToSuddenDeathEndsInADrawAndReturnsToLobby()
+    {
+        TestArena arena = TestArena.Create();
+        bool suddenDeath = false;
+        EndState? result = null;
+        arena.Scene.OnSuddenDeath += () => suddenDeath = true;
+        arena.Scene.OnMatchEndResult += s => result = s;
+        int played = arena.Game.Player.Data.MatchData.MatchesPlayed;
+        arena.Spawn();
+
+        Assert.True(EngineLoop.RunUntil(() => arena.Scene.MatchStarted, 600));
+        Assert.Contains(arena.Opponent.ReceivedRpcs, r => r.Method == "OnReset");
+        Assert.False((bool)RoomProperty.GetRoomProperty("C6"));
+
+        // 150 s into the match: sudden death, on both clients
+        Assert.True(EngineLoop.RunUntil(() => suddenDeath, 200, 1f));
+        Assert.InRange(TimeManager.Instance.CurrentMatchTime, 150f, 152f);
+        Assert.Contains(arena.Opponent.ReceivedRpcs, r => r.Method == "PunSuddenDeath");
+
+        // 210 s: time is up, a draw; the opponent's client writes its stats and tells the master
+        Assert.True(EngineLoop.RunUntil(() => arena.Scene.GameOver, 100, 1f));
+        Assert.Contains(arena.Opponent.ReceivedRpcs, r => r.Method == "PunSetWielderStats");
+        arena.Opponent.Rpc(SceneControlView, "PunMasterEndMatch", PhotonTargets.MasterClient);
+        Assert.True(EngineLoop.RunUntil(() => result != null, 60));
+
+        Assert.Equal(EndState.Draw, result);
+        Assert.True((bool)RoomProperty.GetRoomProperty("C6"));
+        Assert.False((bool)RoomProperty.GetRoomProperty("C5"));
+        Assert.InRange((float)RoomProperty.GetRoomProperty("L1"), 209f, 212f);
+        Assert.Equal(played + 1, arena.Game.Player.Data.MatchData.MatchesPlayed);
+        Assert.True(PhotonNetwork.player.customProperties.ContainsKey("MA"));
+        Assert.True(arena.Opponent.Player.customProperties.ContainsKey("DD"));
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 600));
+    }
+
+    [Fact]
+    public void OpponentsDeathOnItsClientWinsTheMatchForTheLocalWielder()
+    {
+        TestArena arena = TestArena.Create();
+        EndState? result = null;
+        arena.Scene.OnMatchEndResult += s => result = s;
+        arena.Spawn();
+        Assert.True(EngineLoop.RunUntil(() => arena.Scene.MatchStarted, 600));
+        int won = arena.Game.Player.Data.MatchData.MatchesWon;
+        int localView = arena.LocalWielder.ViewID;
+
+        // the opponent dies on its own client, which names the local wielder the winner to the master,
+        // then writes its stats (no HP left) when the master asks for them
+        arena.Opponent.Rpc(SceneControlView, "PunEndMatch", PhotonTargets.MasterClient, localView);
+        Assert.True(EngineLoop.RunUntil(() => arena.Opponent.ReceivedRpcs.Any(r => r.Method == "PunSetWielderStats"), 60));
+        arena.Opponent.SetProperties(new ExitGames.Client.Photon.Hashtable { { "HP", 0 }, { "MA", 40 } });
+        arena.Opponent.Rpc(SceneControlView, "PunMasterEndMatch", PhotonTargets.MasterClient);
+        Assert.True(EngineLoop.RunUntil(() => result != null, 60));
+        Assert.Equal(EndState.Won, result);
+        Assert.Equal(won + 1, arena.Game.Player.Data.MatchData.MatchesWon);
+        Assert.Equal(1, (int)PlayerProperty.GetPlayerProperty("SC", PhotonNetwork.player));
+    }
+
+    [Fact]
+    public void OpponentLeavingDuringTheMatchMakesTheLocalWielderTheWinner()
+    {
+        TestArena arena = TestArena.Create();
+        EndState? result = null;
+        arena.Scene.OnMatchEndResult += s => result = s;
+        arena.Spawn();
+        Assert.True(EngineLoop.RunUntil(() => arena.Scene.MatchStarted, 600));
+
+        arena.Opponent.Leave();
+        Assert.True(EngineLoop.RunUntil(() => result != null, 120));
+        Assert.Equal(EndState.Won, result);
+        Assert.Equal(arena.LocalWielder.ViewID, (int)RoomProperty.GetRoomProperty("G1"));
+    }
+
+    [Fact]
+    public void TrainingDummyTakesDamageBreaksCountsTheAchievementAndComesBack()
+    {
+        // on Rift, where the platform keeps achievements
+        Resources.Load<Assets.Scripts.Settings.WandsBuildSettings>("WandsBuildSettings").Platform = PlatformType.Rift;
+        Oculus.Platform.Entitlements.StandInEntitled = true;
+        GameControl game = TestArena.BuildGameControl();
+        Assert.True(EngineLoop.RunUntil(() => game.Player != null && game.Player.LogInObject != null, 120));
+        SceneManager.LoadScene("Basement");
+        EngineLoop.RunFrames(1);
+        GameObject ui = TestArena.Inactive("UI_Basement");
+        CanvasGroup bar = TestArena.Child(ui, "Bar").AddComponent<CanvasGroup>();
+        Image hp = TestArena.Child(ui, "HP").AddComponent<Image>();
+        TestArena.Set(ui.AddComponent<UI_Basement>(), "m_bars", new[] { bar });
+        TestArena.Set(ui.GetComponent<UI_Basement>(), "m_hp", new[] { hp });
+        GameObject dummyObject = TestArena.Inactive("TrainingDummy");
+        TrainingDummy dummy = dummyObject.AddComponent<TrainingDummy>();
+        TestArena.Set(dummy, "m_collider", dummyObject.AddComponent<CapsuleCollider>());
+        TestArena.Set(dummy, "m_soundHandler", TestArena.Child(dummyObject, "Sfx").AddComponent<SoundHandler>());
+        ui.SetActive(true);
+        dummyObject.SetActive(true);
+        EngineLoop.RunFrames(2);
+
+        // spells hit it as a projectile's DealDamage does in the Basement
+        Assert.True(dummy.TakeDamage(40f));
+        Assert.Equal(0.6f, hp.fillAmount, 3);
+        Assert.True(dummy.TakeDamage(70f));
+        Assert.Equal(0f, bar.alpha);
+        Assert.False(dummyObject.GetComponent<CapsuleCollider>().enabled);
+        Assert.False(dummy.TakeDamage(10f));
+        Oculus.Platform.Models.AchievementProgressList progress = null;
+        Oculus.Platform.Achievements.GetAllProgress().OnComplete(m => progress = m.Data);
+        EngineLoop.RunFrames(3);
+        Assert.Equal(1UL, progress.Single(p => p.Name == "TrainingForDummies").Count);
+
+        // it rises again after 5 s with full health
+        EngineLoop.RunFrames(5 * 60 + 5);
+        Assert.Equal(1f, bar.alpha);
+        Assert.Equal(1f, hp.fillAmount);
+        Assert.Equal(100f, dummy.CurrentHP);
+        Assert.True(dummy.TakeDamage(10f));
+    }
+
+    [Fact]
+    public void SurvivalSpawnsEnemiesAtFreeSpawnPointsAndMagicMissilesKillThem()
+    {
+        SpellBase_Projectile missile = TestArena.SpellPrefab<SpellBase_Projectile>(Spell.Spell_MagicMissile);
+        missile.m_projectileBehaviour = ProjectileBehaviour.Straight;
+        missile.m_spellDmg = 30;
+        // survival is played alone: the local wielder only
+        TestArena arena = TestArena.Create();
+        arena.Spawn();
+        arena.Opponent.Leave();
+        arena.StartMatch();
+        var data = ScriptableObject.CreateInstance<Lobby.EnemyData>();
+        data.m_movementType = Lobby.MovementType.Stationary;
+        data.m_health = 50;
+        data.m_fireRate = 1000f;
+        GameObject prefab = Resources.Load<GameObject>("Enemies/SurvivalEnemy");
+        prefab.AddComponent<SphereCollider>().tag = "Destructable";
+        TestArena.Set(prefab.AddComponent<Lobby.Enemy>(), "m_enemyData", data);
+        GameObject manager = TestArena.Inactive("Survival");
+        GameObject points = TestArena.Child(manager, "SpawnPoints");
+        for (int i = 0; i < 3; i++)
+        {
+            TestArena.Child(points, "Point" + i).AddComponent<Lobby.SurvivalSpawnPoint>().transform.position = new Vector3(i * 4f, 2f, 20f);
+        }
+        var survival = manager.AddComponent<Lobby.SurvivalManager>();
+        TestArena.Set(survival, "m_spawnPointsRoot", points.transform);
+        TestArena.Set(survival, "m_enemyPrefab", prefab.GetComponent<Lobby.Enemy>());
+        TestArena.Set(survival, "m_spawnRate", 2f);
+        manager.SetActive(true);
+
+        // an enemy at once, then one every 2 s, each at a spawn point nobody holds
+        EngineLoop.RunFrames(3 * 60);
+        Lobby.Enemy[] enemies = Object.FindObjectsOfType<Lobby.Enemy>();
+        Assert.Equal(2, enemies.Length);
+        Lobby.SurvivalSpawnPoint[] held = Object.FindObjectsOfType<Lobby.SurvivalSpawnPoint>().Where(p => p.m_occupied).ToArray();
+        Assert.Equal(2, held.Length);
+        Assert.All(enemies, e => Assert.Contains(held, p => p.m_enemy == e && p.transform.position == e.transform.position));
+
+        // magic missiles (30 damage) cast at an enemy: the second kills it (50 health) and frees its spawn point
+        Lobby.Enemy target = enemies[0];
+        Lobby.SurvivalSpawnPoint targetPoint = held.Single(p => p.m_enemy == target);
+        for (int shot = 0; shot < 2; shot++)
+        {
+            Assert.True(target != null);
+            arena.Input.OnPrimaryAxisInput(InputState.AxisUp | InputState.Down);
+            arena.AimAt(target.transform.position);
+            arena.Input.OnPrimaryInput(InputState.Down);
+            arena.Input.OnPrimaryInput(InputState.Hold);
+            arena.Input.OnPrimaryInput(InputState.Up);
+            EngineLoop.RunUntil(() => target == null, 120);
+        }
+        Assert.True(target == null);
+        Assert.False(targetPoint.m_occupied);
+    }
+
+    [Fact]
+    public void SpectatorListsRoomsJoinsADuelWithoutAWielderFollowsTheWieldersAndSwitchesCameras()
+    {
+        Resources.Load<Assets.Scripts.Settings.WandsBuildSettings>("WandsBuildSettings").Platform = PlatformType.Spectator;
+        TestArena.BuildGameControl();
+        // a duel between two other clients, listed in the lobby the game's rooms use
+        var props = new ExitGames.Client.Photon.Hashtable { { "C3", 1 }, { "C4", 2 }, { "C6", false }, { "C8", TestArena.ArenaName },
+            { "P1", "ann/bob" }, { "P2", "3-Elm/5-Oak" }, { "P5", "3/5" }, { "L2", 0.0 } };
+        var options = new RoomOptions { IsVisible = true, CustomRoomProperties = props, CustomRoomPropertiesForLobby = new[] { "C3", "C4", "C6", "C8", "P1", "P2", "P5", "L2" } };
+        PhotonRemoteClient ann = PhotonRemoteClient.CreateRoom("duel", options, new TypedLobby("lobby", LobbyType.SqlLobby), "ann", TestArena.WielderProperties());
+        PhotonRemoteClient bob = PhotonRemoteClient.Join("duel", "bob", TestArena.WielderProperties());
+        int annView = ann.Instantiate("Wielder", Vector3.zero, Quaternion.identity);
+        int bobView = bob.Instantiate("Wielder", new Vector3(0f, 0f, 3f), Quaternion.identity);
+        ann.Instantiate("Wand", Vector3.zero, Quaternion.identity, new object[] { annView });
+        bob.Instantiate("Wand", new Vector3(0f, 0f, 3f), Quaternion.identity, new object[] { bobView });
+        // the arena as its scene holds it, and the spectator's prefab with its two cameras
+        TestArena.PreparePrefabs();
+        var arena = new TestArena();
+        EngineLoop.SceneContents[TestArena.ArenaName] = () =>
+        {
+            TestArena.Inactive("AssetHandler").AddComponent<Assets.Scripts.Platform.AssetHandler>().gameObject.SetActive(true);
+            arena.BuildSceneObjects(4);
+            arena.Scene.gameObject.SetActive(true);
+        };
+        GameObject spectatorPrefab = Resources.Load<GameObject>("Spectators/Spectator");
+        TestArena.Child(spectatorPrefab, "Cam1").AddComponent<Camera>();
+        TestArena.Child(spectatorPrefab, "Cam2").AddComponent<Camera>();
+
+        SceneManager.LoadScene("SpectatorMenu");
+        EngineLoop.RunFrames(1);
+        GameObject menu = TestArena.Inactive("SpectatorMenu");
+        var ui = menu.AddComponent<SpectatorMenuUI>();
+        ui.m_background = TestArena.Child(menu, "Background");
+        ui.m_menuMaster = TestArena.Child(menu, "Menu").AddComponent<CanvasGroup>();
+        ui.m_gameMaster = TestArena.Child(menu, "Game").AddComponent<CanvasGroup>();
+        ui.m_fadePanels = new[] { TestArena.Child(menu, "Fade0").AddComponent<CanvasGroup>(), TestArena.Child(menu, "Fade1").AddComponent<CanvasGroup>() };
+        ui.m_levelPreview = TestArena.Child(menu, "Preview").AddComponent<RawImage>();
+        ui.m_levelName = TestArena.Child(menu, "LevelName").AddComponent<Text>();
+        ui.m_levels = new Texture[8];
+        ui.m_wandsLogo = TestArena.Child(menu, "Logo").AddComponent<RawImage>();
+        ui.m_outfitPortraits = new Texture[8];
+        ui.m_spectatorInfo = new[] { TestArena.Child(menu, "Info0").AddComponent<Text>(), TestArena.Child(menu, "Info1").AddComponent<Text>() };
+        ui.m_musicButton = TestArena.Child(menu, "Music").AddComponent<Button>();
+        ui.m_musicButton.gameObject.AddComponent<Image>();
+        ui.m_optionsToggleIcons = new Sprite[2];
+        ui.m_playerMenuInfo = new SpectatorPlayerInfo[2];
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject info = TestArena.Child(menu, "Player" + i);
+            ui.m_playerMenuInfo[i] = info.AddComponent<SpectatorPlayerInfo>();
+            ui.m_playerMenuInfo[i].m_characterImg = info.AddComponent<RawImage>();
+            ui.m_playerMenuInfo[i].m_name = TestArena.Child(info, "Name").AddComponent<Text>();
+            ui.m_playerMenuInfo[i].m_loadout = TestArena.Child(info, "Loadout").AddComponent<Text>();
+        }
+        ui.m_playerInfo = new SpectatorPlayerInfo[2];
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject info = TestArena.Child(menu, "InGame" + i);
+            ui.m_playerInfo[i] = info.AddComponent<SpectatorPlayerInfo>();
+            ui.m_playerInfo[i].m_characterIndex = i + 1;
+            ui.m_playerInfo[i].m_characterImg = info.AddComponent<RawImage>();
+            ui.m_playerInfo[i].m_name = TestArena.Child(info, "Name").AddComponent<Text>();
+            ui.m_playerInfo[i].m_loadout = TestArena.Child(info, "Loadout").AddComponent<Text>();
+        }
+        var splitButton = TestArena.Child(ui.m_gameMaster.gameObject, "SplitScreen").AddComponent<SpectatorHUDBtn>();
+        splitButton.gameObject.AddComponent<RawImage>();
+        splitButton.m_btnControlType = CameraModes.SplitScreen;
+        GameObject button = TestArena.Child(menu, "Room0");
+        var roomButton = button.AddComponent<BtnRoomInfo>();
+        roomButton.m_info = new[] { TestArena.Child(button, "Names").AddComponent<Text>(), TestArena.Child(button, "Arena").AddComponent<Text>(), TestArena.Child(button, "Type").AddComponent<Text>() };
+        GameObject network = TestArena.Inactive("Network");
+        network.AddComponent<NetworkSpectator>().m_initialRegionConnect = CloudRegionCode.us;
+        menu.SetActive(true);
+        network.SetActive(true);
+
+        // the menu connects, joins the lobby and lists the duel on a room button
+        Assert.True(EngineLoop.RunUntil(() => button.activeSelf && roomButton.m_roomInfo != null, 600));
+        Assert.Equal("Ann (3) vs. Bob (5)", roomButton.m_info[0].text);
+        Assert.Equal("The Celestial Halls", roomButton.m_info[1].text);
+
+        // choosing it shows the players, and joining takes the spectator into the duel's arena, not as a wielder
+        roomButton.OnPointerClick(null);
+        Assert.Equal("bob", ui.m_playerMenuInfo[1].m_name.text);
+        ui.JoinMatch();
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == TestArena.ArenaName, 600));
+        Assert.Equal("duel", PhotonNetwork.room.name);
+        Assert.False((bool)PlayerProperty.GetPlayerProperty("WI", PhotonNetwork.player));
+
+        // in the arena the spectator spawns once both wielders are there and looks through the first one's eyes
+        Assert.True(EngineLoop.RunUntil(() => PlayerManager.Instance.LocalSpectator != null && PlayerManager.Instance.WielderCount == 2, 600));
+        Spectator spectator = PlayerManager.Instance.LocalSpectator;
+        EngineLoop.RunFrames(5);
+        Assert.Equal(CameraModes.FirstPerson, spectator.m_cameraMode);
+        Assert.Equal("ann", ui.m_playerInfo[0].m_name.text);
+        Wielder followed = PlayerManager.Instance.AllWielders[0];
+        Assert.Equal(followed.Dummy.transform.position + Vector3.up * 1.7f, spectator.Cam01.transform.position);
+
+        // the split-screen button of the spectator HUD: each camera follows one wielder
+        splitButton.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(null));
+        EngineLoop.RunFrames(2);
+        Camera second = spectator.GetComponentsInChildren<Camera>(true)[1];
+        Assert.True(second.gameObject.activeSelf);
+        Assert.Equal(0.5f, spectator.Cam01.rect.width);
+        Assert.Equal(PlayerManager.Instance.AllWielders[1].Dummy.transform.position + Vector3.up * 1.7f, second.transform.position);
+    }
+}

@@ -1,0 +1,478 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts;
+using Assets.Scripts.Enums;
+using Assets.Scripts.InteractObjects;
+using Assets.Scripts.Network;
+using Assets.Scripts.Platform;
+using Assets.Scripts.Tiles;
+using Assets.Scripts.UI;
+using Assets.Scripts.UI.Lobby;
+using Assets.Scripts.UI.Vanity;
+using Assets.Scripts.UI.Workshop;
+using Assets.Scripts.Utils.Tweeners;
+using ExitGames.Client.Photon;
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// Jobs 13-16 (matchmaking from the Workshop mirror) and 18 (the Lobby), on the Photon stand-in with other clients in this process.
+public class MatchmakingTests : WandsTest
+{
+    static readonly TypedLobby SqlLobby = new TypedLobby("lobby", LobbyType.SqlLobby);
+
+    UI_Mirus m_mirus;
+    InteractableGameObject m_mirrorHandle;
+    Localize m_mirrorMessage;
+
+    // ---- jobs ----
+
+    [Fact]
+    public void QuickRankedDuelJoinsTheOpenCompetitiveRoomWithTheClosestRating()
+    {
+        EnterWorkshop();
+        int rating = (int)PlayerProperty.GetPlayerProperty("EL");
+        HostRoom("far", MatchType.Competitive, rating + 300);
+        HostRoom("close", MatchType.Competitive, rating + 40);
+        HostRoom("over", MatchType.Competitive, rating, gameOver: true);
+        HostRoom("exhibition", MatchType.Exhibition, rating);
+        HostRoom("casual", MatchType.Public, rating);
+
+        OpenMirror();
+        Button<BtnMirusPlay>().StartDuel();
+
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 1200));
+        Assert.Equal("close", PhotonNetwork.room.name);
+        Assert.Equal(2, PhotonNetwork.room.playerCount);
+    }
+
+    [Fact]
+    public void QuickRankedDuelWithoutAnOpenRoomCreatesACompetitiveRoomThatALowLevelDuelTurnsIntoAnExhibition()
+    {
+        EnterWorkshop();
+        TestArena.PreparePrefabs();
+        EngineLoop.SceneContents["Lobby"] = BuildLobby;
+        int rating = (int)PlayerProperty.GetPlayerProperty("EL");
+
+        OpenMirror();
+        Button<BtnMirusPlay>().StartDuel();
+
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 1200));
+        Room room = PhotonNetwork.room;
+        Assert.True(PhotonNetwork.isMasterClient);
+        Assert.Equal((int)MatchType.Competitive, room.customProperties["C3"]);
+        Assert.Equal(rating, room.customProperties["C0"]);
+        Assert.Contains((Arena)System.Enum.Parse(typeof(Arena), (string)room.customProperties["C8"]), GameControl.Instance.Platform.GetPlayableLevels());
+        Assert.Contains("C8", room.propertiesListedInLobby);
+        Assert.Equal(true, PhotonNetwork.player.customProperties["WI"]);
+
+        // The opponent is level 12, the player a new level 1 wizard: the master makes it an unrated exhibition.
+        PhotonRemoteClient.Join(null, "Opponent", new Hashtable { { "WI", true }, { "EL", rating }, { "PL", 12 } });
+        Assert.True(EngineLoop.RunUntil(() => (int)room.customProperties["C3"] == (int)MatchType.Exhibition, 60));
+    }
+
+    [Theory]
+    [InlineData(true, MatchType.Public)]
+    [InlineData(false, MatchType.InviteOnly)]
+    public void HostingARoomForAFriendCreatesItOnTheChosenArena(bool asPublic, MatchType expected)
+    {
+        EnterWorkshop();
+        OpenMirror();
+        Button<BtnMirusPlay>().DuelFriend();
+        Button<BtnMirusDuelFriend>().HostFriend();
+        if (asPublic)
+        {
+            Button<BtnMirusHostFriend>().Public();
+        }
+        else
+        {
+            Button<BtnMirusHostFriend>().InviteOnly();
+        }
+        LevelButton(Arena.TempleOfOphidian).Interact();
+
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 1200));
+        Assert.Equal((int)expected, PhotonNetwork.room.customProperties["C3"]);
+        Assert.Equal("TempleOfOphidian", PhotonNetwork.room.customProperties["C8"]);
+        Assert.True(PhotonNetwork.isMasterClient);
+    }
+
+    [Fact]
+    public void JoiningAFriendPicksTheRoomFromTheOpenRoomsList()
+    {
+        EnterWorkshop();
+        HostRoom("friend-room", MatchType.Public, 1500, "OrtusStation", "Friend");
+        HostRoom("hidden", MatchType.Exploration, 1500, "AspisPrison", "Explorer");
+
+        OpenMirror();
+        Button<BtnMirusPlay>().DuelFriend();
+        Button<BtnMirusDuelFriend>().JoinFriend();
+        Assert.True(EngineLoop.RunUntil(() => m_mirus.m_currentMenuType == MirusMenuType.MatchSelect, 600));
+        Assert.Equal(new[] { "Friend" }, m_mirus.Friends.Keys.ToArray());
+        BtnMatchSelect pick = m_mirus.GetComponentsInChildren<BtnMatchSelect>(true).First(b => b.gameObject.activeSelf);
+        pick.Interact();
+
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 1200));
+        Assert.Equal("friend-room", PhotonNetwork.room.name);
+        Assert.False(PhotonNetwork.isMasterClient);
+    }
+
+    [Fact]
+    public void ExploringAnArenaAloneCreatesAHiddenRoomAndLoadsTheArena()
+    {
+        EnterWorkshop();
+        OpenMirror();
+        Button<BtnMirusPlay>().DuelFriend();
+        Button<BtnMirusDuelFriend>().ListLevels();
+        LevelButton(Arena.DeadMastersVale).Interact();
+
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "DeadMastersVale", 1200));
+        Assert.Equal((int)MatchType.Exploration, PhotonNetwork.room.customProperties["C3"]);
+        Assert.Equal(1, PhotonNetwork.room.playerCount);
+    }
+
+    [Fact]
+    public void LobbyReadyUpWarmUpAndCountdownStartTheMatchInTheArenaOfTheRoom()
+    {
+        PhotonRemoteClient opponent = EnterLobbyWithOpponent();
+        Assert.True(EngineLoop.RunUntil(() => CountdownHandler.Instance.IsWarmupActive, 600));
+        Assert.True(m_readyButton.activeSelf);
+
+        LobbyManager.Instance.ToggleReady();
+        opponent.Rpc(LobbyView, "PunPingReady", PhotonTargets.Others, true, false);
+        Assert.True(EngineLoop.RunUntil(() => CountdownHandler.Instance.IsCountdownActive, 60));
+        Assert.False(m_readyButton.activeSelf);
+        Assert.IsType<float>(PhotonNetwork.room.customProperties["L4"]);
+
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "TempleOfOphidian", 1200));
+        Assert.Contains(opponent.ReceivedRpcs, r => r.Method == "PunPingReady" && (bool)r.Args[0]);
+        Assert.Contains(opponent.ReceivedRpcs, r => r.Method == "PunLoadRematchLevel" && (string)r.Args[0] == "TempleOfOphidian");
+    }
+
+    [Fact]
+    public void LobbyRematchAfterAMatchResetsTheRoomForTheNextMatch()
+    {
+        PhotonRemoteClient opponent = EnterLobbyWithOpponent(afterMatch: true);
+        Assert.False(LobbyManager.Instance.IsPreMatchActive);
+
+        m_lobby.RequestRematch();
+        opponent.Rpc(LobbyView, "PunPingRematch", PhotonTargets.Others, false);
+        Assert.True(EngineLoop.RunUntil(() => LobbyManager.Instance.IsPreMatchActive, 600));
+
+        Assert.Equal(false, PhotonNetwork.room.customProperties["C5"]);
+        Assert.NotEqual("TempleOfOphidian", PhotonNetwork.room.customProperties["C8"]);
+        Assert.Contains(opponent.ReceivedRpcs, r => r.Method == "ShowLobbyScenery");
+        Assert.Contains(opponent.ReceivedRpcs, r => r.Method == "PunPingRematch");
+    }
+
+    [Fact]
+    public void AnOpponentLeavingDuringTheCountdownCancelsIt()
+    {
+        PhotonRemoteClient opponent = EnterLobbyWithOpponent();
+        Assert.True(EngineLoop.RunUntil(() => CountdownHandler.Instance.IsWarmupActive, 600));
+        LobbyManager.Instance.ToggleReady();
+        opponent.Rpc(LobbyView, "PunPingReady", PhotonTargets.Others, true, false);
+        Assert.True(EngineLoop.RunUntil(() => CountdownHandler.Instance.IsCountdownActive, 60));
+
+        opponent.Leave();
+        Assert.True(EngineLoop.RunUntil(() => !CountdownHandler.Instance.IsCountdownActive, 60));
+        EngineLoop.RunFrames(600);
+        Assert.Equal("Lobby", SceneManager.GetActiveScene().name);
+        Assert.Equal(1, PlayerManager.Instance.PlayerCount);
+    }
+
+    [Fact]
+    public void AGuestInTheLobbyCountsDownWithTheHostAndFollowsItIntoTheArena()
+    {
+        EnterWorkshop();
+        TestArena.PreparePrefabs();
+        EngineLoop.SceneContents["Lobby"] = BuildLobby;
+        PhotonRemoteClient host = HostRoom("friend-room", MatchType.Public, 1500, "OrtusStation", "Friend");
+        host.SetProperties(new Hashtable { { "C0", (int)CharacterType.Inquisitor }, { "PL", 12 }, { "SC", 0 } });
+        OpenMirror();
+        Button<BtnMirusPlay>().DuelFriend();
+        Button<BtnMirusDuelFriend>().JoinFriend();
+        Assert.True(EngineLoop.RunUntil(() => m_mirus.m_currentMenuType == MirusMenuType.MatchSelect, 600));
+        m_mirus.GetComponentsInChildren<BtnMatchSelect>(true).First(b => b.gameObject.activeSelf).Interact();
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 1200));
+        host.SetRoomProperties(new Hashtable { { "C4", 2 } });
+        host.Instantiate("LobbyWielder", Vector3.zero, Quaternion.identity);
+        Assert.True(EngineLoop.RunUntil(() => PlayerManager.Instance.WielderCount == 2 && PlayerManager.Instance.LocalPlayer != null, 300));
+        Assert.True(m_readyButton.activeSelf);
+
+        host.SetRoomProperties(new Hashtable { { "L4", (float)PhotonNetwork.time + 3f } });
+        Assert.True(EngineLoop.RunUntil(() => CountdownHandler.Instance.IsCountdownActive, 60));
+        Assert.False(m_readyButton.activeSelf);
+        host.Rpc(LobbyView, "PunLoadRematchLevel", PhotonTargets.AllViaServer, "OrtusStation");
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "OrtusStation", 1200));
+    }
+
+    // ---- failure paths ----
+
+    [Fact]
+    public void PickingARoomThatClosedMeanwhileShowsTheJoinErrorAndStaysInTheWorkshop()
+    {
+        EnterWorkshop();
+        PhotonRemoteClient host = HostRoom("friend-room", MatchType.Public, 1500, "OrtusStation", "Friend");
+        OpenMirror();
+        Button<BtnMirusPlay>().DuelFriend();
+        Button<BtnMirusDuelFriend>().JoinFriend();
+        Assert.True(EngineLoop.RunUntil(() => m_mirus.m_currentMenuType == MirusMenuType.MatchSelect, 600));
+
+        host.Leave();
+        m_mirus.GetComponentsInChildren<BtnMatchSelect>(true).First(b => b.gameObject.activeSelf).Interact();
+
+        Assert.True(EngineLoop.RunUntil(() => m_mirrorMessage.Term == "Workshop/Mirus/Error/JoinFailSimple", 600));
+        EngineLoop.RunFrames(30);
+        Assert.Equal("Workshop", SceneManager.GetActiveScene().name);
+        Assert.False(PhotonNetwork.inRoom);
+        Assert.False(Interactable.LockAllInteraction);
+    }
+
+    [Fact]
+    public void AnIncompleteLoadoutKeepsThePlayerOutOfMatchmaking()
+    {
+        EnterWorkshop(completeLoadout: false);
+        OpenMirror();
+        Button<BtnMirusPlay>().StartDuel();
+        EngineLoop.RunFrames(60);
+
+        Assert.Equal("Workshop/Mirus/Error/SelectionWarning2", m_mirrorMessage.Term);
+        Assert.False(PhotonNetwork.connected);
+    }
+
+    // ---- the Workshop as the scene holds it ----
+
+    // Boots the game into the Workshop; the player has placed the default relics on the wand unless told otherwise.
+    void EnterWorkshop(bool completeLoadout = true)
+    {
+        EngineLoop.SceneContents["Workshop"] = BuildWorkshop;
+        TestGame.Boot();
+        EngineLoop.RunFrames(2);
+        if (completeLoadout)
+        {
+            WandManager.SaveLoadout(Constants.DefaultSpells.ToArray(), true);
+        }
+    }
+
+    void BuildWorkshop()
+    {
+        GameObject network = TestArena.Inactive("Network");
+        network.AddComponent<NetworkCrib>();
+        GameObject fade = TestArena.Inactive("FadeHandler");
+        fade.AddComponent<FadeHandler>();
+        TestArena.Child(fade, "FadeSphere").AddComponent<MeshRenderer>();
+        GameObject debug = TestArena.Inactive("WorkshopDebug");
+        debug.AddComponent<UI_WorkshopDebug>();
+        GameObject sound = TestArena.Inactive("Sound");
+        sound.AddComponent<SoundManager>().m_musicSources = new[] { sound.AddComponent<AudioSource>() };
+
+        GameObject mirror = TestArena.Inactive("Mirror");
+        mirror.AddComponent<Mirror>().m_mirrorDisintegrateAssets = new Renderer[0];
+        GameObject handle = TestArena.Child(mirror, "Handle");
+        handle.AddComponent<BoxCollider>();
+        m_mirrorHandle = handle.AddComponent<InteractableGameObject>();
+        TestArena.Set(m_mirrorHandle, "m_meshMaterials", new List<RendererMaterialPair>());
+        handle.AddComponent<MirrorHandle>();
+
+        GameObject mirus = TestArena.Inactive("Mirus");
+        GameObject info = TestArena.Child(mirus, "Info");
+        m_mirrorMessage = info.AddComponent<Localize>();
+        var menus = new List<GameObject>();
+        foreach (string name in new[] { "Start", "DuelFriend", "HostFriend", "LevelSelect", "MatchSelect" })
+        {
+            menus.Add(TestArena.Child(mirus, name));
+        }
+        TestArena.Child(menus[0], "Play").AddComponent<BtnMirusPlay>();
+        TestArena.Child(menus[1], "DuelFriend").AddComponent<BtnMirusDuelFriend>();
+        TestArena.Child(menus[2], "HostFriend").AddComponent<BtnMirusHostFriend>();
+        foreach (Arena arena in new[] { Arena.AspisPrison, Arena.TempleOfOphidian, Arena.TheCelestialHalls, Arena.OrtusStation, Arena.DeadMastersVale })
+        {
+            GameObject button = TestArena.Child(menus[3], arena.ToString());
+            button.AddComponent<BoxCollider>();
+            TestArena.Set(button.AddComponent<BtnLevelSelect>(), "m_textComponent", button.AddComponent<TMPro.TextMeshPro>());
+            button.GetComponent<BtnLevelSelect>().m_level = arena;
+        }
+        for (int i = 0; i < 3; i++)
+        {
+            GameObject button = TestArena.Child(menus[4], "Match" + i);
+            button.AddComponent<BoxCollider>();
+            BtnMatchSelect match = button.AddComponent<BtnMatchSelect>();
+            TestArena.Set(match, "m_textComponent", button.AddComponent<TMPro.TextMeshPro>());
+            TestArena.Set(match, "m_toolTip", TestArena.Child(button, "Tooltip").AddComponent<TMPro.TextMeshPro>());
+        }
+        UI_Vanity vanity = mirus.AddComponent<UI_Vanity>();
+        GameObject character = TestArena.Child(mirus, "Character");
+        TestArena.Child(character, "Base");
+        TestArena.Set(vanity, "m_characterBase", character);
+        GameObject roller = TestArena.Child(mirus, "Roller");
+        TestArena.Set(roller.AddComponent<VanityRoller>(), "m_cacheObject", TestArena.Child(roller, "Cache"));
+        TestArena.Set(roller.GetComponent<VanityRoller>(), "m_wandHandlerObject", TestArena.Child(roller, "Wand"));
+        TestArena.Set(vanity, "m_vanityRoller", roller.GetComponent<VanityRoller>());
+        m_mirus = mirus.AddComponent<UI_Mirus>();
+        TestArena.Set(m_mirus, "m_mirusOptionMenus", menus.ToArray());
+        TestArena.Set(m_mirus, "m_mirrorInfoObj", info);
+        TestArena.Set(m_mirus, "m_mirrorInfoLocalize", m_mirrorMessage);
+
+        GameObject board = TestArena.Inactive("Blackboard");
+        var boards = new GameObject[6];
+        for (int i = 0; i < boards.Length; i++)
+        {
+            boards[i] = TestArena.Child(board, ((BlackboardState)i).ToString());
+        }
+        BlackboardUI blackboard = board.AddComponent<BlackboardUI>();
+        TestArena.Set(blackboard, "m_blackboardMenus", boards);
+        TestArena.Set(blackboard, "m_holders", new GameObject[0]);
+        TestArena.Set(blackboard, "m_lineParents", new Transform[0]);
+
+        // The wand bench: the spell selection the mirror checks before a match, with the wand it saves.
+        GameObject spells = TestArena.Inactive("SpellSelect");
+        TestArena.Child(spells, "Relics");
+        spells.AddComponent<SpellSelectUI>();
+        GameObject wand = TestArena.Inactive("WorkshopWand");
+        wand.AddComponent<BoxCollider>();
+        WorkshopWand workshopWand = wand.AddComponent<WorkshopWand>();
+        TestArena.Set(workshopWand, "m_meshMaterials", new List<RendererMaterialPair>());
+        workshopWand.m_iconActiveMaterials = new Material[0];
+        workshopWand.m_iconInActiveMaterials = new Material[0];
+        GameObject wandHandle = TestArena.Child(wand, "classic");
+        wandHandle.AddComponent<BoxCollider>();
+        TestArena.Set(wandHandle.AddComponent<InteractableGameObject>(), "m_meshMaterials", new List<RendererMaterialPair>());
+        TestArena.Set(wandHandle.AddComponent<WandHandle>(), "m_workshopWand", workshopWand);
+        workshopWand.m_wandHandle = wandHandle.AddComponent<MeshRenderer>();
+        workshopWand.m_handleCol = new[] { wandHandle.GetComponent<BoxCollider>(), wandHandle.AddComponent<BoxCollider>() };
+        GameObject projector = TestArena.Inactive("Projector");
+        UI_ProjectorScreen screen = projector.AddComponent<UI_ProjectorScreen>();
+        screen.m_infoObj = TestArena.Child(projector, "Info");
+        screen.m_infoObj.SetActive(false);
+        screen.m_spellInfoObj = TestArena.Child(projector, "SpellInfo");
+        TestArena.Set(screen, "m_buyBtn", TestArena.Child(projector, "Buy"));
+        TestArena.Set(screen, "m_screens", new Texture[1]);
+
+        foreach (GameObject go in new[] { fade, debug, sound, board, spells, wand, projector, network, mirror, mirus })
+        {
+            go.SetActive(true);
+        }
+    }
+
+    // ---- the Lobby as the scene holds it ----
+
+    const int LobbyView = 4;
+    LobbyUI m_lobby;
+    GameObject m_readyButton;
+
+    // The player hosts a public room on TempleOfOphidian from the Workshop; in the Lobby an opponent joins and spawns.
+    PhotonRemoteClient EnterLobbyWithOpponent(bool afterMatch = false)
+    {
+        EnterWorkshop();
+        TestArena.PreparePrefabs();
+        EngineLoop.SceneContents["Lobby"] = BuildLobby;
+        OpenMirror();
+        Button<BtnMirusPlay>().DuelFriend();
+        Button<BtnMirusDuelFriend>().HostFriend();
+        Button<BtnMirusHostFriend>().Public();
+        LevelButton(Arena.TempleOfOphidian).Interact();
+        if (afterMatch)
+        {
+            // The room as a finished match leaves it when the players come back to the Lobby.
+            Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.inRoom, 600));
+            RoomProperty.SetRoomProperty("C5", true);
+            RoomProperty.SetRoomProperty("C6", true);
+        }
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 1200));
+        Assert.True(EngineLoop.RunUntil(() => PlayerManager.Instance.LocalPlayer != null, 300));
+        var opponent = PhotonRemoteClient.Join(null, "Opponent", new Hashtable { { "WI", true }, { "C0", (int)CharacterType.Inquisitor }, { "EL", 1500 }, { "PL", 12 }, { "SC", 0 } });
+        opponent.Instantiate("LobbyWielder", Vector3.forward * 3f, Quaternion.identity);
+        Assert.True(EngineLoop.RunUntil(() => PlayerManager.Instance.WielderCount == 2, 300));
+        return opponent;
+    }
+
+    void BuildLobby()
+    {
+        GameObject fade = TestArena.Inactive("FadeHandler");
+        fade.AddComponent<FadeHandler>();
+        TestArena.Child(fade, "FadeSphere").AddComponent<MeshRenderer>();
+        GameObject network = TestArena.Inactive("Network");
+        network.AddComponent<NetworkScene>();
+
+        GameObject managers = TestArena.Inactive("Managers");
+        managers.AddComponent<PhotonView>().viewID = 3;
+        managers.AddComponent<TimeManager>();
+        managers.AddComponent<SoundManager>().m_musicSources = new[] { TestArena.Child(managers, "Music").AddComponent<AudioSource>() };
+        managers.AddComponent<CountdownHandler>();
+
+        GameObject tiles = TestArena.Inactive("Tiles");
+        tiles.AddComponent<PhotonView>().viewID = 2;
+        TestArena.Set(tiles.AddComponent<TileManager>(), "m_materialTints", new[] { Color.white, Color.white, Color.white, Color.white });
+        tiles.AddComponent<TileControl>();
+        tiles.AddComponent<TileAreaController>();
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject go = TestArena.Child(tiles, "Tile" + i);
+            go.transform.position = new Vector3(0f, 0f, i * 3f);
+            go.layer = LayerMask.NameToLayer("Tile");
+            go.AddComponent<BoxCollider>();
+            go.AddComponent<PhotonView>().viewID = 10 + i;
+            TestArena.Set(go.AddComponent<Tile>(), "m_displayEffect", TestArena.Child(go, "Display"));
+            GameObject teleport = TestArena.Child(go, "Collider");
+            teleport.layer = LayerMask.NameToLayer("Teleport");
+            teleport.AddComponent<BoxCollider>();
+        }
+
+        GameObject lobby = TestArena.Inactive("Lobby");
+        lobby.AddComponent<PhotonView>().viewID = LobbyView;
+        lobby.AddComponent<LobbyManager>();
+
+        GameObject ui = TestArena.Inactive("LobbyUI");
+        m_lobby = ui.AddComponent<LobbyUI>();
+        TestArena.Set(m_lobby, "m_frameTweener", TestArena.Child(ui, "Frame").AddComponent<ScaleTweener>());
+        foreach (string field in new[] { "m_preMatchGo", "m_postMatchGo", "m_menuGo", "m_optionGo", "m_waitingGo", "m_pausedGo", "m_exhibitionMessageGo",
+            "m_readyBtn", "m_rematchBtn", "m_socialRoomLeaveBtn", "m_inviteFriendBtn", "m_continueBtn" })
+        {
+            TestArena.Set(m_lobby, field, TestArena.Child(ui, field));
+        }
+        foreach (string field in new[] { "m_scoreText", "m_timerText", "m_levelText", "m_rematchText", "m_activeLoadoutText" })
+        {
+            TestArena.Set(m_lobby, field, TestArena.Child(ui, field).AddComponent<TMPro.TextMeshPro>());
+        }
+        TestArena.Set(m_lobby, "m_menusParent", TestArena.Child(ui, "Menus").transform);
+        TestArena.Set(m_lobby, "m_infoTweenControl", TestArena.Child(ui, "Info").AddComponent<WandsTweenerController>());
+        m_readyButton = ui.transform.Find("m_readyBtn").gameObject;
+
+        foreach (GameObject go in new[] { fade, network, managers, tiles, lobby, ui })
+        {
+            go.SetActive(true);
+        }
+    }
+
+    // ---- steps and other clients ----
+
+    // The player turns the mirror's handle; the mirror opens once it has spun.
+    void OpenMirror()
+    {
+        m_mirrorHandle.Interact();
+        Assert.True(EngineLoop.RunUntil(() => MonoSingleton<Mirror>.Instance.IsActive, 120));
+    }
+
+    T Button<T>() where T : Component
+    {
+        return m_mirus.GetComponentsInChildren<T>(true).Single();
+    }
+
+    BtnLevelSelect LevelButton(Arena arena)
+    {
+        return m_mirus.GetComponentsInChildren<BtnLevelSelect>(true).Single(b => b.m_level == arena);
+    }
+
+    // Another player's game hosting a room as NetworkMain.CreateRoom makes it (the lobby-listed match properties, the SQL lobby).
+    static PhotonRemoteClient HostRoom(string name, MatchType type, int rating, string arena = "AspisPrison", string host = "Host", bool gameOver = false)
+    {
+        var props = new Hashtable
+        {
+            { "C0", rating }, { "C1", 10 }, { "C2", 1 }, { "C3", (int)type }, { "C4", 1 }, { "C6", gameOver }, { "C7", (int)PlatformType.Steam },
+            { "C8", arena }, { "P1", host + "/" }
+        };
+        var options = new RoomOptions { CustomRoomProperties = props, CustomRoomPropertiesForLobby = new[] { "C0", "C1", "C2", "C3", "C4", "C6", "C7", "C8", "P1" } };
+        return PhotonRemoteClient.CreateRoom(name, options, SqlLobby, host, new Hashtable { { "WI", true }, { "EL", rating }, { "PL", 10 } }, CloudRegionCode.us);
+    }
+}

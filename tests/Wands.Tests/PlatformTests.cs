@@ -1,0 +1,365 @@
+using System;
+using System.Linq;
+using Assets.Scripts;
+using Assets.Scripts.Enums;
+using Assets.Scripts.Network;
+using Assets.Scripts.Platform;
+using Assets.Scripts.Player;
+using Assets.Scripts.UI;
+using Assets.Scripts.UI.SpellSelection;
+using Assets.Scripts.WandsInput.Haptics;
+using ExitGames.Client.Photon;
+using Oculus.Platform;
+using Oculus.Platform.Models;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// VR platforms: sign-in, licence/entitlement, voice chat, input and haptics, invites, achievements (jobs 1, 2, 6, 7, 17, 26).
+public class PlatformTests : WandsTest
+{
+    /// <summary>The start (MainMenu as the host builds it), with the platform of the given type made by the PlatformHandler
+    /// before GameControl.Start runs (as the GameControl.Platform getter does for the build's platform).</summary>
+    static GameControl Boot(PlatformType type)
+    {
+        MainMenuScene scene = TestGame.BuildMainMenu();
+        scene.PlatformHandler.InstantiatePlatformObject(type);
+        return scene.GameControl;
+    }
+
+    static bool SignedIn(GameControl game)
+    {
+        return game.Player != null && game.Player.LogInObject != null;
+    }
+
+    [Theory]
+    [InlineData(PlatformType.Rift, "OC_")]
+    [InlineData(PlatformType.GearVr, "OC_")]
+    [InlineData(PlatformType.Steam, "S_")]
+    [InlineData(PlatformType.Daydream, "G_")]
+    public void SignInOnEachPlatformGivesThePlatformAccount(PlatformType type, string prefix)
+    {
+        Entitlements.StandInEntitled = true;
+        Steamworks.SteamUser.StandInOwnsApp = true;
+        GameControl game = Boot(type);
+
+        Assert.True(EngineLoop.RunUntil(() => SignedIn(game), 120));
+
+        Assert.Equal(type, game.Platform.Type);
+        Assert.StartsWith(prefix, game.Player.LogInObject.UserName);
+        Assert.EndsWith(game.Platform.AccountID, game.Player.LogInObject.UserName);
+        Assert.Equal(game.Platform.EncryptionID, game.Player.LogInObject.UserId);
+        Assert.True(game.Player.IsLoggedInToPlatform);
+    }
+
+    [Theory]
+    [InlineData(PlatformType.Viveport, "V_")]
+    [InlineData(PlatformType.Steam, "S_")]
+    public void RefusedLicenceOrEntitlementGoesOnWithTheDeviceAccount(PlatformType type, string prefix)
+    {
+        GameControl game = Boot(type);
+
+        Assert.True(EngineLoop.RunUntil(() => SignedIn(game), 120));
+        EngineLoop.RunFrames(5);
+
+        string device = SystemInfo.deviceUniqueIdentifier;
+        Assert.Equal((prefix + device).Substring(0, 20), game.Player.LogInObject.UserName);
+        Assert.Equal(device, game.Player.LogInObject.UserId);
+        Assert.Null(game.Platform.EncryptionID);
+    }
+
+    /// <summary>In the Lobby, the local client hosts a Photon room with the scene's NetworkMain (the queue runs again, as
+    /// after the level load); the opponent, if any, joins with its platform id.</summary>
+    static PhotonRemoteClient HostRoomAndLetOpponentIn(string opponentId)
+    {
+        SceneManager.LoadScene("Lobby");
+        EngineLoop.RunFrames(1);
+        GameObject managers = TestArena.Inactive("Managers");
+        managers.AddComponent<PhotonView>().viewID = 3;
+        managers.AddComponent<NetworkMain>();
+        managers.AddComponent<PlayerManager>();
+        managers.SetActive(true);
+        PlayerProperty.SetPlayerProperty("WI", true);
+        PhotonNetwork.ConnectUsingSettings("1.1.02");
+        EngineLoop.RunUntil(() => PhotonNetwork.connectedAndReady, 120);
+        PhotonNetwork.CreateRoom("duel", new RoomOptions { MaxPlayers = 2 }, null);
+        EngineLoop.RunUntil(() => PhotonNetwork.inRoom, 120);
+        PhotonNetwork.isMessageQueueRunning = true;
+        EngineLoop.RunFrames(2);
+        return opponentId == null ? null : PhotonRemoteClient.Join(null, "Opponent", new Hashtable { { "ID", opponentId }, { "WI", true } });
+    }
+
+    [Fact]
+    public void VoiceChatConnectsToTheOpponentAndDisconnects()
+    {
+        Entitlements.StandInEntitled = true;
+        GameControl game = Boot(PlatformType.Rift);
+        EngineLoop.RunUntil(() => SignedIn(game), 120);
+
+        HostRoomAndLetOpponentIn("4242");
+        Assert.True(EngineLoop.RunUntil(() => Voip.StandInPeers.ContainsKey(4242UL), 60));
+        Assert.Equal(PeerConnectionState.Connected, Voip.StandInPeers[4242UL]);
+
+        game.SetVoipEnabled(false);
+        EngineLoop.RunFrames(2);
+        Assert.False(game.GetVoipEnabled());
+        Assert.Equal(PeerConnectionState.Closed, Voip.StandInPeers[4242UL]);
+
+        game.SetVoipEnabled(true);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(PeerConnectionState.Connected, Voip.StandInPeers[4242UL]);
+    }
+
+    /// <summary>The platform bundle's camera rig (hand anchors), controller and hands, as the bundle holds them.</summary>
+    static void PrepareHandAssets(string platform, string controllerName)
+    {
+        GameObject rig = AssetHandler.Instance.LoadAsset<GameObject>(AssetBundleType.Platform, platform + "CameraRig");
+        if (rig.transform.Find("CenterEyeAnchor") == null)
+        {
+            TestArena.Child(rig, "CenterEyeAnchor").AddComponent<Camera>();
+        }
+        TestArena.Child(TestArena.Child(rig, "RightHand"), "equip");
+        TestArena.Child(TestArena.Child(rig, "LeftHand"), "equip");
+        GameObject controller = AssetHandler.Instance.LoadAsset<GameObject>(AssetBundleType.Platform, controllerName);
+        TestArena.Child(TestArena.Child(controller, "AimPivot"), "Aim").AddComponent<MeshRenderer>();
+        GameObject hands = AssetHandler.Instance.LoadAsset<GameObject>(AssetBundleType.Platform, platform + "Hands");
+        TestArena.Child(hands, "CustomHandLeft");
+        TestArena.Child(hands, "CustomHandRight");
+    }
+
+    [Fact]
+    public void VoiceChatHonoursTheOptionAndAnswersOnlyTheOpponent()
+    {
+        Entitlements.StandInEntitled = true;
+        GameControl game = Boot(PlatformType.Rift);
+        EngineLoop.RunUntil(() => SignedIn(game), 120);
+        game.SetVoipEnabled(false);
+
+        HostRoomAndLetOpponentIn("4242");
+        Voip.StandInRequestConnect(4242);
+        EngineLoop.RunFrames(3);
+        Assert.Empty(Voip.StandInPeers);
+
+        game.SetVoipEnabled(true);
+        Voip.StandInRequestConnect(999);
+        EngineLoop.RunFrames(3);
+        Assert.False(Voip.StandInPeers.ContainsKey(999UL));
+        Assert.Equal(PeerConnectionState.Connected, Voip.StandInPeers[4242UL]);
+    }
+
+    [Fact]
+    public void RiftTouchInputReachesTheWorkshopListenerAndHapticsReachTheController()
+    {
+        Entitlements.StandInEntitled = true;
+        OVRInput.SetStandInConnected(OVRInput.Controller.RTouch, true);
+        GameControl game = Boot(PlatformType.Rift);
+        EngineLoop.RunUntil(() => SignedIn(game), 120);
+        SceneManager.LoadScene("Workshop");
+        EngineLoop.RunFrames(1);
+        GameObject fade = TestArena.Inactive("FadeHandler");
+        fade.AddComponent<FadeHandler>();
+        TestArena.Child(fade, "FadeSphere").AddComponent<MeshRenderer>();
+        fade.SetActive(true);
+        PrepareHandAssets("Rift", "RiftControllerWorkshop");
+        GameObject player = TestArena.Inactive("PlayerController");
+        TestArena.Child(player, "CameraRig");
+        player.AddComponent<PlayerControl>();
+        PlayerAim aim = player.AddComponent<PlayerAim>();
+        player.SetActive(true);
+        EngineLoop.RunFrames(40);
+        float before = aim.GetCameraPivot().eulerAngles.y;
+
+        // The right-handed player pushes the left stick right: the listener turns the player a quarter.
+        OVRInput.SetStandInAxis(OVRInput.RawAxis2D.LThumbstick, OVRInput.Controller.LTouch, new Vector2(1f, 0f));
+        EngineLoop.RunFrames(3);
+        OVRInput.SetStandInAxis(OVRInput.RawAxis2D.LThumbstick, OVRInput.Controller.LTouch, Vector2.zero);
+        EngineLoop.RunFrames(20);
+        Assert.Equal(90f, Mathf.DeltaAngle(before, aim.GetCameraPivot().eulerAngles.y), 1);
+
+        HapticsData hit = ScriptableObject.CreateInstance<HapticsData>();
+        hit.Type = VibrationType.Timed;
+        hit.Controller = VibrateController.Primary;
+        hit.Force = VibrationForce.Hard;
+        hit.Time = 0.1f;
+        game.Platform.TriggerHaptics(hit);
+        EngineLoop.RunFrames(2);
+        Assert.Equal("Queue", OVRHaptics.RightChannel.StandInLastCall);
+    }
+
+    [Fact]
+    public void ViveWandMenuButtonOpensTheArenaMenuAndHapticsReachTheWand()
+    {
+        HTC.UnityPlugin.Vive.VivePose.SetStandInConnected(HTC.UnityPlugin.Vive.HandRole.RightHand, true);
+        HTC.UnityPlugin.Vive.VivePose.SetStandInConnected(HTC.UnityPlugin.Vive.HandRole.LeftHand, true);
+        Valve.VR.OpenVR.System.SetStandInControllerRole(3, Valve.VR.ETrackedControllerRole.RightHand);
+        TestArena arena = TestArena.Create();
+        PrepareHandAssets("Steam", "SteamController");
+        arena.Spawn();
+        arena.StartMatch();
+
+        HTC.UnityPlugin.Vive.ViveInput.SetStandInButton(HTC.UnityPlugin.Vive.HandRole.RightHand, HTC.UnityPlugin.Vive.ControllerButton.Menu, true);
+        EngineLoop.RunFrames(2);
+        HTC.UnityPlugin.Vive.ViveInput.SetStandInButton(HTC.UnityPlugin.Vive.HandRole.RightHand, HTC.UnityPlugin.Vive.ControllerButton.Menu, false);
+        EngineLoop.RunFrames(2);
+        Assert.True(Assets.Scripts.UI.HUD.HUD.Instance.GetAnyMenuOpen());
+
+        HapticsData hit = ScriptableObject.CreateInstance<HapticsData>();
+        hit.Type = VibrationType.Timed;
+        hit.Controller = VibrateController.Primary;
+        hit.Force = VibrationForce.Hard;
+        hit.Time = 0.1f;
+        arena.Game.Platform.TriggerHaptics(hit);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(3u, Valve.VR.OpenVR.System.StandInLastPulse.Item1);
+    }
+
+    [Fact]
+    public void SteamInviteIsAcceptedIntoTheFriendsPhotonRoom()
+    {
+        // The friend's game: a Photon room, and a Steam lobby describing it.
+        ulong lobby = 0;
+        Callback<LobbyCreated_t>.Create(created => lobby = created.m_ulSteamIDLobby);
+        SteamMatchmaking.CreateLobby(ELobbyType.k_ELobbyTypeFriendsOnly, 2);
+        EngineLoop.RunFrames(1);
+        PhotonRemoteClient.CreateRoom("friends-room", new RoomOptions { MaxPlayers = 2 }, null, "Friend", null, CloudRegionCode.eu);
+        SteamMatchmaking.SetLobbyData(new CSteamID(lobby), "description", "friends-room@£$€eu");
+
+        SteamUser.StandInOwnsApp = true;
+        GameControl game = Boot(PlatformType.Steam);
+        EngineLoop.RunUntil(() => SignedIn(game), 120);
+
+        SteamAPI.StandInPost(new GameLobbyJoinRequested_t { m_steamIDLobby = new CSteamID(lobby) });
+
+        Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.inRoom, 300));
+        Assert.Equal("friends-room", PhotonNetwork.room.name);
+        Assert.Equal(lobby, game.GetRoomID());
+        Assert.Equal("full", SteamMatchmaking.GetLobbyData(new CSteamID(lobby), "status"));
+    }
+
+    [Fact]
+    public void SteamInviteToAFullRoomIsNotFollowed()
+    {
+        ulong lobby = 0;
+        Callback<LobbyCreated_t>.Create(created => lobby = created.m_ulSteamIDLobby);
+        SteamMatchmaking.CreateLobby(ELobbyType.k_ELobbyTypeFriendsOnly, 2);
+        EngineLoop.RunFrames(1);
+        PhotonRemoteClient.CreateRoom("friends-room", new RoomOptions { MaxPlayers = 2 }, null, "Friend", null, CloudRegionCode.eu);
+        SteamMatchmaking.SetLobbyData(new CSteamID(lobby), "description", "friends-room@£$€eu");
+        SteamMatchmaking.SetLobbyData(new CSteamID(lobby), "status", "full");
+        GameControl game = Boot(PlatformType.Steam);
+        EngineLoop.RunUntil(() => SignedIn(game), 120);
+
+        SteamAPI.StandInPost(new GameLobbyJoinRequested_t { m_steamIDLobby = new CSteamID(lobby) });
+        EngineLoop.RunFrames(60);
+
+        Assert.False(PhotonNetwork.inRoom);
+        Assert.False(game.IsPlayerInSocialRoom);
+    }
+
+    [Fact]
+    public void OculusPrivateRoomInvitesAFriendAndAnInviteIsAccepted()
+    {
+        Entitlements.StandInEntitled = true;
+        Users.StandInFriends.Add(new User { ID = 77, OculusID = "friend", InviteToken = "token-77", PresenceStatus = UserPresenceStatus.Online, SmallImageUrl = "" });
+        GameControl game = Boot(PlatformType.Rift);
+        EngineLoop.RunUntil(() => SignedIn(game), 120);
+        HostRoomAndLetOpponentIn(null);
+
+        // The invite button of the room: a private Oculus room, described by the Photon room, and a row per online friend.
+        GameObject ui = TestArena.Inactive("Friends");
+        FriendsController friends = ui.AddComponent<FriendsController>();
+        FriendInvite row = TestArena.Child(ui, "Friend0").AddComponent<FriendInvite>();
+        TestArena.Set(row, "m_image", row.GetComponent<UnityEngine.UI.Image>());
+        TestArena.Set(row, "m_textMesh", row.gameObject.AddComponent<TMPro.TextMeshPro>());
+        row.gameObject.SetActive(false);
+        TestArena.Set(friends, "m_btnCollider", ui.AddComponent<BoxCollider>());
+        TestArena.Set(friends, "m_radialRotate", ui.AddComponent<RadialElement_Rotate>());
+        TestArena.Set(friends, "m_friendInviteHandlers", new[] { row });
+        ui.SetActive(true);
+        friends.ToggleActive();
+        Assert.True(EngineLoop.RunUntil(() => row.gameObject.activeSelf, 60));
+        Assert.Equal("duel@£$€" + PhotonNetwork.networkingPeer.CloudRegion, game.GetRoomDescription());
+
+        row.SendInvite();
+        EngineLoop.RunFrames(2);
+        Assert.Equal(new System.Collections.Generic.KeyValuePair<ulong, string>(game.GetRoomID(), "token-77"), Rooms.StandInLastInvite);
+
+        // Later the player accepts a friend's invite from outside the game: its Oculus room names its Photon room.
+        PhotonNetwork.Disconnect();
+        PhotonRemoteClient.CreateRoom("oculus-friend", new RoomOptions { MaxPlayers = 2 }, null, "Friend", null, CloudRegionCode.eu);
+        game.LeavePlatformRoom();
+        ulong friendRoom = 0;
+        Rooms.CreateAndJoinPrivate(RoomJoinPolicy.InvitedUsers, 2).OnComplete(m => friendRoom = m.Data.ID);
+        EngineLoop.RunFrames(1);
+        Rooms.SetDescription(friendRoom, "oculus-friend@£$€eu");
+        Rooms.StandInAcceptInvite(friendRoom);
+
+        Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.inRoom && PhotonNetwork.room.name == "oculus-friend", 300));
+        Assert.Equal(friendRoom, game.GetRoomID());
+    }
+
+    [Fact]
+    public void OculusLaunchFromAnInviteGoesToTheInvitersPhotonRoomNotTheWorkshop()
+    {
+        Entitlements.StandInEntitled = true;
+        Core.Initialize();
+        ulong friendRoom = 0;
+        Rooms.CreateAndJoinPrivate(RoomJoinPolicy.InvitedUsers, 2).OnComplete(m => friendRoom = m.Data.ID);
+        EngineLoop.RunFrames(1);
+        Rooms.SetDescription(friendRoom, "invite-room@£$€eu");
+        PhotonRemoteClient.CreateRoom("invite-room", new RoomOptions { MaxPlayers = 2 }, null, "Friend", null, CloudRegionCode.eu);
+        LaunchDetails.StandInSetLaunch(Oculus.Platform.LaunchType.Invite, friendRoom);
+
+        MainMenuScene scene = TestGame.BuildMainMenu();
+        scene.PlatformHandler.InstantiatePlatformObject(PlatformType.Rift);
+        Assert.False(Program.RunToWorkshop(scene, 600));
+
+        Assert.Equal(Assets.Scripts.Enums.LaunchType.Invite, scene.GameControl.Platform.LaunchType);
+        Assert.Equal("invite-room", PhotonNetwork.room.name);
+        Assert.Equal(friendRoom, scene.GameControl.GetRoomID());
+    }
+
+    [Fact]
+    public void GearVrCoordinatedLaunchMigratesTheDeviceAccountAndMeetsTheFriendWithVoice()
+    {
+        Entitlements.StandInEntitled = true;
+        LaunchDetails.StandInSetLaunch(Oculus.Platform.LaunchType.Coordinated, 5555, new User { ID = 4242, OculusID = "friend" }, new User { ID = 4343, OculusID = "other" });
+        MainMenuScene scene = TestGame.BuildMainMenu();
+        new GameObject("Loading").AddComponent<I2.Loc.Localize>(); // MainMenu's loading text, which the account merge writes to
+        scene.PlatformHandler.InstantiatePlatformObject(PlatformType.GearVr);
+        Assert.False(Program.RunToWorkshop(scene, 900));
+
+        Assert.StartsWith("OC_", scene.GameControl.Player.LogInObject.UserName);
+        Assert.Equal("5555", PhotonNetwork.room.name);
+        Assert.Equal(PeerConnectionState.Connected, Voip.StandInPeers[4242UL]);
+        Assert.True(PlayFab.PlayFabStandIn.LoggedIn.Data.ContainsKey("IsMigrated"));
+    }
+
+    [Fact]
+    public void AchievementsUnlockAndIncrementOnOculusAndGooglePlay()
+    {
+        Entitlements.StandInEntitled = true;
+        GameControl game = Boot(PlatformType.Rift);
+        EngineLoop.RunUntil(() => SignedIn(game), 120);
+        game.UnlockAchievement(WandsAchievement.Duelist);
+        game.IncrementAchievement(WandsAchievement.TrainingForDummies, 1);
+        game.IncrementAchievement(WandsAchievement.TrainingForDummies, 2);
+        AchievementProgressList progress = null;
+        Achievements.GetAllProgress().OnComplete(m => progress = m.Data);
+        EngineLoop.RunFrames(3);
+        Assert.True(progress.Single(p => p.Name == "Duelist").IsUnlocked);
+        Assert.Equal(3UL, progress.Single(p => p.Name == "TrainingForDummies").Count);
+
+        EngineLoop.Reset();
+        game = Boot(PlatformType.Daydream);
+        EngineLoop.RunUntil(() => SignedIn(game), 120);
+        game.UnlockAchievement(WandsAchievement.Duelist);
+        game.IncrementAchievement(WandsAchievement.TrainingForDummies, 2);
+        System.Collections.Generic.List<PlayGames.AchievementGPGS> google = null;
+        ((DaydreamPlatform)game.Platform).Play.LoadAchievements(list => google = list, true);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(0, google.Single(a => a.name == "ACHIEVEMENT_ID_DUELIST").state);
+        Assert.Equal(2, google.Single(a => a.name == "ACHIEVEMENT_ID_TRAINING_FOR_DUMMIES").currentSteps);
+    }
+}

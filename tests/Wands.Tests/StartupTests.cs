@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts;
+using Assets.Scripts.Enums;
+using PlayFab;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The program's start (jobs.md section 1): MainMenu through platform sign-in, EULA, PlayFab login and save to the Workshop.
+public class StartupTests : WandsTest
+{
+    [Fact]
+    public void Start_ReachesWorkshopWithThePlayersSavedDataLoaded()
+    {
+        // First start: a new cloud account, the EULA accepted by the player, a new save written.
+        TestGame.Boot();
+        PlayFabAccount account = PlayFabStandIn.LoggedIn;
+        string userName = GameControl.Instance.Player.LogInObject.UserName;
+        Assert.True(TestGame.Backend.HasAcceptedEula(userName));
+        Assert.Contains("LevelData", account.Data.Keys);
+        Dictionary<string, string> saved = account.Data.ToDictionary(p => p.Key, p => p.Value.Value);
+
+        // Next start of the same player, whose cloud save has moved on meanwhile.
+        EngineLoop.Reset();
+        PlayFabAccount cloud = PlayFabStandIn.AddAccount(account.CustomId);
+        foreach (KeyValuePair<string, string> field in saved)
+        {
+            cloud.SetUserData(field.Key, field.Value);
+        }
+        cloud.SetUserData("LevelData", "{\"Level\":12,\"CurrentExperience\":40}");
+        cloud.SetStatistic("Rating", 1620);
+        MainMenuScene scene = TestGame.Boot();
+
+        GameControl game = GameControl.Instance;
+        Assert.Equal("Workshop", SceneManager.GetActiveScene().name);
+        Assert.True(GameControl.InWorkshop);
+        Assert.Equal(PlatformType.Steam, game.Platform.Type);
+        Assert.Equal(userName, game.Player.LogInObject.UserName);
+        Assert.Equal(12, game.Player.Data.LevelData.Level);
+        Assert.Equal(1620, game.Player.Rating); // rated from level 10 on
+        Assert.Equal(Language.English, game.GetCurrentLanguage());
+        Assert.False(scene.GameControl == null); // kept through the load (DontDestroyOnLoad)
+    }
+
+    [Fact]
+    public void Start_WithPlayFabUnreachable_GoesOnOfflineToTheWorkshop()
+    {
+        PlayFabStandIn.Offline = true;
+        TestGame.Boot();
+
+        GameControl game = GameControl.Instance;
+        Assert.Equal(game.Player.LogInObject.UserName, game.Platform.AccountID);
+        Assert.Empty(PlayFabStandIn.Accounts);
+        Assert.Equal(1, game.Player.Data.LevelData.Level);
+    }
+}
