@@ -47,8 +47,8 @@ public class EngineTests : WandsTest
 
         LoadSfx sfx = new GameObject("LoadSfx").AddComponent<LoadSfx>();
         AudioSource source = sfx.gameObject.AddComponent<AudioSource>();
-        TestArena.Set(sfx, "m_loadAudioSource", source);
-        TestArena.Set(sfx, "m_maxVolume", 1f);
+        Program.Set(sfx, "m_loadAudioSource", source);
+        Program.Set(sfx, "m_maxVolume", 1f);
         sfx.ToggleLoadSource(true); // the "FadeSound" coroutine, started by name
         EngineLoop.RunFrames(15);
         Assert.True(source.isPlaying);

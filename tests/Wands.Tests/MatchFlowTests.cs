@@ -100,15 +100,15 @@ public class MatchFlowTests : WandsTest
         Assert.True(EngineLoop.RunUntil(() => game.Player != null && game.Player.LogInObject != null, 120));
         SceneManager.LoadScene("Basement");
         EngineLoop.RunFrames(1);
-        GameObject ui = TestArena.Inactive("UI_Basement");
-        CanvasGroup bar = TestArena.Child(ui, "Bar").AddComponent<CanvasGroup>();
-        Image hp = TestArena.Child(ui, "HP").AddComponent<Image>();
-        TestArena.Set(ui.AddComponent<UI_Basement>(), "m_bars", new[] { bar });
-        TestArena.Set(ui.GetComponent<UI_Basement>(), "m_hp", new[] { hp });
-        GameObject dummyObject = TestArena.Inactive("TrainingDummy");
+        GameObject ui = Program.Inactive("UI_Basement");
+        CanvasGroup bar = Program.Child(ui, "Bar").AddComponent<CanvasGroup>();
+        Image hp = Program.Child(ui, "HP").AddComponent<Image>();
+        Program.Set(ui.AddComponent<UI_Basement>(), "m_bars", new[] { bar });
+        Program.Set(ui.GetComponent<UI_Basement>(), "m_hp", new[] { hp });
+        GameObject dummyObject = Program.Inactive("TrainingDummy");
         TrainingDummy dummy = dummyObject.AddComponent<TrainingDummy>();
-        TestArena.Set(dummy, "m_collider", dummyObject.AddComponent<CapsuleCollider>());
-        TestArena.Set(dummy, "m_soundHandler", TestArena.Child(dummyObject, "Sfx").AddComponent<SoundHandler>());
+        Program.Set(dummy, "m_collider", dummyObject.AddComponent<CapsuleCollider>());
+        Program.Set(dummy, "m_soundHandler", Program.Child(dummyObject, "Sfx").AddComponent<SoundHandler>());
         ui.SetActive(true);
         dummyObject.SetActive(true);
         EngineLoop.RunFrames(2);
@@ -150,17 +150,17 @@ public class MatchFlowTests : WandsTest
         data.m_fireRate = 1000f;
         GameObject prefab = Resources.Load<GameObject>("Enemies/SurvivalEnemy");
         prefab.AddComponent<SphereCollider>().tag = "Destructable";
-        TestArena.Set(prefab.AddComponent<Lobby.Enemy>(), "m_enemyData", data);
-        GameObject manager = TestArena.Inactive("Survival");
-        GameObject points = TestArena.Child(manager, "SpawnPoints");
+        Program.Set(prefab.AddComponent<Lobby.Enemy>(), "m_enemyData", data);
+        GameObject manager = Program.Inactive("Survival");
+        GameObject points = Program.Child(manager, "SpawnPoints");
         for (int i = 0; i < 3; i++)
         {
-            TestArena.Child(points, "Point" + i).AddComponent<Lobby.SurvivalSpawnPoint>().transform.position = new Vector3(i * 4f, 2f, 20f);
+            Program.Child(points, "Point" + i).AddComponent<Lobby.SurvivalSpawnPoint>().transform.position = new Vector3(i * 4f, 2f, 20f);
         }
         var survival = manager.AddComponent<Lobby.SurvivalManager>();
-        TestArena.Set(survival, "m_spawnPointsRoot", points.transform);
-        TestArena.Set(survival, "m_enemyPrefab", prefab.GetComponent<Lobby.Enemy>());
-        TestArena.Set(survival, "m_spawnRate", 2f);
+        Program.Set(survival, "m_spawnPointsRoot", points.transform);
+        Program.Set(survival, "m_enemyPrefab", prefab.GetComponent<Lobby.Enemy>());
+        Program.Set(survival, "m_spawnRate", 2f);
         manager.SetActive(true);
 
         // an enemy at once, then one every 2 s, each at a spawn point nobody holds
@@ -208,57 +208,57 @@ public class MatchFlowTests : WandsTest
         var arena = new TestArena();
         EngineLoop.SceneContents[TestArena.ArenaName] = () =>
         {
-            TestArena.Inactive("AssetHandler").AddComponent<Assets.Scripts.Platform.AssetHandler>().gameObject.SetActive(true);
+            Program.Inactive("AssetHandler").AddComponent<Assets.Scripts.Platform.AssetHandler>().gameObject.SetActive(true);
             arena.BuildSceneObjects(4);
             arena.Scene.gameObject.SetActive(true);
         };
         GameObject spectatorPrefab = Resources.Load<GameObject>("Spectators/Spectator");
-        TestArena.Child(spectatorPrefab, "Cam1").AddComponent<Camera>();
-        TestArena.Child(spectatorPrefab, "Cam2").AddComponent<Camera>();
+        Program.Child(spectatorPrefab, "Cam1").AddComponent<Camera>();
+        Program.Child(spectatorPrefab, "Cam2").AddComponent<Camera>();
 
         SceneManager.LoadScene("SpectatorMenu");
         EngineLoop.RunFrames(1);
-        GameObject menu = TestArena.Inactive("SpectatorMenu");
+        GameObject menu = Program.Inactive("SpectatorMenu");
         var ui = menu.AddComponent<SpectatorMenuUI>();
-        ui.m_background = TestArena.Child(menu, "Background");
-        ui.m_menuMaster = TestArena.Child(menu, "Menu").AddComponent<CanvasGroup>();
-        ui.m_gameMaster = TestArena.Child(menu, "Game").AddComponent<CanvasGroup>();
-        ui.m_fadePanels = new[] { TestArena.Child(menu, "Fade0").AddComponent<CanvasGroup>(), TestArena.Child(menu, "Fade1").AddComponent<CanvasGroup>() };
-        ui.m_levelPreview = TestArena.Child(menu, "Preview").AddComponent<RawImage>();
-        ui.m_levelName = TestArena.Child(menu, "LevelName").AddComponent<Text>();
+        ui.m_background = Program.Child(menu, "Background");
+        ui.m_menuMaster = Program.Child(menu, "Menu").AddComponent<CanvasGroup>();
+        ui.m_gameMaster = Program.Child(menu, "Game").AddComponent<CanvasGroup>();
+        ui.m_fadePanels = new[] { Program.Child(menu, "Fade0").AddComponent<CanvasGroup>(), Program.Child(menu, "Fade1").AddComponent<CanvasGroup>() };
+        ui.m_levelPreview = Program.Child(menu, "Preview").AddComponent<RawImage>();
+        ui.m_levelName = Program.Child(menu, "LevelName").AddComponent<Text>();
         ui.m_levels = new Texture[8];
-        ui.m_wandsLogo = TestArena.Child(menu, "Logo").AddComponent<RawImage>();
+        ui.m_wandsLogo = Program.Child(menu, "Logo").AddComponent<RawImage>();
         ui.m_outfitPortraits = new Texture[8];
-        ui.m_spectatorInfo = new[] { TestArena.Child(menu, "Info0").AddComponent<Text>(), TestArena.Child(menu, "Info1").AddComponent<Text>() };
-        ui.m_musicButton = TestArena.Child(menu, "Music").AddComponent<Button>();
+        ui.m_spectatorInfo = new[] { Program.Child(menu, "Info0").AddComponent<Text>(), Program.Child(menu, "Info1").AddComponent<Text>() };
+        ui.m_musicButton = Program.Child(menu, "Music").AddComponent<Button>();
         ui.m_musicButton.gameObject.AddComponent<Image>();
         ui.m_optionsToggleIcons = new Sprite[2];
         ui.m_playerMenuInfo = new SpectatorPlayerInfo[2];
         for (int i = 0; i < 2; i++)
         {
-            GameObject info = TestArena.Child(menu, "Player" + i);
+            GameObject info = Program.Child(menu, "Player" + i);
             ui.m_playerMenuInfo[i] = info.AddComponent<SpectatorPlayerInfo>();
             ui.m_playerMenuInfo[i].m_characterImg = info.AddComponent<RawImage>();
-            ui.m_playerMenuInfo[i].m_name = TestArena.Child(info, "Name").AddComponent<Text>();
-            ui.m_playerMenuInfo[i].m_loadout = TestArena.Child(info, "Loadout").AddComponent<Text>();
+            ui.m_playerMenuInfo[i].m_name = Program.Child(info, "Name").AddComponent<Text>();
+            ui.m_playerMenuInfo[i].m_loadout = Program.Child(info, "Loadout").AddComponent<Text>();
         }
         ui.m_playerInfo = new SpectatorPlayerInfo[2];
         for (int i = 0; i < 2; i++)
         {
-            GameObject info = TestArena.Child(menu, "InGame" + i);
+            GameObject info = Program.Child(menu, "InGame" + i);
             ui.m_playerInfo[i] = info.AddComponent<SpectatorPlayerInfo>();
             ui.m_playerInfo[i].m_characterIndex = i + 1;
             ui.m_playerInfo[i].m_characterImg = info.AddComponent<RawImage>();
-            ui.m_playerInfo[i].m_name = TestArena.Child(info, "Name").AddComponent<Text>();
-            ui.m_playerInfo[i].m_loadout = TestArena.Child(info, "Loadout").AddComponent<Text>();
+            ui.m_playerInfo[i].m_name = Program.Child(info, "Name").AddComponent<Text>();
+            ui.m_playerInfo[i].m_loadout = Program.Child(info, "Loadout").AddComponent<Text>();
         }
-        var splitButton = TestArena.Child(ui.m_gameMaster.gameObject, "SplitScreen").AddComponent<SpectatorHUDBtn>();
+        var splitButton = Program.Child(ui.m_gameMaster.gameObject, "SplitScreen").AddComponent<SpectatorHUDBtn>();
         splitButton.gameObject.AddComponent<RawImage>();
         splitButton.m_btnControlType = CameraModes.SplitScreen;
-        GameObject button = TestArena.Child(menu, "Room0");
+        GameObject button = Program.Child(menu, "Room0");
         var roomButton = button.AddComponent<BtnRoomInfo>();
-        roomButton.m_info = new[] { TestArena.Child(button, "Names").AddComponent<Text>(), TestArena.Child(button, "Arena").AddComponent<Text>(), TestArena.Child(button, "Type").AddComponent<Text>() };
-        GameObject network = TestArena.Inactive("Network");
+        roomButton.m_info = new[] { Program.Child(button, "Names").AddComponent<Text>(), Program.Child(button, "Arena").AddComponent<Text>(), Program.Child(button, "Type").AddComponent<Text>() };
+        GameObject network = Program.Inactive("Network");
         network.AddComponent<NetworkSpectator>().m_initialRegionConnect = CloudRegionCode.us;
         menu.SetActive(true);
         network.SetActive(true);

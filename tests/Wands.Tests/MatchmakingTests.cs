@@ -257,97 +257,97 @@ public class MatchmakingTests : WandsTest
 
     void BuildWorkshop()
     {
-        GameObject network = TestArena.Inactive("Network");
+        GameObject network = Program.Inactive("Network");
         network.AddComponent<NetworkCrib>();
-        GameObject fade = TestArena.Inactive("FadeHandler");
+        GameObject fade = Program.Inactive("FadeHandler");
         fade.AddComponent<FadeHandler>();
-        TestArena.Child(fade, "FadeSphere").AddComponent<MeshRenderer>();
-        GameObject debug = TestArena.Inactive("WorkshopDebug");
+        Program.Child(fade, "FadeSphere").AddComponent<MeshRenderer>();
+        GameObject debug = Program.Inactive("WorkshopDebug");
         debug.AddComponent<UI_WorkshopDebug>();
-        GameObject sound = TestArena.Inactive("Sound");
+        GameObject sound = Program.Inactive("Sound");
         sound.AddComponent<SoundManager>().m_musicSources = new[] { sound.AddComponent<AudioSource>() };
 
-        GameObject mirror = TestArena.Inactive("Mirror");
+        GameObject mirror = Program.Inactive("Mirror");
         mirror.AddComponent<Mirror>().m_mirrorDisintegrateAssets = new Renderer[0];
-        GameObject handle = TestArena.Child(mirror, "Handle");
+        GameObject handle = Program.Child(mirror, "Handle");
         handle.AddComponent<BoxCollider>();
         m_mirrorHandle = handle.AddComponent<InteractableGameObject>();
-        TestArena.Set(m_mirrorHandle, "m_meshMaterials", new List<RendererMaterialPair>());
+        Program.Set(m_mirrorHandle, "m_meshMaterials", new List<RendererMaterialPair>());
         handle.AddComponent<MirrorHandle>();
 
-        GameObject mirus = TestArena.Inactive("Mirus");
-        GameObject info = TestArena.Child(mirus, "Info");
+        GameObject mirus = Program.Inactive("Mirus");
+        GameObject info = Program.Child(mirus, "Info");
         m_mirrorMessage = info.AddComponent<Localize>();
         var menus = new List<GameObject>();
         foreach (string name in new[] { "Start", "DuelFriend", "HostFriend", "LevelSelect", "MatchSelect" })
         {
-            menus.Add(TestArena.Child(mirus, name));
+            menus.Add(Program.Child(mirus, name));
         }
-        TestArena.Child(menus[0], "Play").AddComponent<BtnMirusPlay>();
-        TestArena.Child(menus[1], "DuelFriend").AddComponent<BtnMirusDuelFriend>();
-        TestArena.Child(menus[2], "HostFriend").AddComponent<BtnMirusHostFriend>();
+        Program.Child(menus[0], "Play").AddComponent<BtnMirusPlay>();
+        Program.Child(menus[1], "DuelFriend").AddComponent<BtnMirusDuelFriend>();
+        Program.Child(menus[2], "HostFriend").AddComponent<BtnMirusHostFriend>();
         foreach (Arena arena in new[] { Arena.AspisPrison, Arena.TempleOfOphidian, Arena.TheCelestialHalls, Arena.OrtusStation, Arena.DeadMastersVale })
         {
-            GameObject button = TestArena.Child(menus[3], arena.ToString());
+            GameObject button = Program.Child(menus[3], arena.ToString());
             button.AddComponent<BoxCollider>();
-            TestArena.Set(button.AddComponent<BtnLevelSelect>(), "m_textComponent", button.AddComponent<TMPro.TextMeshPro>());
+            Program.Set(button.AddComponent<BtnLevelSelect>(), "m_textComponent", button.AddComponent<TMPro.TextMeshPro>());
             button.GetComponent<BtnLevelSelect>().m_level = arena;
         }
         for (int i = 0; i < 3; i++)
         {
-            GameObject button = TestArena.Child(menus[4], "Match" + i);
+            GameObject button = Program.Child(menus[4], "Match" + i);
             button.AddComponent<BoxCollider>();
             BtnMatchSelect match = button.AddComponent<BtnMatchSelect>();
-            TestArena.Set(match, "m_textComponent", button.AddComponent<TMPro.TextMeshPro>());
-            TestArena.Set(match, "m_toolTip", TestArena.Child(button, "Tooltip").AddComponent<TMPro.TextMeshPro>());
+            Program.Set(match, "m_textComponent", button.AddComponent<TMPro.TextMeshPro>());
+            Program.Set(match, "m_toolTip", Program.Child(button, "Tooltip").AddComponent<TMPro.TextMeshPro>());
         }
         UI_Vanity vanity = mirus.AddComponent<UI_Vanity>();
-        GameObject character = TestArena.Child(mirus, "Character");
-        TestArena.Child(character, "Base");
-        TestArena.Set(vanity, "m_characterBase", character);
-        GameObject roller = TestArena.Child(mirus, "Roller");
-        TestArena.Set(roller.AddComponent<VanityRoller>(), "m_cacheObject", TestArena.Child(roller, "Cache"));
-        TestArena.Set(roller.GetComponent<VanityRoller>(), "m_wandHandlerObject", TestArena.Child(roller, "Wand"));
-        TestArena.Set(vanity, "m_vanityRoller", roller.GetComponent<VanityRoller>());
+        GameObject character = Program.Child(mirus, "Character");
+        Program.Child(character, "Base");
+        Program.Set(vanity, "m_characterBase", character);
+        GameObject roller = Program.Child(mirus, "Roller");
+        Program.Set(roller.AddComponent<VanityRoller>(), "m_cacheObject", Program.Child(roller, "Cache"));
+        Program.Set(roller.GetComponent<VanityRoller>(), "m_wandHandlerObject", Program.Child(roller, "Wand"));
+        Program.Set(vanity, "m_vanityRoller", roller.GetComponent<VanityRoller>());
         m_mirus = mirus.AddComponent<UI_Mirus>();
-        TestArena.Set(m_mirus, "m_mirusOptionMenus", menus.ToArray());
-        TestArena.Set(m_mirus, "m_mirrorInfoObj", info);
-        TestArena.Set(m_mirus, "m_mirrorInfoLocalize", m_mirrorMessage);
+        Program.Set(m_mirus, "m_mirusOptionMenus", menus.ToArray());
+        Program.Set(m_mirus, "m_mirrorInfoObj", info);
+        Program.Set(m_mirus, "m_mirrorInfoLocalize", m_mirrorMessage);
 
-        GameObject board = TestArena.Inactive("Blackboard");
+        GameObject board = Program.Inactive("Blackboard");
         var boards = new GameObject[6];
         for (int i = 0; i < boards.Length; i++)
         {
-            boards[i] = TestArena.Child(board, ((BlackboardState)i).ToString());
+            boards[i] = Program.Child(board, ((BlackboardState)i).ToString());
         }
         BlackboardUI blackboard = board.AddComponent<BlackboardUI>();
-        TestArena.Set(blackboard, "m_blackboardMenus", boards);
-        TestArena.Set(blackboard, "m_holders", new GameObject[0]);
-        TestArena.Set(blackboard, "m_lineParents", new Transform[0]);
+        Program.Set(blackboard, "m_blackboardMenus", boards);
+        Program.Set(blackboard, "m_holders", new GameObject[0]);
+        Program.Set(blackboard, "m_lineParents", new Transform[0]);
 
         // The wand bench: the spell selection the mirror checks before a match, with the wand it saves.
-        GameObject spells = TestArena.Inactive("SpellSelect");
-        TestArena.Child(spells, "Relics");
+        GameObject spells = Program.Inactive("SpellSelect");
+        Program.Child(spells, "Relics");
         spells.AddComponent<SpellSelectUI>();
-        GameObject wand = TestArena.Inactive("WorkshopWand");
+        GameObject wand = Program.Inactive("WorkshopWand");
         wand.AddComponent<BoxCollider>();
         WorkshopWand workshopWand = wand.AddComponent<WorkshopWand>();
-        TestArena.Set(workshopWand, "m_meshMaterials", new List<RendererMaterialPair>());
+        Program.Set(workshopWand, "m_meshMaterials", new List<RendererMaterialPair>());
         workshopWand.m_iconActiveMaterials = new Material[0];
         workshopWand.m_iconInActiveMaterials = new Material[0];
-        GameObject wandHandle = TestArena.Child(wand, "classic");
+        GameObject wandHandle = Program.Child(wand, "classic");
         wandHandle.AddComponent<BoxCollider>();
-        TestArena.Set(wandHandle.AddComponent<InteractableGameObject>(), "m_meshMaterials", new List<RendererMaterialPair>());
-        TestArena.Set(wandHandle.AddComponent<WandHandle>(), "m_workshopWand", workshopWand);
+        Program.Set(wandHandle.AddComponent<InteractableGameObject>(), "m_meshMaterials", new List<RendererMaterialPair>());
+        Program.Set(wandHandle.AddComponent<WandHandle>(), "m_workshopWand", workshopWand);
         workshopWand.m_wandHandle = wandHandle.AddComponent<MeshRenderer>();
         workshopWand.m_handleCol = new[] { wandHandle.GetComponent<BoxCollider>(), wandHandle.AddComponent<BoxCollider>() };
-        GameObject projector = TestArena.Inactive("Projector");
+        GameObject projector = Program.Inactive("Projector");
         UI_ProjectorScreen screen = projector.AddComponent<UI_ProjectorScreen>();
-        screen.m_infoObj = TestArena.Child(projector, "Info");
+        screen.m_infoObj = Program.Child(projector, "Info");
         screen.m_infoObj.SetActive(false);
-        screen.m_spellInfoObj = TestArena.Child(projector, "SpellInfo");
-        TestArena.Set(screen, "m_buyBtn", TestArena.Child(projector, "Buy"));
-        TestArena.Set(screen, "m_screens", new Texture[1]);
+        screen.m_spellInfoObj = Program.Child(projector, "SpellInfo");
+        Program.Set(screen, "m_buyBtn", Program.Child(projector, "Buy"));
+        Program.Set(screen, "m_screens", new Texture[1]);
 
         foreach (GameObject go in new[] { fade, debug, sound, board, spells, wand, projector, network, mirror, mirus })
         {
@@ -389,54 +389,54 @@ public class MatchmakingTests : WandsTest
 
     void BuildLobby()
     {
-        GameObject fade = TestArena.Inactive("FadeHandler");
+        GameObject fade = Program.Inactive("FadeHandler");
         fade.AddComponent<FadeHandler>();
-        TestArena.Child(fade, "FadeSphere").AddComponent<MeshRenderer>();
-        GameObject network = TestArena.Inactive("Network");
+        Program.Child(fade, "FadeSphere").AddComponent<MeshRenderer>();
+        GameObject network = Program.Inactive("Network");
         network.AddComponent<NetworkScene>();
 
-        GameObject managers = TestArena.Inactive("Managers");
+        GameObject managers = Program.Inactive("Managers");
         managers.AddComponent<PhotonView>().viewID = 3;
         managers.AddComponent<TimeManager>();
-        managers.AddComponent<SoundManager>().m_musicSources = new[] { TestArena.Child(managers, "Music").AddComponent<AudioSource>() };
+        managers.AddComponent<SoundManager>().m_musicSources = new[] { Program.Child(managers, "Music").AddComponent<AudioSource>() };
         managers.AddComponent<CountdownHandler>();
 
-        GameObject tiles = TestArena.Inactive("Tiles");
+        GameObject tiles = Program.Inactive("Tiles");
         tiles.AddComponent<PhotonView>().viewID = 2;
-        TestArena.Set(tiles.AddComponent<TileManager>(), "m_materialTints", new[] { Color.white, Color.white, Color.white, Color.white });
+        Program.Set(tiles.AddComponent<TileManager>(), "m_materialTints", new[] { Color.white, Color.white, Color.white, Color.white });
         tiles.AddComponent<TileControl>();
         tiles.AddComponent<TileAreaController>();
         for (int i = 0; i < 2; i++)
         {
-            GameObject go = TestArena.Child(tiles, "Tile" + i);
+            GameObject go = Program.Child(tiles, "Tile" + i);
             go.transform.position = new Vector3(0f, 0f, i * 3f);
             go.layer = LayerMask.NameToLayer("Tile");
             go.AddComponent<BoxCollider>();
             go.AddComponent<PhotonView>().viewID = 10 + i;
-            TestArena.Set(go.AddComponent<Tile>(), "m_displayEffect", TestArena.Child(go, "Display"));
-            GameObject teleport = TestArena.Child(go, "Collider");
+            Program.Set(go.AddComponent<Tile>(), "m_displayEffect", Program.Child(go, "Display"));
+            GameObject teleport = Program.Child(go, "Collider");
             teleport.layer = LayerMask.NameToLayer("Teleport");
             teleport.AddComponent<BoxCollider>();
         }
 
-        GameObject lobby = TestArena.Inactive("Lobby");
+        GameObject lobby = Program.Inactive("Lobby");
         lobby.AddComponent<PhotonView>().viewID = LobbyView;
         lobby.AddComponent<LobbyManager>();
 
-        GameObject ui = TestArena.Inactive("LobbyUI");
+        GameObject ui = Program.Inactive("LobbyUI");
         m_lobby = ui.AddComponent<LobbyUI>();
-        TestArena.Set(m_lobby, "m_frameTweener", TestArena.Child(ui, "Frame").AddComponent<ScaleTweener>());
+        Program.Set(m_lobby, "m_frameTweener", Program.Child(ui, "Frame").AddComponent<ScaleTweener>());
         foreach (string field in new[] { "m_preMatchGo", "m_postMatchGo", "m_menuGo", "m_optionGo", "m_waitingGo", "m_pausedGo", "m_exhibitionMessageGo",
             "m_readyBtn", "m_rematchBtn", "m_socialRoomLeaveBtn", "m_inviteFriendBtn", "m_continueBtn" })
         {
-            TestArena.Set(m_lobby, field, TestArena.Child(ui, field));
+            Program.Set(m_lobby, field, Program.Child(ui, field));
         }
         foreach (string field in new[] { "m_scoreText", "m_timerText", "m_levelText", "m_rematchText", "m_activeLoadoutText" })
         {
-            TestArena.Set(m_lobby, field, TestArena.Child(ui, field).AddComponent<TMPro.TextMeshPro>());
+            Program.Set(m_lobby, field, Program.Child(ui, field).AddComponent<TMPro.TextMeshPro>());
         }
-        TestArena.Set(m_lobby, "m_menusParent", TestArena.Child(ui, "Menus").transform);
-        TestArena.Set(m_lobby, "m_infoTweenControl", TestArena.Child(ui, "Info").AddComponent<WandsTweenerController>());
+        Program.Set(m_lobby, "m_menusParent", Program.Child(ui, "Menus").transform);
+        Program.Set(m_lobby, "m_infoTweenControl", Program.Child(ui, "Info").AddComponent<WandsTweenerController>());
         m_readyButton = ui.transform.Find("m_readyBtn").gameObject;
 
         foreach (GameObject go in new[] { fade, network, managers, tiles, lobby, ui })

@@ -75,7 +75,7 @@ public class PlatformTests : WandsTest
     {
         SceneManager.LoadScene("Lobby");
         EngineLoop.RunFrames(1);
-        GameObject managers = TestArena.Inactive("Managers");
+        GameObject managers = Program.Inactive("Managers");
         managers.AddComponent<PhotonView>().viewID = 3;
         managers.AddComponent<NetworkMain>();
         managers.AddComponent<PlayerManager>();
@@ -117,15 +117,15 @@ public class PlatformTests : WandsTest
         GameObject rig = AssetHandler.Instance.LoadAsset<GameObject>(AssetBundleType.Platform, platform + "CameraRig");
         if (rig.transform.Find("CenterEyeAnchor") == null)
         {
-            TestArena.Child(rig, "CenterEyeAnchor").AddComponent<Camera>();
+            Program.Child(rig, "CenterEyeAnchor").AddComponent<Camera>();
         }
-        TestArena.Child(TestArena.Child(rig, "RightHand"), "equip");
-        TestArena.Child(TestArena.Child(rig, "LeftHand"), "equip");
+        Program.Child(Program.Child(rig, "RightHand"), "equip");
+        Program.Child(Program.Child(rig, "LeftHand"), "equip");
         GameObject controller = AssetHandler.Instance.LoadAsset<GameObject>(AssetBundleType.Platform, controllerName);
-        TestArena.Child(TestArena.Child(controller, "AimPivot"), "Aim").AddComponent<MeshRenderer>();
+        Program.Child(Program.Child(controller, "AimPivot"), "Aim").AddComponent<MeshRenderer>();
         GameObject hands = AssetHandler.Instance.LoadAsset<GameObject>(AssetBundleType.Platform, platform + "Hands");
-        TestArena.Child(hands, "CustomHandLeft");
-        TestArena.Child(hands, "CustomHandRight");
+        Program.Child(hands, "CustomHandLeft");
+        Program.Child(hands, "CustomHandRight");
     }
 
     [Fact]
@@ -157,13 +157,13 @@ public class PlatformTests : WandsTest
         EngineLoop.RunUntil(() => SignedIn(game), 120);
         SceneManager.LoadScene("Workshop");
         EngineLoop.RunFrames(1);
-        GameObject fade = TestArena.Inactive("FadeHandler");
+        GameObject fade = Program.Inactive("FadeHandler");
         fade.AddComponent<FadeHandler>();
-        TestArena.Child(fade, "FadeSphere").AddComponent<MeshRenderer>();
+        Program.Child(fade, "FadeSphere").AddComponent<MeshRenderer>();
         fade.SetActive(true);
         PrepareHandAssets("Rift", "RiftControllerWorkshop");
-        GameObject player = TestArena.Inactive("PlayerController");
-        TestArena.Child(player, "CameraRig");
+        GameObject player = Program.Inactive("PlayerController");
+        Program.Child(player, "CameraRig");
         player.AddComponent<PlayerControl>();
         PlayerAim aim = player.AddComponent<PlayerAim>();
         player.SetActive(true);
@@ -267,15 +267,15 @@ public class PlatformTests : WandsTest
         HostRoomAndLetOpponentIn(null);
 
         // The invite button of the room: a private Oculus room, described by the Photon room, and a row per online friend.
-        GameObject ui = TestArena.Inactive("Friends");
+        GameObject ui = Program.Inactive("Friends");
         FriendsController friends = ui.AddComponent<FriendsController>();
-        FriendInvite row = TestArena.Child(ui, "Friend0").AddComponent<FriendInvite>();
-        TestArena.Set(row, "m_image", row.GetComponent<UnityEngine.UI.Image>());
-        TestArena.Set(row, "m_textMesh", row.gameObject.AddComponent<TMPro.TextMeshPro>());
+        FriendInvite row = Program.Child(ui, "Friend0").AddComponent<FriendInvite>();
+        Program.Set(row, "m_image", row.GetComponent<UnityEngine.UI.Image>());
+        Program.Set(row, "m_textMesh", row.gameObject.AddComponent<TMPro.TextMeshPro>());
         row.gameObject.SetActive(false);
-        TestArena.Set(friends, "m_btnCollider", ui.AddComponent<BoxCollider>());
-        TestArena.Set(friends, "m_radialRotate", ui.AddComponent<RadialElement_Rotate>());
-        TestArena.Set(friends, "m_friendInviteHandlers", new[] { row });
+        Program.Set(friends, "m_btnCollider", ui.AddComponent<BoxCollider>());
+        Program.Set(friends, "m_radialRotate", ui.AddComponent<RadialElement_Rotate>());
+        Program.Set(friends, "m_friendInviteHandlers", new[] { row });
         ui.SetActive(true);
         friends.ToggleActive();
         Assert.True(EngineLoop.RunUntil(() => row.gameObject.activeSelf, 60));

@@ -18,6 +18,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Program;
 using static TestArena;
 
 // Player data, saving and progression on the PlayFab stand-in (jobs 8, 10, 12, 24, 25).
@@ -251,32 +252,6 @@ public class SaveAndProgressionTests : WandsTest
         WaitForPlayFab();
     }
 
-    /// <summary>The Workshop's blackboard: two boards (global, around the player) of ten name/score lines.</summary>
-    static BlackboardUI Blackboard()
-    {
-        GameObject board = Inactive("Blackboard");
-        var holders = new GameObject[2];
-        var lines = new Transform[2];
-        for (int b = 0; b < 2; b++)
-        {
-            holders[b] = Child(board, "Holder" + b);
-            lines[b] = Child(board, "Line" + b).transform;
-            for (int i = 0; i < 10; i++)
-            {
-                Child(holders[b], "Name" + i).AddComponent<TextMeshPro>();
-                GameObject score = Child(holders[b], "Score" + i);
-                score.AddComponent<TextMeshPro>();
-                Child(score, "Unused");
-            }
-        }
-        BlackboardUI ui = board.AddComponent<BlackboardUI>();
-        Set(ui, "m_holders", holders);
-        Set(ui, "m_lineParents", lines);
-        Set(ui, "m_blackboardMenus", new[] { Child(board, "News"), Child(board, "Tutorial"), Child(board, "Leaderboards") });
-        board.SetActive(true);
-        return ui;
-    }
-
     static string Line(BlackboardUI board, int holder, int line)
     {
         Transform h = board.transform.Find("Holder" + holder);
@@ -305,10 +280,10 @@ public class SaveAndProgressionTests : WandsTest
 
         // back in the Workshop the blackboard shows the leaderboards as loaded after the rating was saved
         string me = Steamworks.SteamFriends.GetPersonaName();
-        BlackboardUI board = null;
-        EngineLoop.SceneContents["Workshop"] = () => board = Blackboard();
+        EngineLoop.SceneContents["Workshop"] = BuildWorkshop;
         SceneManager.LoadScene("Workshop");
-        EngineLoop.RunFrames(2);
+        EngineLoop.RunFrames(10);
+        var board = Object.FindObjectOfType<BlackboardUI>();
         Assert.Equal("1. Rival 1700", Line(board, 0, 0));
         Assert.Equal("2. " + me + " 1614", Line(board, 0, 1));
         Assert.Equal("3. Novice 1400", Line(board, 0, 2));

@@ -15,7 +15,7 @@ public class SpellAndCombatTests : WandsTest
         SpellBase_Projectile missile = TestArena.SpellPrefab<SpellBase_Projectile>(Spell.Spell_MagicMissile);
         missile.m_projectileBehaviour = ProjectileBehaviour.Straight;
         missile.m_spellDmg = 12;
-        TestArena.Set(missile, "m_castCost", 10);
+        Program.Set(missile, "m_castCost", 10);
         TestArena arena = TestArena.Create();
         arena.Spawn();
         arena.StartMatch();
@@ -36,7 +36,7 @@ public class SpellAndCombatTests : WandsTest
     [Fact]
     public void TeleportMovesToAHighlightedFreeTileAndATakenTileRefundsTheCost()
     {
-        TestArena.Set(TestArena.SpellPrefab<Tile_Teleport>(Spell.Spell_Teleport), "m_castCost", 5);
+        Program.Set(TestArena.SpellPrefab<Tile_Teleport>(Spell.Spell_Teleport), "m_castCost", 5);
         TestArena arena = TestArena.Create();
         arena.Spawn();
         arena.StartMatch();
@@ -78,8 +78,8 @@ public class SpellAndCombatTests : WandsTest
     public void ArmourCastFromTheWandDeflectsDamageAndDeathEndsTheMatch()
     {
         Spell_ArmorOfTheSun armour = TestArena.SpellPrefab<Spell_ArmorOfTheSun>(Spell.Spell_ArmorOfTheSun);
-        TestArena.Set(armour, "m_castCost", 20);
-        TestArena.Set(armour, "m_highlightColors", new[] { Color.yellow, Color.yellow, Color.yellow });
+        Program.Set(armour, "m_castCost", 20);
+        Program.Set(armour, "m_highlightColors", new[] { Color.yellow, Color.yellow, Color.yellow });
         TestArena.SpellPrefab<SpellBase_Projectile>(Spell.Spell_MagicMissile).m_projectileBehaviour = ProjectileBehaviour.Straight;
         TestArena arena = TestArena.Create();
         arena.Spawn();
@@ -113,7 +113,7 @@ public class SpellAndCombatTests : WandsTest
         spikes.m_effectBehaviour = AreaOfEffectBehaviour.OneShot;
         spikes.m_dmgInflict = 15;
         spikes.m_timeFrame = 5f;
-        TestArena.Set(spikes, "m_castCost", 25);
+        Program.Set(spikes, "m_castCost", 25);
         TestArena arena = TestArena.Create();
         arena.Spawn();
         arena.StartMatch();
@@ -145,20 +145,20 @@ public class SpellAndCombatTests : WandsTest
     {
         SpellBase_Summon summon = TestArena.SpellPrefab<SpellBase_Summon>(Spell.Spell_StoneDemon);
         summon.m_effectBehaviour = AreaOfEffectBehaviour.OneShot;
-        TestArena.Set(summon, "m_castCost", 30);
-        TestArena.Set(summon, "m_projectileDamage", 7);
+        Program.Set(summon, "m_castCost", 30);
+        Program.Set(summon, "m_projectileDamage", 7);
         GameObject demon = Resources.Load<GameObject>("StoneDemon");
-        GameObject turret = TestArena.Child(demon, "Turret");
+        GameObject turret = Program.Child(demon, "Turret");
         turret.layer = LayerMask.NameToLayer("Turret");
         turret.AddComponent<BoxCollider>();
         TurretDemon turretDemon = turret.AddComponent<TurretDemon>();
         turretDemon.m_projectilePrefab = Resources.Load<GameObject>("DemonBolt");
         turretDemon.m_projectilePrefab.AddComponent<ProjectileMover>();
-        TestArena.Set(turretDemon, "m_sightMask", (LayerMask)(1 << LayerMask.NameToLayer("Turret")));
-        TestArena.Set(turretDemon, "m_fireRate", 3f);
+        Program.Set(turretDemon, "m_sightMask", (LayerMask)(1 << LayerMask.NameToLayer("Turret")));
+        Program.Set(turretDemon, "m_fireRate", 3f);
         StoneDemon stoneDemon = demon.GetComponent<StoneDemon>();
         stoneDemon.m_turret = turretDemon;
-        TestArena.Set(stoneDemon, "m_rotationSpeed", 720f);
+        Program.Set(stoneDemon, "m_rotationSpeed", 720f);
         TestArena arena = TestArena.Create();
         arena.Spawn();
         arena.StartMatch();
@@ -187,7 +187,7 @@ public class SpellAndCombatTests : WandsTest
     {
         SpellBase_Projectile missile = TestArena.SpellPrefab<SpellBase_Projectile>(Spell.Spell_MagicMissile);
         missile.m_projectileBehaviour = ProjectileBehaviour.Straight;
-        TestArena.Set(missile, "m_castCost", 10);
+        Program.Set(missile, "m_castCost", 10);
         TestArena arena = TestArena.Create();
         arena.Spawn();
         arena.StartMatch();
@@ -204,7 +204,7 @@ public class SpellAndCombatTests : WandsTest
         Assert.DoesNotContain(arena.Opponent.ReceivedRpcs, r => r.Method == "CreateProjectile");
 
         // A health-cost spell is paid with health.
-        TestArena.Set(arena.LocalPlayer.Wand.ActiveSpell, "m_costType", CostType.Health);
+        Program.Set(arena.LocalPlayer.Wand.ActiveSpell, "m_costType", CostType.Health);
         EngineLoop.RunFrames(20);
         arena.Input.OnPrimaryInput(InputState.Down);
         arena.Input.OnPrimaryInput(InputState.Up);

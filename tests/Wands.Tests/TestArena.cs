@@ -1,3 +1,4 @@
+using static Program;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -327,37 +328,8 @@ public class TestArena
 
     // ---- small scene-building helpers ----
 
-    public static GameObject Inactive(string name)
-    {
-        var go = new GameObject(name);
-        go.SetActive(false);
-        return go;
-    }
-
-    public static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
-        return go;
-    }
-
     static void SceneView(GameObject go, int id)
     {
         go.AddComponent<PhotonView>().viewID = id;
-    }
-
-    /// <summary>Sets a serialized (possibly private, possibly inherited) field as the scene would hold it.</summary>
-    public static void Set(object target, string field, object value)
-    {
-        for (Type t = target.GetType(); t != null; t = t.BaseType)
-        {
-            FieldInfo f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f != null)
-            {
-                f.SetValue(target, value);
-                return;
-            }
-        }
-        throw new ArgumentException("No field " + field + " on " + target.GetType());
     }
 }

@@ -19,6 +19,7 @@ using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Program;
 using static TestArena;
 
 // The menus and the Workshop: the EULA gate, options and language, loadout editing, vanity, the in-match menu and the boards.
