@@ -1,12 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Assets.Scripts;
 using Assets.Scripts.Enums;
+using Assets.Scripts.Interfaces;
 using Assets.Scripts.Network;
 using Assets.Scripts.Platform;
 using Assets.Scripts.Player;
 using Assets.Scripts.UI;
 using Assets.Scripts.UI.SpellSelection;
+using Assets.Scripts.WandsInput;
 using Assets.Scripts.WandsInput.Haptics;
 using ExitGames.Client.Photon;
 using Oculus.Platform;
@@ -51,6 +55,20 @@ public class PlatformTests : WandsTest
         Assert.EndsWith(game.Platform.AccountID, game.Player.LogInObject.UserName);
         Assert.Equal(game.Platform.EncryptionID, game.Player.LogInObject.UserId);
         Assert.True(game.Player.IsLoggedInToPlatform);
+    }
+
+    [Fact]
+    public void SpectatorSignsInAsTheSpectatorWithoutPlatformOrPlayFab()
+    {
+        GameControl game = Boot(PlatformType.Spectator);
+
+        Assert.True(EngineLoop.RunUntil(() => SignedIn(game), 120));
+        EngineLoop.RunFrames(5);
+
+        Assert.Equal("Spectator", game.Player.LogInObject.UserName);
+        Assert.Equal("Spectator", game.Player.LogInObject.UserId);
+        Assert.False(game.Player.IsLoggedInToPlatform);
+        Assert.Null(PlayFab.PlayFabStandIn.LoggedIn);
     }
 
     [Theory]
@@ -187,9 +205,12 @@ public class PlatformTests : WandsTest
         Assert.Equal("Queue", OVRHaptics.RightChannel.StandInLastCall);
     }
 
-    [Fact]
-    public void ViveWandMenuButtonOpensTheArenaMenuAndHapticsReachTheWand()
+    [Theory]
+    [InlineData("Vive MV", "ViveStickInput")]
+    [InlineData("Oculus Rift CV1", "ViveTouchInput")]
+    public void ViveWandMenuButtonOpensTheArenaMenuAndHapticsReachTheWand(string headset, string inputClass)
     {
+        UnityEngine.VR.VRDevice.SetStandInDevice(true, headset);
         HTC.UnityPlugin.Vive.VivePose.SetStandInConnected(HTC.UnityPlugin.Vive.HandRole.RightHand, true);
         HTC.UnityPlugin.Vive.VivePose.SetStandInConnected(HTC.UnityPlugin.Vive.HandRole.LeftHand, true);
         Valve.VR.OpenVR.System.SetStandInControllerRole(3, Valve.VR.ETrackedControllerRole.RightHand);
@@ -197,6 +218,7 @@ public class PlatformTests : WandsTest
         PrepareHandAssets("Steam", "SteamController");
         arena.Spawn();
         arena.StartMatch();
+        Assert.Equal(inputClass, ((VivePlatform)arena.Game.Platform).InputController.GetType().Name);
 
         HTC.UnityPlugin.Vive.ViveInput.SetStandInButton(HTC.UnityPlugin.Vive.HandRole.RightHand, HTC.UnityPlugin.Vive.ControllerButton.Menu, true);
         EngineLoop.RunFrames(2);
@@ -212,6 +234,66 @@ public class PlatformTests : WandsTest
         arena.Game.Platform.TriggerHaptics(hit);
         EngineLoop.RunFrames(2);
         Assert.Equal(3u, Valve.VR.OpenVR.System.StandInLastPulse.Item1);
+    }
+
+    /// <summary>The player's side of the input as PlayerControl joins it: the aim tracker starts listening once the input
+    /// method is set (as PlayerAim does through Player.SetInputListener), each frame's Update drives the input, and the
+    /// listener records the actions that reach it.</summary>
+    class ListeningPlayer : MonoBehaviour, IAimTracker, IInputListener
+    {
+        public WandsInputManager Input;
+        public readonly List<string> Actions = new List<string>();
+
+        public void TryUpdateAimPivot(AimInput aimInput, WandInput wandInput) { Input.StartListening(this); }
+        void Update() { Input.Update(); }
+        public void OnPrimaryInput(InputState state) { Actions.Add("Primary " + state); }
+        public void OnSecondaryInput(InputState state) { Actions.Add("Secondary " + state); }
+        public void OnMenuInput(InputState state) { Actions.Add("Menu " + state); }
+        public void OnTeleportInput(InputState state) { Actions.Add("Teleport " + state); }
+        public void OnRecenterInput(InputState state) { Actions.Add("Recenter " + state); }
+        public void OnPointTriggerInput(InputState state) { Actions.Add("Point " + state); }
+        public void OnPrimaryAxisInput(InputState state) { Actions.Add("PrimaryAxis " + state); }
+        public void OnSecondaryAxisInput(InputState state) { Actions.Add("SecondaryAxis " + state); }
+        public void OnSwipeInput(InputState state, float speed) { Actions.Add("Swipe " + state); }
+    }
+
+    /// <summary>Platform, the input class it creates with these devices, the devices, a button of it, the action it reaches.</summary>
+    public static TheoryData<PlatformType, string, Action, Action<bool>, string> InputCases = new TheoryData<PlatformType, string, Action, Action<bool>, string>
+    {
+        { PlatformType.GearVr, "GearVrControllerInputPoint", () => OVRInput.SetStandInConnected(OVRInput.Controller.RTrackedRemote, true),
+            down => OVRInput.SetStandInButton(OVRInput.Button.PrimaryIndexTrigger, OVRInput.Controller.RTrackedRemote, down), "Primary" },
+        { PlatformType.GearVr, "GearVrControllerInputSwipe", () => { OVRInput.SetStandInConnected(OVRInput.Controller.LTrackedRemote, true); WandsSave.SetPlayerPref("CS", (int)WandInput.Swipe); },
+            down => OVRInput.SetStandInButton(OVRInput.Button.Back, OVRInput.Controller.LTrackedRemote, down), "Menu" },
+        { PlatformType.GearVr, "GearVrTouchInput", () => { }, down => OVRInput.SetStandInButton(OVRInput.Button.Back, OVRInput.Controller.Remote, down), "Menu" },
+        { PlatformType.Rift, "OculusGamepadInput", () => OVRInput.SetStandInConnected(OVRInput.Controller.Gamepad, true),
+            down => OVRInput.SetStandInButton(OVRInput.RawButton.Start, OVRInput.Controller.Gamepad, down), "Menu" },
+        { PlatformType.Rift, "MouseInput", () => { }, down => UnityEngine.Input.SetKey(KeyCode.Mouse0, down), "Primary" },
+        { PlatformType.Daydream, "DaydreamInputPoint", () => { }, GvrControllerInput.SetStandInAppButton, "Secondary" },
+        { PlatformType.Daydream, "DaydreamInputSwipe", () => WandsSave.SetPlayerPref("CS", (int)WandInput.Swipe), GvrControllerInput.SetStandInClickButton, "Primary" },
+        { PlatformType.Viveport, "ViveGamepadInput", () => { }, down => InControl.InputManager.SetStandInControl(InControl.InputControlType.Start, down ? 1f : 0f), "Menu" },
+    };
+
+    [Theory]
+    [MemberData(nameof(InputCases))]
+    public void EachPlatformsInputControllerPassesADevicePressToTheListener(PlatformType type, string inputClass, Action devices, Action<bool> press, string action)
+    {
+        Entitlements.StandInEntitled = true;
+        GameControl game = Boot(type);
+        Assert.True(EngineLoop.RunUntil(() => SignedIn(game), 120));
+        SceneManager.LoadScene("Workshop");
+        EngineLoop.RunFrames(1);
+        devices();
+        ListeningPlayer player = new GameObject("PlayerController").AddComponent<ListeningPlayer>();
+        player.Input = new WandsInputManager(player);
+        player.Input.SetInputMethod();
+        object input = typeof(WandsInputManager).GetField("m_platformInput", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(player.Input);
+        Assert.Equal(inputClass, input.GetType().Name);
+
+        press(true);
+        EngineLoop.RunFrames(2);
+        press(false);
+        EngineLoop.RunFrames(2);
+        Assert.Equal(new[] { action + " Down", action + " Hold", action + " Up" }, player.Actions);
     }
 
     [Fact]

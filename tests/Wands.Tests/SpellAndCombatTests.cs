@@ -75,6 +75,48 @@ public class SpellAndCombatTests : WandsTest
     }
 
     [Fact]
+    public void ChaosLeapLandsOnAFreeTileAndWhenRefusedLeapsOnWithoutRefund()
+    {
+        Tile_TeleportRandom leap = TestArena.SpellPrefab<Tile_TeleportRandom>(Spell.Spell_ChaosLeap);
+        Program.Set(leap, "m_castCost", 15);
+        AudioClip clip = Resources.Load<AudioClip>("Sfx/Hit");
+        Program.Set(leap, "m_teleportSfxClips", new[] { clip, clip });
+        leap.m_initAudioSource = leap.GetComponent<AudioSource>() ?? leap.gameObject.AddComponent<AudioSource>();
+        TestArena arena = TestArena.Create(3);
+        Resources.Load<Wielder>("Wielder").m_currentSpells[0] = Spell.Spell_ChaosLeap;
+        arena.Spawn();
+        arena.Opponent.Rpc(2, "PunOccupyTile", PhotonTargets.Others, arena.Tiles[1].photonView.viewID, true, 0f, arena.OpponentWielderView);
+        arena.StartMatch();
+        Wielder wielder = arena.LocalWielder;
+        var rpcs = arena.Opponent.ReceivedRpcs;
+
+        // No tile is highlighted for it: the leap takes the only free tile and pays; its start sound plays on this client only.
+        arena.Input.OnPrimaryAxisInput(InputState.AxisUp | InputState.Down);
+        EngineLoop.RunFrames(2);
+        Assert.Null(arena.LocalPlayer.HighlightedTile);
+        arena.Input.OnPrimaryInput(InputState.Down);
+        arena.Input.OnPrimaryInput(InputState.Up);
+        Assert.Equal(85f, wielder.Mana);
+        Assert.True(arena.LocalPlayer.Wand.ActiveSpell.m_initAudioSource.isPlaying);
+        arena.Opponent.Rpc(2, "PunOccupyTileResponse", PhotonTargets.Others, arena.Tiles[2].photonView.viewID, true, true, 0f, wielder.ViewID);
+        EngineLoop.RunUntil(() => !wielder.Teleport.IsTeleporting, 120);
+        Assert.Same(arena.Tiles[2], wielder.CurrentTile);
+        Assert.Equal(0, rpcs.Last(r => r.Method == "PunChangeClip").Args[0]);
+        Assert.DoesNotContain(rpcs, r => r.Method == "PunPlaySfx");
+
+        // The opponent took the tile it leaps to next and its client refuses: it leaps on to a free tile (the one it left), no refund.
+        EngineLoop.RunFrames(40);
+        float mana = wielder.Mana;
+        arena.Input.OnPrimaryInput(InputState.Down);
+        arena.Input.OnPrimaryInput(InputState.Up);
+        arena.Opponent.Rpc(2, "PunOccupyTileResponse", PhotonTargets.Others, arena.Tiles[0].photonView.viewID, false, true, 0f, arena.OpponentWielderView);
+        EngineLoop.RunFrames(1);
+        Assert.Equal(mana - 15f, wielder.Mana);
+        EngineLoop.RunUntil(() => !wielder.Teleport.IsTeleporting, 120);
+        Assert.Same(arena.Tiles[2], wielder.CurrentTile);
+    }
+
+    [Fact]
     public void ArmourCastFromTheWandDeflectsDamageAndDeathEndsTheMatch()
     {
         Spell_ArmorOfTheSun armour = TestArena.SpellPrefab<Spell_ArmorOfTheSun>(Spell.Spell_ArmorOfTheSun);

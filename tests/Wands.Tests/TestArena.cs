@@ -44,8 +44,6 @@ public class TestArena
     /// <summary>Builds the arena with tileCount tiles 3 m apart along z (the first two are the start tiles) and the room with the opponent.</summary>
     public static TestArena Create(int tileCount = 4)
     {
-        // The asset bundle manager is static in AssetHandler: a new run of the game starts without one.
-        typeof(AssetHandler).GetField("sm_assetBundleManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         var arena = new TestArena();
         arena.Game = BuildGameControl();
         arena.JoinRoomWithOpponent();

@@ -1,5 +1,7 @@
 using System.Reflection;
+using Assets.Scripts;
 using Assets.Scripts.Platform;
+using Assets.Scripts.Tiles;
 using Backend;
 using UnityEngine;
 using Xunit;
@@ -23,8 +25,7 @@ public static class TestGame
     {
         StopBackend();
         s_backend = BackendServer.Start();
-        // Each boot is a fresh start of the program: the asset bundles an earlier boot in this process loaded are gone.
-        typeof(AssetHandler).GetField("sm_assetBundleManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        ResetProgramState();
         return Program.BuildMainMenu();
     }
 
@@ -34,6 +35,14 @@ public static class TestGame
         MainMenuScene scene = BuildMainMenu();
         Assert.True(Program.RunToWorkshop(scene, Program.FrameLimit), "the game did not reach the Workshop");
         return scene;
+    }
+
+    /// <summary>The game's own static state as a new process has it: each boot is a fresh start of the program.</summary>
+    public static void ResetProgramState()
+    {
+        typeof(AssetHandler).GetField("sm_assetBundleManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        typeof(GameControl).GetProperty("InWorkshop").SetValue(null, false);
+        TileManager.sm_freeTiles.Clear();
     }
 
     static void StopBackend()

@@ -29,8 +29,8 @@ public class WorkshopAndMenuTests : WandsTest
     BlackboardUI m_board;
     GameObject[] m_boardMenus;
 
-    /// <summary>Boots the game to the Workshop (TestGame), the Workshop holding what build puts in it.</summary>
-    GameControl BootToWorkshop(Action build = null)
+    /// <summary>Boots the game to the Workshop (TestGame) on the build's platform or the given one, the Workshop holding what build puts in it.</summary>
+    GameControl BootToWorkshop(Action build = null, PlatformType? platform = null)
     {
         EngineLoop.SceneContents["Workshop"] = () =>
         {
@@ -52,16 +52,21 @@ public class WorkshopAndMenuTests : WandsTest
             }
             blackboard.SetActive(true);
         };
-        TestGame.Boot();
+        MainMenuScene scene = TestGame.BuildMainMenu();
+        if (platform != null)
+        {
+            scene.PlatformHandler.InstantiatePlatformObject(platform.Value);
+        }
+        Assert.True(Program.RunToWorkshop(scene, Program.FrameLimit), "the game did not reach the Workshop");
         m_game = GameControl.Instance;
         Assert.True(EngineLoop.RunUntil(() => WebRequests.WaitAll() && AssetHandler.Instance.HasLoaded, 300));
         return m_game;
     }
 
-    /// <summary>The Workshop's player rig (the scene's PlayerControl) with the Steam camera rig it loads.</summary>
-    static PlayerControl WorkshopPlayer()
+    /// <summary>The Workshop's player rig (the scene's PlayerControl) with the platform's camera rig it loads.</summary>
+    static PlayerControl WorkshopPlayer(string platform = "Steam")
     {
-        GameObject rig = AssetHandler.Instance.LoadAsset<GameObject>(AssetBundleType.Platform, "SteamCameraRig");
+        GameObject rig = AssetHandler.Instance.LoadAsset<GameObject>(AssetBundleType.Platform, platform + "CameraRig");
         if (rig.transform.childCount == 0)
         {
             GameObject eye = Child(rig, "CenterEyeAnchor");
@@ -74,9 +79,9 @@ public class WorkshopAndMenuTests : WandsTest
                 Child(anchor, hand[0] + "HandIK");
                 Child(anchor, "equip");
             }
-            GameObject controller = AssetHandler.Instance.LoadAsset<GameObject>(AssetBundleType.Platform, "SteamControllerWorkshop");
+            GameObject controller = AssetHandler.Instance.LoadAsset<GameObject>(AssetBundleType.Platform, platform + "ControllerWorkshop");
             Child(Child(controller, "AimPivot"), "Aim").AddComponent<MeshRenderer>();
-            GameObject hands = AssetHandler.Instance.LoadAsset<GameObject>(AssetBundleType.Platform, "SteamHands");
+            GameObject hands = AssetHandler.Instance.LoadAsset<GameObject>(AssetBundleType.Platform, platform + "Hands");
             Child(hands, "CustomHandLeft");
             Child(hands, "CustomHandRight");
         }
@@ -189,6 +194,7 @@ public class WorkshopAndMenuTests : WandsTest
         SoundManager sound = null;
         Localize music = null, hand = null, grip = null;
         BtnOptions tracking = null, scheme = null;
+        Phonograph phonograph = null;
         VivePose.SetStandInConnected(HandRole.LeftHand, true);      // both Vive wands on
         VivePose.SetStandInConnected(HandRole.RightHand, true);
         BootToWorkshop(() =>
@@ -204,6 +210,11 @@ public class WorkshopAndMenuTests : WandsTest
             OptionsButton(BtnOptionsTypes.Grip, out _, out grip);
             tracking = OptionsButton(BtnOptionsTypes.PositionalTrackingOpponent, out _, out _);
             scheme = OptionsButton(BtnOptionsTypes.ControlScheme, out _, out _);
+            GameObject phono = Inactive("Phonograph");
+            phono.AddComponent<BoxCollider>();
+            phono.AddComponent<AudioSource>().clip = new AudioClip { length = 2f };     // a two-second record
+            phonograph = Interactive<Phonograph>(phono);
+            phono.SetActive(true);
         });
         EngineLoop.RunFrames(2);
         Assert.Equal("On", music.GetComponent<TextMeshPro>().text);
@@ -242,6 +253,61 @@ public class WorkshopAndMenuTests : WandsTest
         Assert.Equal((int)WandGrip.Barrel, PlayerPrefs.GetInt("WG", 0));
         Assert.Equal(WandGrip.Barrel, gripChanged);
         Assert.Equal("Options/Barrel", grip.Term);
+
+        // The phonograph stores nothing: it fades the Workshop music out while its record plays, then back in.
+        AudioSource workshopMusic = sound.m_musicSources[0];
+        phonograph.Interact();
+        EngineLoop.RunFrames(70);
+        Assert.Equal(0f, workshopMusic.volume);
+        Assert.True(phonograph.GetComponent<AudioSource>().isPlaying);
+        Assert.True(EngineLoop.RunUntil(() => workshopMusic.volume == 1f, 200));
+        Assert.False(phonograph.GetComponent<AudioSource>().isPlaying);
+    }
+
+    [Fact]
+    public void DaydreamControlSchemeAndOpponentTrackingAreStoredAndTakeEffect()
+    {
+        Localize scheme = null, tracking = null;
+        WandInput? input = null;
+        Action<AimInput, WandInput> onInput = (aim, wand) => input = wand;
+        PlayerAim.OnInputChanged += onInput;
+        try
+        {
+            BootToWorkshop(() =>
+            {
+                Sound();
+                WorkshopPlayer("Daydream");
+                OptionsButton(BtnOptionsTypes.ControlScheme, out _, out scheme);
+                OptionsButton(BtnOptionsTypes.PositionalTrackingOpponent, out _, out tracking);
+            }, PlatformType.Daydream);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(WandInput.Point, input);       // no scheme chosen: the remote points
+            Assert.Equal("Options/Enabled", tracking.Term);
+
+            scheme.GetComponentInParent<InteractableButton>().Interact();     // Point
+            scheme.GetComponentInParent<InteractableButton>().Interact();     // Swipe
+            tracking.GetComponentInParent<InteractableButton>().Interact();
+            Assert.Equal((int)WandInput.Swipe, PlayerPrefs.GetInt("CS", 0));
+            Assert.Equal("HUD/Controls/Swipe", scheme.Term);
+            Assert.Equal(0, PlayerPrefs.GetInt("PTO", 1));
+            Assert.Equal("Options/Disabled", tracking.Term);
+
+            // The next load of the Workshop: its player's remote swipes (the stick radial).
+            SceneManager.LoadScene("Workshop");
+            EngineLoop.RunFrames(3);
+            Assert.Equal(WandInput.Stick, input);
+        }
+        finally
+        {
+            PlayerAim.OnInputChanged -= onInput;
+        }
+
+        // The room the player hosts tells matchmaking that it wants no opponent with positional tracking.
+        PhotonNetwork.ConnectUsingSettings("1.1.02");
+        Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.insideLobby, 120));
+        PunSingleton<NetworkMain>.Instance.CreateRoom("duel", Arena.AspisPrison, MatchType.Public);
+        Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.inRoom, 120));
+        Assert.Equal(0, PhotonNetwork.room.customProperties["C2"]);
     }
 
     [Fact]
