@@ -17,19 +17,11 @@ public static class UnityExtensions
             return null;
         }
 
-        var queue = new Queue<Transform>();
-        queue.Enqueue(parent);
-        while (queue.Count > 0)
+        foreach (Transform child in Descendants(parent))
         {
-            Transform current = queue.Dequeue();
-            for (int i = 0; i < current.childCount; i++)
+            if (NameMatches(child.name, name, partialMatch, ignoreCase))
             {
-                Transform child = current.GetChild(i);
-                if (NameMatches(child.name, name, partialMatch, ignoreCase))
-                {
-                    return child;
-                }
-                queue.Enqueue(child);
+                return child;
             }
         }
         return null;
@@ -44,19 +36,11 @@ public static class UnityExtensions
             return result;
         }
 
-        var queue = new Queue<Transform>();
-        queue.Enqueue(parent);
-        while (queue.Count > 0)
+        foreach (Transform child in Descendants(parent))
         {
-            Transform current = queue.Dequeue();
-            for (int i = 0; i < current.childCount; i++)
+            if (NameMatches(child.name, name, true, false))
             {
-                Transform child = current.GetChild(i);
-                if (NameMatches(child.name, name, true, false))
-                {
-                    result.Add(child);
-                }
-                queue.Enqueue(child);
+                result.Add(child);
             }
         }
         return result;
@@ -97,6 +81,22 @@ public static class UnityExtensions
     {
         float sqr = rotation.x * rotation.x + rotation.y * rotation.y + rotation.z * rotation.z + rotation.w * rotation.w;
         return !float.IsNaN(sqr) && sqr > 1e-6f;
+    }
+
+    private static IEnumerable<Transform> Descendants(Transform parent)
+    {
+        var queue = new Queue<Transform>();
+        queue.Enqueue(parent);
+        while (queue.Count > 0)
+        {
+            Transform current = queue.Dequeue();
+            for (int i = 0; i < current.childCount; i++)
+            {
+                Transform child = current.GetChild(i);
+                yield return child;
+                queue.Enqueue(child);
+            }
+        }
     }
 
     private static bool NameMatches(string candidate, string name, bool partialMatch, bool ignoreCase)
