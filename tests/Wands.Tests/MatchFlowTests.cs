@@ -179,9 +179,7 @@ public class MatchFlowTests : WandsTest
             Assert.True(target != null);
             arena.Input.OnPrimaryAxisInput(InputState.AxisUp | InputState.Down);
             arena.AimAt(target.transform.position);
-            arena.Input.OnPrimaryInput(InputState.Down);
-            arena.Input.OnPrimaryInput(InputState.Hold);
-            arena.Input.OnPrimaryInput(InputState.Up);
+            arena.PressPrimary();
             EngineLoop.RunUntil(() => target == null, 120);
         }
         Assert.True(target == null);

@@ -22,9 +22,7 @@ public class SpellAndCombatTests : WandsTest
 
         arena.Input.OnPrimaryAxisInput(InputState.AxisUp | InputState.Down);
         arena.AimAt(arena.OpponentWielder.Dummy.transform.position);
-        arena.Input.OnPrimaryInput(InputState.Down);
-        arena.Input.OnPrimaryInput(InputState.Hold);
-        arena.Input.OnPrimaryInput(InputState.Up);
+        arena.PressPrimary();
         EngineLoop.RunFrames(2);
 
         Assert.Equal(Spell.Spell_MagicMissile, arena.LocalPlayer.Wand.ActiveSpell.Type);
@@ -164,9 +162,7 @@ public class SpellAndCombatTests : WandsTest
         arena.Input.OnPrimaryAxisInput(InputState.AxisRight | InputState.Down);
         arena.AimAt(opponentTile.transform.position);
         EngineLoop.RunFrames(2);
-        arena.Input.OnPrimaryInput(InputState.Down);
-        arena.Input.OnPrimaryInput(InputState.Hold);
-        arena.Input.OnPrimaryInput(InputState.Up);
+        arena.PressPrimary();
         EngineLoop.RunFrames(1);
 
         Assert.Equal(75f, arena.LocalWielder.Mana);
@@ -209,9 +205,7 @@ public class SpellAndCombatTests : WandsTest
         arena.Input.OnPrimaryAxisInput(InputState.AxisDown | InputState.Down);
         arena.AimAt(tile.transform.position);
         EngineLoop.RunFrames(2);
-        arena.Input.OnPrimaryInput(InputState.Down);
-        arena.Input.OnPrimaryInput(InputState.Hold);
-        arena.Input.OnPrimaryInput(InputState.Up);
+        arena.PressPrimary();
         EngineLoop.RunFrames(1);
 
         Assert.Equal(70f, arena.LocalWielder.Mana);

@@ -317,6 +317,14 @@ public class TestArena
         }
     }
 
+    /// <summary>Presses, holds and releases the wand's primary button, as the input controller reports it.</summary>
+    public void PressPrimary()
+    {
+        Input.OnPrimaryInput(InputState.Down);
+        Input.OnPrimaryInput(InputState.Hold);
+        Input.OnPrimaryInput(InputState.Up);
+    }
+
     /// <summary>Points the local player's aim at a position.</summary>
     public void AimAt(Vector3 target)
     {
