@@ -1,9 +1,11 @@
-// Stand-in for UnityEngine Resources and AssetBundle: blank placeholders for prefabs and art, settings assets from JSON files.
+// Stand-in for UnityEngine Resources and AssetBundle: blank placeholders for prefabs and art, settings assets and shipped prefabs from JSON files.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
@@ -21,7 +23,15 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance) { return Placeholder("res:", path, systemTypeInstance, true); }
 
-        public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
+        // What a Resources folder holds: the prefabs shipped under src/Resources/<path>/ (<name>.prefab.json), each loaded as Load does.
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            string folder = Path.Combine(Folder, path);
+            if (!Directory.Exists(folder))
+                return new T[0];
+            return Directory.GetFiles(folder, "*.prefab.json").OrderBy(f => f, StringComparer.Ordinal)
+                .Select(f => Load<T>(path + "/" + Path.GetFileName(f).Replace(".prefab.json", ""))).Where(o => o != null).ToArray();
+        }
 
         public static Object[] LoadAll(string path) { return new Object[0]; }
 
@@ -52,7 +62,7 @@ namespace UnityEngine
             if (!s_cache.TryGetValue(key, out Object result) || !result)
             {
                 if (prefab)
-                    result = Template(last);
+                    result = Template(last, fromResources ? Path.Combine(Folder, path + ".prefab.json") : null);
                 else if (typeof(ScriptableObject).IsAssignableFrom(type))
                     result = LoadSettings(path, type, fromResources);
                 else if (type == typeof(TextAsset))
@@ -88,14 +98,34 @@ namespace UnityEngine
             return null;
         }
 
-        static Object Template(string name)
+        static Object Template(string name, string file)
         {
             var go = new GameObject(name);
             go.m_isAsset = true;
             Type comp = FindType(name, typeof(Component));
             if (comp != null && !comp.IsAbstract && comp != typeof(Transform))
                 go.AddComponent(comp);
+            if (file != null && File.Exists(file))
+                Build(go, JObject.Parse(File.ReadAllText(file)));
             return go;
+        }
+
+        // A prefab shipped as <name>.prefab.json: a key naming a component class gives the object that component with its serialized values,
+        // any other key is a child object of that name with an entry of its own.
+        static void Build(GameObject go, JObject entry)
+        {
+            foreach (JProperty p in entry.Properties())
+            {
+                Type comp = FindType(p.Name, typeof(Component));
+                if (comp == null)
+                {
+                    var child = new GameObject(p.Name);
+                    child.transform.SetParent(go.transform, false);
+                    Build(child, (JObject)p.Value);
+                }
+                else
+                    JsonConvert.PopulateObject(p.Value.ToString(), go.GetComponent(comp) ?? go.AddComponent(comp), UnitySerialization.Settings);
+            }
         }
 
         static Object Blank(Type type)

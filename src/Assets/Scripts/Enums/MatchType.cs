@@ -10,6 +10,6 @@ namespace Assets.Scripts.Enums
         InviteOnly = 4,
         Exhibition = 8,
         Exploration = 16,
-        Hidden = Exhibition | Exploration
+        Hidden = InviteOnly | Exhibition | Exploration
     }
 }

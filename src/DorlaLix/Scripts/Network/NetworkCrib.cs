@@ -472,7 +472,7 @@ namespace Assets.Scripts.Network
                     if (opponentName.Length > 18)
                         opponentName = opponentName.Substring(0, 18);
 
-                    UI_Mirus.Instance.AddFriend(opponentName, m_connectedRegion, room, (int)room.customProperties["C3"] == 2);
+                    UI_Mirus.Instance.AddFriend(opponentName, m_connectedRegion, room, (int)room.customProperties["C3"] == 1);
                 }
             }
         }

@@ -24,5 +24,18 @@ namespace Assets.Scripts.Player.Input
 					break;
 			}
 		}
+
+		public override void OnPointTriggerInput(InputState inputState)
+		{
+			switch (inputState)
+			{
+				case InputState.Down:
+					m_playerControl.Aim.TryToggleHandAim(true);
+					break;
+				case InputState.Up:
+					m_playerControl.Aim.TryToggleHandAim(false);
+					break;
+			}
+		}
 	}
 }

@@ -155,7 +155,7 @@ namespace Assets.Scripts.UI.Workshop
                 if (m_startMenuBtns == null || m_startMenuBtns.Length == 0)
                 {
                     GameObject mirusWorkshopObj = m_mirusOptionMenus[0];
-                    m_startMenuBtns = mirusWorkshopObj.GetComponentsInChildren<BtnMirusStart>();
+                    m_startMenuBtns = mirusWorkshopObj.GetComponentsInChildren<BtnMirusStart>(true);
                     if (m_startMenuBtns == null || m_startMenuBtns.Length == 0) return;
                 }
 
