@@ -40,7 +40,7 @@ public class MatchmakingTests : WandsTest
         HostRoom("casual", MatchType.Public, rating);
 
         OpenMirror();
-        Button<BtnMirusPlay>().StartDuel();
+        Press("StartDuel");
 
         Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 1200));
         Assert.Equal("close", PhotonNetwork.room.name);
@@ -56,7 +56,7 @@ public class MatchmakingTests : WandsTest
         int rating = (int)PlayerProperty.GetPlayerProperty("EL");
 
         OpenMirror();
-        Button<BtnMirusPlay>().StartDuel();
+        Press("StartDuel");
 
         Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 1200));
         Room room = PhotonNetwork.room;
@@ -73,23 +73,19 @@ public class MatchmakingTests : WandsTest
     }
 
     [Theory]
-    [InlineData(true, MatchType.Public)]
-    [InlineData(false, MatchType.InviteOnly)]
-    public void HostingARoomForAFriendCreatesItOnTheChosenArena(bool asPublic, MatchType expected)
+    [InlineData(PlatformType.Steam, MatchType.Public)]
+    [InlineData(PlatformType.Rift, MatchType.InviteOnly)]
+    public void HostingARoomForAFriendCreatesItOnTheChosenArena(PlatformType platform, MatchType expected)
     {
-        EnterWorkshop();
+        EnterWorkshop(platform: platform);
         OpenMirror();
-        Button<BtnMirusPlay>().DuelFriend();
-        Button<BtnMirusDuelFriend>().HostFriend();
-        if (asPublic)
+        Press("DuelFriend");
+        Press("Host");
+        if (platform == PlatformType.Rift)
         {
-            Button<BtnMirusHostFriend>().Public();
+            Press("InviteOnly");        // only the Rift mirror asks who may join; elsewhere the room is public
         }
-        else
-        {
-            Button<BtnMirusHostFriend>().InviteOnly();
-        }
-        LevelButton(Arena.TempleOfOphidian).Interact();
+        Press("TempleOfOphidian");
 
         Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 1200));
         Assert.Equal((int)expected, PhotonNetwork.room.customProperties["C3"]);
@@ -103,14 +99,15 @@ public class MatchmakingTests : WandsTest
         EnterWorkshop();
         HostRoom("friend-room", MatchType.Public, 1500, "OrtusStation", "Friend");
         HostRoom("hidden", MatchType.Exploration, 1500, "AspisPrison", "Explorer");
+        HostRoom("invite-only", MatchType.InviteOnly, 1500, "AspisPrison", "Inviter");
 
         OpenMirror();
-        Button<BtnMirusPlay>().DuelFriend();
-        Button<BtnMirusDuelFriend>().JoinFriend();
+        Press("DuelFriend");
+        Press("Join");
         Assert.True(EngineLoop.RunUntil(() => m_mirus.m_currentMenuType == MirusMenuType.MatchSelect, 600));
         Assert.Equal(new[] { "Friend" }, m_mirus.Friends.Keys.ToArray());
-        BtnMatchSelect pick = m_mirus.GetComponentsInChildren<BtnMatchSelect>(true).First(b => b.gameObject.activeSelf);
-        pick.Interact();
+        Assert.Equal("OrtusStation / us (Casual)", m_mirus.transform.Find("MatchSelect/Match0/Tooltip").GetComponent<TMPro.TextMeshPro>().text);
+        Press("Match0");
 
         Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 1200));
         Assert.Equal("friend-room", PhotonNetwork.room.name);
@@ -122,9 +119,9 @@ public class MatchmakingTests : WandsTest
     {
         EnterWorkshop();
         OpenMirror();
-        Button<BtnMirusPlay>().DuelFriend();
-        Button<BtnMirusDuelFriend>().ListLevels();
-        LevelButton(Arena.DeadMastersVale).Interact();
+        Press("DuelFriend");
+        Press("Explore");
+        Press("DeadMastersVale");
 
         Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "DeadMastersVale", 1200));
         Assert.Equal((int)MatchType.Exploration, PhotonNetwork.room.customProperties["C3"]);
@@ -190,10 +187,10 @@ public class MatchmakingTests : WandsTest
         PhotonRemoteClient host = HostRoom("friend-room", MatchType.Public, 1500, "OrtusStation", "Friend");
         host.SetProperties(new Hashtable { { "C0", (int)CharacterType.Inquisitor }, { "PL", 12 }, { "SC", 0 } });
         OpenMirror();
-        Button<BtnMirusPlay>().DuelFriend();
-        Button<BtnMirusDuelFriend>().JoinFriend();
+        Press("DuelFriend");
+        Press("Join");
         Assert.True(EngineLoop.RunUntil(() => m_mirus.m_currentMenuType == MirusMenuType.MatchSelect, 600));
-        m_mirus.GetComponentsInChildren<BtnMatchSelect>(true).First(b => b.gameObject.activeSelf).Interact();
+        Press("Match0");
         Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 1200));
         host.SetRoomProperties(new Hashtable { { "C4", 2 } });
         host.Instantiate("LobbyWielder", Vector3.zero, Quaternion.identity);
@@ -215,12 +212,12 @@ public class MatchmakingTests : WandsTest
         EnterWorkshop();
         PhotonRemoteClient host = HostRoom("friend-room", MatchType.Public, 1500, "OrtusStation", "Friend");
         OpenMirror();
-        Button<BtnMirusPlay>().DuelFriend();
-        Button<BtnMirusDuelFriend>().JoinFriend();
+        Press("DuelFriend");
+        Press("Join");
         Assert.True(EngineLoop.RunUntil(() => m_mirus.m_currentMenuType == MirusMenuType.MatchSelect, 600));
 
         host.Leave();
-        m_mirus.GetComponentsInChildren<BtnMatchSelect>(true).First(b => b.gameObject.activeSelf).Interact();
+        Press("Match0");
 
         Assert.True(EngineLoop.RunUntil(() => m_mirrorMessage.Term == "Workshop/Mirus/Error/JoinFailSimple", 600));
         EngineLoop.RunFrames(30);
@@ -234,7 +231,7 @@ public class MatchmakingTests : WandsTest
     {
         EnterWorkshop(completeLoadout: false);
         OpenMirror();
-        Button<BtnMirusPlay>().StartDuel();
+        Press("StartDuel");
         EngineLoop.RunFrames(60);
 
         Assert.Equal("Workshop/Mirus/Error/SelectionWarning2", m_mirrorMessage.Term);
@@ -243,11 +240,13 @@ public class MatchmakingTests : WandsTest
 
     // ---- the Workshop as the scene holds it ----
 
-    // Boots the game into the Workshop; the player has placed the default relics on the wand unless told otherwise.
-    void EnterWorkshop(bool completeLoadout = true)
+    // Boots the game on the platform into the Workshop; the player has placed the default relics on the wand unless told otherwise.
+    void EnterWorkshop(bool completeLoadout = true, PlatformType platform = PlatformType.Steam)
     {
         EngineLoop.SceneContents["Workshop"] = BuildWorkshop;
-        TestGame.Boot();
+        MainMenuScene scene = TestGame.BuildMainMenu();
+        scene.PlatformHandler.InstantiatePlatformObject(platform);
+        Assert.True(Program.RunToWorkshop(scene, Program.FrameLimit), "the game did not reach the Workshop");
         EngineLoop.RunFrames(2);
         if (completeLoadout)
         {
@@ -279,13 +278,23 @@ public class MatchmakingTests : WandsTest
         GameObject info = Program.Child(mirus, "Info");
         m_mirrorMessage = info.AddComponent<Localize>();
         var menus = new List<GameObject>();
-        foreach (string name in new[] { "Start", "DuelFriend", "HostFriend", "LevelSelect", "MatchSelect" })
+        // "Level" shows for LevelSelect and ExplorationSelectLevel (a menu shows when the open menu's name contains its own)
+        foreach (string name in new[] { "Start", "DuelFriend", "HostFriend", "Level", "MatchSelect" })
         {
             menus.Add(Program.Child(mirus, name));
         }
-        Program.Child(menus[0], "Play").AddComponent<BtnMirusPlay>();
-        Program.Child(menus[1], "DuelFriend").AddComponent<BtnMirusDuelFriend>();
-        Program.Child(menus[2], "HostFriend").AddComponent<BtnMirusHostFriend>();
+        foreach (MirusMenuType pointer in new[] { MirusMenuType.StartDuel, MirusMenuType.DuelFriend })
+        {
+            GameObject button = Program.Child(menus[0], pointer.ToString());
+            button.AddComponent<BoxCollider>();
+            button.AddComponent<BtnMirusStart>().m_btnPointer = pointer;
+            Program.Set(button.GetComponent<InteractableText>(), "m_textComponent", button.AddComponent<TMPro.TextMeshPro>());
+        }
+        MenuButton<BtnMirusDuelFriend>(menus[1], "Join", b => b.JoinFriend);
+        MenuButton<BtnMirusDuelFriend>(menus[1], "Host", b => b.HostFriend);
+        MenuButton<BtnMirusDuelFriend>(menus[1], "Explore", b => b.ListLevels);
+        MenuButton<BtnMirusHostFriend>(menus[2], "Public", b => b.Public);
+        MenuButton<BtnMirusHostFriend>(menus[2], "InviteOnly", b => b.InviteOnly);
         foreach (Arena arena in new[] { Arena.AspisPrison, Arena.TempleOfOphidian, Arena.TheCelestialHalls, Arena.OrtusStation, Arena.DeadMastersVale })
         {
             GameObject button = Program.Child(menus[3], arena.ToString());
@@ -368,10 +377,9 @@ public class MatchmakingTests : WandsTest
         TestArena.PreparePrefabs();
         EngineLoop.SceneContents["Lobby"] = BuildLobby;
         OpenMirror();
-        Button<BtnMirusPlay>().DuelFriend();
-        Button<BtnMirusDuelFriend>().HostFriend();
-        Button<BtnMirusHostFriend>().Public();
-        LevelButton(Arena.TempleOfOphidian).Interact();
+        Press("DuelFriend");
+        Press("Host");
+        Press("TempleOfOphidian");
         if (afterMatch)
         {
             // The room as a finished match leaves it when the players come back to the Lobby.
@@ -447,21 +455,26 @@ public class MatchmakingTests : WandsTest
 
     // ---- steps and other clients ----
 
-    // The player turns the mirror's handle; the mirror opens once it has spun.
+    // A button of the mirror's menus: the collider the player aims at, and the handler its press calls.
+    static void MenuButton<T>(GameObject menu, string name, System.Func<T, UnityEngine.Events.UnityAction> handler) where T : Component
+    {
+        GameObject button = Program.Child(menu, name);
+        button.AddComponent<BoxCollider>();
+        T component = button.AddComponent<T>();
+        Program.Set(button.GetComponent<InteractableButton>(), "_onClick", Program.Listener(handler(component)));
+    }
+
+    // The player turns the mirror's handle; once the mirror has spun, its start menu fades in and its buttons unlock.
     void OpenMirror()
     {
         m_mirrorHandle.Interact();
-        Assert.True(EngineLoop.RunUntil(() => MonoSingleton<Mirror>.Instance.IsActive, 120));
+        Assert.True(EngineLoop.RunUntil(() => m_mirus.GetComponentsInChildren<BtnMirusStart>().Any(b => !b.GetComponent<InteractableText>().InteractionLocked), 300));
     }
 
-    T Button<T>() where T : Component
+    // The player presses the button of that name among those the mirror shows.
+    void Press(string name)
     {
-        return m_mirus.GetComponentsInChildren<T>(true).Single();
-    }
-
-    BtnLevelSelect LevelButton(Arena arena)
-    {
-        return m_mirus.GetComponentsInChildren<BtnLevelSelect>(true).Single(b => b.m_level == arena);
+        m_mirus.GetComponentsInChildren<Interactable>().Single(b => b.name == name).Interact();
     }
 
     // Another player's game hosting a room as NetworkMain.CreateRoom makes it (the lobby-listed match properties, the SQL lobby).

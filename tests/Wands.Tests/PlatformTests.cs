@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Assets.Scripts;
 using Assets.Scripts.Enums;
+using Assets.Scripts.InteractObjects;
 using Assets.Scripts.Interfaces;
 using Assets.Scripts.Network;
 using Assets.Scripts.Platform;
@@ -167,7 +168,7 @@ public class PlatformTests : WandsTest
     }
 
     [Fact]
-    public void RiftTouchInputReachesTheWorkshopListenerAndHapticsReachTheController()
+    public void RiftTouchInputPressesAWorkshopButtonTurnsThePlayerAndHapticsReachTheController()
     {
         Entitlements.StandInEntitled = true;
         OVRInput.SetStandInConnected(OVRInput.Controller.RTouch, true);
@@ -186,6 +187,26 @@ public class PlatformTests : WandsTest
         PlayerAim aim = player.AddComponent<PlayerAim>();
         player.SetActive(true);
         EngineLoop.RunFrames(40);
+
+        // A Workshop button ahead of the right hand: its aim shows while the grip (the point trigger) is held, and the
+        // index trigger presses the button it points at.
+        bool pressed = false;
+        GameObject button = Program.Inactive("Button");
+        button.layer = LayerMask.NameToLayer("InteractObj");
+        button.transform.position = aim.AimPivotTransform.position + aim.AimPivotTransform.forward * 2f;
+        button.AddComponent<BoxCollider>();
+        Program.Set(button.AddComponent<InteractableButton>(), "_onClick", Program.Listener(() => pressed = true));
+        button.SetActive(true);
+        Assert.False(aim.AimPivotTransform.gameObject.activeSelf);
+        OVRInput.SetStandInButton(OVRInput.RawButton.RHandTrigger, OVRInput.Controller.RTouch, true);
+        EngineLoop.RunFrames(10);
+        OVRInput.SetStandInButton(OVRInput.RawButton.RIndexTrigger, OVRInput.Controller.RTouch, true);
+        EngineLoop.RunFrames(2);
+        Assert.True(pressed);
+        OVRInput.SetStandInButton(OVRInput.RawButton.RIndexTrigger, OVRInput.Controller.RTouch, false);
+        OVRInput.SetStandInButton(OVRInput.RawButton.RHandTrigger, OVRInput.Controller.RTouch, false);
+        EngineLoop.RunFrames(2);
+        Assert.False(aim.AimPivotTransform.gameObject.activeSelf);
         float before = aim.GetCameraPivot().eulerAngles.y;
 
         // The right-handed player pushes the left stick right: the listener turns the player a quarter.

@@ -288,6 +288,8 @@ public class SaveAndProgressionTests : WandsTest
         Assert.Equal("2. " + me + " 1614", Line(board, 0, 1));
         Assert.Equal("3. Novice 1400", Line(board, 0, 2));
         Assert.Equal("2. " + me + " 1614", Line(board, 1, 1));
+        Assert.False(PhotonNetwork.inRoom);      // NetworkCrib left the room and turned the board to the leaderboards
+        Assert.True(board.transform.Find("Leaderboards").gameObject.activeSelf);
     }
 
     [Fact]

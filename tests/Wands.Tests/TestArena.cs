@@ -213,16 +213,14 @@ public class TestArena
         }
         foreach (string character in Enum.GetNames(typeof(CharacterType)))
         {
-            GameObject dummy = Resources.Load<GameObject>("Dummies/" + character);
+            GameObject dummy = Resources.Load<GameObject>("Dummies/" + character);      // shipped with its body, masks and movement
             if (dummy.GetComponent<Dummy>() == null)
             {
-                GameObject body = Child(dummy, "Body");
+                GameObject body = dummy.transform.Find("Body").gameObject;
                 body.AddComponent<CapsuleCollider>();
-                body.AddComponent<SkinnedMeshRenderer>();
                 body.tag = "Dummy";
                 Child(Child(dummy, "Head"), "HeadIK");
                 dummy.AddComponent<RootMotion.FinalIK.VRIK>();
-                dummy.AddComponent<DummyMovement>();
                 dummy.AddComponent<Dummy>();
             }
         }

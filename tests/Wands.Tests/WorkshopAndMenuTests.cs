@@ -15,7 +15,6 @@ using I2.Loc;
 using PlayFab;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -131,13 +130,6 @@ public class WorkshopAndMenuTests : WandsTest
         furnish?.Invoke(ui);
         mirror.SetActive(true);
         return message;
-    }
-
-    static UnityEvent Listener(UnityAction call)
-    {
-        var e = new UnityEvent();
-        e.AddListener(call);
-        return e;
     }
 
     static BtnOptions OptionsButton(BtnOptionsTypes type, out TextMeshPro tooltip, out Localize tooltipTerm)
@@ -587,16 +579,22 @@ public class WorkshopAndMenuTests : WandsTest
         UI_Mirus mirus = null;
         UI_Vanity vanity = null;
         EquipHandler outfits = null, masks = null;
-        GameObject characterBase = null;
+        InteractableGameObject handle = null;
+        InteractableText wardrobeButton = null;
         BootToWorkshop(() =>
         {
             Sound();
-            MirrorWithMirus(out _, ui =>
+            MirrorWithMirus(out handle, ui =>
             {
                 mirus = ui;
                 vanity = mirus.GetComponent<UI_Vanity>();
+                GameObject button = Child(mirus.transform.Find("Start").gameObject, "Wardrobe");
+                button.AddComponent<BoxCollider>();
+                button.AddComponent<BtnMirusStart>().m_btnPointer = MirusMenuType.Wardrobe;
+                wardrobeButton = button.GetComponent<InteractableText>();
+                Set(wardrobeButton, "m_textComponent", button.AddComponent<TextMeshPro>());
                 GameObject wardrobe = Child(mirus.gameObject, "Wardrobe");
-                characterBase = Child(wardrobe, "CharacterBase");
+                GameObject characterBase = Child(wardrobe, "CharacterBase");
                 Child(characterBase, "Base");
                 GameObject roller = Child(wardrobe, "Roller");
                 VanityRoller vanityRoller = roller.AddComponent<VanityRoller>();
@@ -615,28 +613,11 @@ public class WorkshopAndMenuTests : WandsTest
                 Set(vanity, "m_vanityRotationBtns", new InteractableButton[0]);
             });
         });
-        // The display dummies of Resources/Dummies, as UI_Vanity.FetchCharacterObjects places them under the base
-        // (the stand-in's Resources.LoadAll finds no prefabs).
-        var characters = (System.Collections.Generic.Dictionary<CharacterType, DisplayDummy>)typeof(UI_Vanity)
-            .GetField("m_characters", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(vanity);
-        foreach (CharacterType character in Constants.BaseOutfits.Keys)
-        {
-            GameObject dummy = Inactive(character.ToString());
-            dummy.transform.SetParent(characterBase.transform.Find("Base"), false);
-            Child(dummy, "Body").AddComponent<SkinnedMeshRenderer>();
-            GameObject maskParent = Child(dummy, "Masks");
-            foreach (MaskMeshType mesh in Enum.GetValues(typeof(MaskMeshType)))
-            {
-                Child(maskParent, "mask_" + mesh).AddComponent<MeshRenderer>();
-            }
-            dummy.AddComponent<DummyMovement>();
-            DisplayDummy display = dummy.AddComponent<DisplayDummy>();
-            Set(display, "m_characterType", character);
-            dummy.SetActive(true);
-            characters[character] = display;
-        }
-
-        mirus.SetMirrorOptionsActive(MirusMenuType.Wardrobe);
+        // The player opens the mirror and, once its start menu shows, presses Wardrobe.
+        handle.Interact();
+        Assert.True(EngineLoop.RunUntil(() => wardrobeButton.gameObject.activeInHierarchy && !wardrobeButton.InteractionLocked, 300));
+        wardrobeButton.Interact();
+        Assert.Equal(MirusMenuType.Wardrobe, mirus.m_currentMenuType);
         mirus.SetMirrorOptionsActive(MirusMenuType.Character);
         vanity.ScrollCharacter(true);
         vanity.ScrollCharacter(true);       // Weyman, Blau, Fennec
