@@ -581,6 +581,7 @@ public class WorkshopAndMenuTests : WandsTest
         EquipHandler outfits = null, masks = null;
         InteractableGameObject handle = null;
         InteractableText wardrobeButton = null;
+        VanityWandHandler wandHandler = null;
         BootToWorkshop(() =>
         {
             Sound();
@@ -602,7 +603,7 @@ public class WorkshopAndMenuTests : WandsTest
                 Set(vanityRoller, "m_cacheObject", Child(roller, "Cache"));
                 Set(vanityRoller, "m_hollowCacheObject", Child(roller, "HollowCache"));
                 GameObject wands = Child(roller, "Wands");
-                Set(wands.AddComponent<VanityWandHandler>(), "m_wands", new System.Collections.Generic.List<Renderer> { Child(Child(wands, "wand_classic"), "Classic").AddComponent<MeshRenderer>() });
+                wandHandler = wands.AddComponent<VanityWandHandler>();
                 Set(vanityRoller, "m_wandHandlerObject", wands);
                 Set(vanity, "m_characterBase", characterBase);
                 Set(vanity, "m_vanityRoller", vanityRoller);
@@ -649,5 +650,12 @@ public class WorkshopAndMenuTests : WandsTest
         masks.EquipOrBuyMask();             // 50 dust is not enough for a mask
         Assert.False(m_game.Player.OwnsMask(mask));
         Assert.Equal(50, m_game.Player.Data.VirtualCurrency);
+
+        // The wand menu shows the Classic wand, spawned from what Resources/Wands holds.
+        mirus.SetMirrorOptionsActive(MirusMenuType.CharacterWand);
+        Assert.Equal(WandType.Classic, vanity.CurrentWand);
+        Renderer classic = Assert.Single(wandHandler.GetWands());
+        Assert.Equal("Classic", classic.name);
+        Assert.True(classic.gameObject.activeInHierarchy);
     }
 }

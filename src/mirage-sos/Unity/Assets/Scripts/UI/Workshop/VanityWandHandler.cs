@@ -41,7 +41,7 @@ namespace Assets.Scripts.UI.Workshop
                 wand.transform.localRotation = Quaternion.identity;
                 wand.transform.localScale = Vector3.one * 0.8f;
                 wand.SetActive(false);
-                Renderer renderer = wand.GetComponentInChildren<Renderer>();
+                Renderer renderer = wand.GetComponentInChildren<Renderer>(true);
                 m_wands.Add(renderer);
             }
         }
