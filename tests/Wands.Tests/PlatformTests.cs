@@ -74,13 +74,20 @@ public class PlatformTests : WandsTest
     [Theory]
     [InlineData(PlatformType.Viveport, "V_")]
     [InlineData(PlatformType.Steam, "S_")]
-    public void RefusedLicenceOrEntitlementGoesOnWithTheDeviceAccount(PlatformType type, string prefix)
+    [InlineData(PlatformType.Pico, "P_")]
+    public void WithoutAPlatformAccountTheGameGoesOnWithOneDeviceAccountToTheWorkshop(PlatformType type, string prefix)
     {
-        GameControl game = Boot(type);
+        MainMenuScene scene = TestGame.BuildMainMenu();
+        scene.PlatformHandler.InstantiatePlatformObject(type);
+        GameObject sign = Program.Child(scene.Eula.gameObject, "Sign");
+        Program.Set(scene.EulaUi, "m_moveUpOnShowEula", new[] { sign });
 
-        Assert.True(EngineLoop.RunUntil(() => SignedIn(game), 120));
-        EngineLoop.RunFrames(5);
+        Assert.True(EngineLoop.RunUntil(() => scene.EulaUi.AcceptInput, 600));
+        EngineLoop.RunFrames(120);
+        Assert.Equal(2f, sign.transform.position.y);   // the EULA is asked for once
+        Assert.True(Program.RunToWorkshop(scene, Program.FrameLimit));
 
+        GameControl game = GameControl.Instance;
         string device = SystemInfo.deviceUniqueIdentifier;
         Assert.Equal((prefix + device).Substring(0, 20), game.Player.LogInObject.UserName);
         Assert.Equal(device, game.Player.LogInObject.UserId);
@@ -270,6 +277,9 @@ public class PlatformTests : WandsTest
         { PlatformType.Rift, "MouseInput", () => { }, down => UnityEngine.Input.SetKey(KeyCode.Mouse0, down), "Primary" },
         { PlatformType.Daydream, "DaydreamInputPoint", () => { }, GvrControllerInput.SetStandInAppButton, "Secondary" },
         { PlatformType.Daydream, "DaydreamInputSwipe", () => WandsSave.SetPlayerPref("CS", (int)WandInput.Swipe), GvrControllerInput.SetStandInClickButton, "Primary" },
+        { PlatformType.Pico, "GoblinInputPoint", () => { }, down => Pvr_UnitySDKAPI.Controller.SetStandInKey(Pvr_UnitySDKAPI.Pvr_KeyCode.APP, down), "Secondary" },
+        { PlatformType.Pico, "GoblinInputSwipe", () => WandsSave.SetPlayerPref("CS", (int)WandInput.Swipe),
+            down => Pvr_UnitySDKAPI.Controller.SetStandInKey(Pvr_UnitySDKAPI.Pvr_KeyCode.TOUCHPAD, down), "Primary" },
         { PlatformType.Viveport, "ViveGamepadInput", () => { }, down => InControl.InputManager.SetStandInControl(InControl.InputControlType.Start, down ? 1f : 0f), "Menu" },
     };
 

@@ -47,7 +47,6 @@ namespace Assets.Scripts.Platform
             }
 
             m_hasInitialized = false;
-            GameControl.Instance.AccountIDFetchFailed(this.Type, SystemInfo.deviceUniqueIdentifier, "Account ID Fetch Failed");
             return false;
         }
 
