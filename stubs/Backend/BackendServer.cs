@@ -1,4 +1,5 @@
-// Stand-in for the game's own HTTP backend (network version, news, EULA database, match posts): a small local server.
+// Stand-in for the game's own HTTP backend (network version, news, EULA database, match posts): a small local server;
+// its EULA database is kept in <persistentDataPath>/Eula.json between runs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,6 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 
 namespace Backend
 {
@@ -36,6 +38,11 @@ namespace Backend
         public string Url { get; private set; }
         public int Port { get; private set; }
 
+        private static string EulaPath
+        {
+            get { return Path.Combine(UnityEngine.Application.persistentDataPath, "Eula.json"); }
+        }
+
         /// <summary>The folder the texts are read from: &lt;AppContext.BaseDirectory&gt;/StreamingAssets/Backend.</summary>
         public static string DefaultTextFolder
         {
@@ -53,6 +60,10 @@ namespace Backend
                 {
                     m_texts[Path.GetFileName(file)] = File.ReadAllText(file).TrimEnd('\r', '\n');
                 }
+            }
+            if (File.Exists(EulaPath))
+            {
+                m_eula = JsonConvert.DeserializeObject<Dictionary<string, EulaAcceptance>>(File.ReadAllText(EulaPath));
             }
         }
 
@@ -150,6 +161,7 @@ namespace Backend
             lock (m_lock)
             {
                 m_eula[name] = new EulaAcceptance(name, id, DateTime.UtcNow);
+                File.WriteAllText(EulaPath, JsonConvert.SerializeObject(m_eula));
             }
         }
 

@@ -1,9 +1,12 @@
 // Stand-in for the PlayFab Unity SDK: the title's backend kept in memory (accounts by custom id, user data, statistics,
-// leaderboards), the delivery of call results on the next frame, and the switches tests use to make calls fail.
+// leaderboards) and in <persistentDataPath>/PlayFab.json between runs, the delivery of call results on the next frame,
+// and the switches tests use to make calls fail.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using PlayFab.ClientModels;
 using UnityEngine;
 
@@ -23,6 +26,7 @@ namespace PlayFab
         public string DisplayName;
         public DateTime Created;
         public readonly Dictionary<string, UserDataRecord> Data = new Dictionary<string, UserDataRecord>();
+        [JsonProperty]
         internal readonly Dictionary<string, Stat> Stats = new Dictionary<string, Stat>();
 
         // The value of the statistic's current version, or null when the player has none.
@@ -56,6 +60,14 @@ namespace PlayFab
             }
         }
 
+        // What the title's backend keeps of its players between runs.
+        private class Store
+        {
+            public List<PlayFabAccount> Accounts;
+            public Dictionary<string, uint> StatVersions;
+            public long Order;
+        }
+
         private static readonly List<PlayFabAccount> s_accounts = new List<PlayFabAccount>();
         private static readonly Dictionary<string, uint> s_statVersions = new Dictionary<string, uint>();
         private static readonly Queue<Action> s_pending = new Queue<Action>();
@@ -70,6 +82,11 @@ namespace PlayFab
         public static readonly Dictionary<string, string> TitleData = new Dictionary<string, string>();
 
         public static PlayFabAccount LoggedIn { get; private set; }
+
+        private static string StorePath
+        {
+            get { return Path.Combine(Application.persistentDataPath, "PlayFab.json"); }
+        }
 
         public static IList<PlayFabAccount> Accounts
         {
@@ -88,7 +105,7 @@ namespace PlayFab
             Reset();
         }
 
-        // Clears the whole store, the queued callbacks and the failure switches (also done on EngineLoop.Resetting).
+        // The program's start (also done on EngineLoop.Resetting): the store as its file keeps it, no queued callbacks or failure switches.
         public static void Reset()
         {
             s_accounts.Clear();
@@ -96,6 +113,14 @@ namespace PlayFab
             s_pending.Clear();
             s_failCount = 0;
             s_order = 0;
+            if (File.Exists(StorePath))
+            {
+                var store = JsonConvert.DeserializeObject<Store>(File.ReadAllText(StorePath));
+                s_accounts.AddRange(store.Accounts);
+                foreach (var pair in store.StatVersions)
+                    s_statVersions.Add(pair.Key, pair.Value);
+                s_order = store.Order;
+            }
             Offline = false;
             LoggedIn = null;
             TitleData.Clear();
@@ -188,6 +213,7 @@ namespace PlayFab
                 try
                 {
                     result = serve();
+                    File.WriteAllText(StorePath, JsonConvert.SerializeObject(new Store { Accounts = s_accounts, StatVersions = s_statVersions, Order = s_order }));
                 }
                 catch (ApiException e)
                 {

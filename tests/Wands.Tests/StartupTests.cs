@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using Assets.Scripts;
 using Assets.Scripts.Enums;
 using PlayFab;
@@ -11,7 +10,7 @@ using Xunit;
 public class StartupTests : WandsTest
 {
     [Fact]
-    public void Start_ReachesWorkshopWithThePlayersSavedDataLoaded()
+    public void Start_ReachesWorkshop_AndASecondStartLoadsTheFirstStartsSave()
     {
         // First start: a new cloud account, the EULA accepted by the player, a new save written.
         TestGame.Boot();
@@ -19,20 +18,21 @@ public class StartupTests : WandsTest
         string userName = GameControl.Instance.Player.LogInObject.UserName;
         Assert.True(TestGame.Backend.HasAcceptedEula(userName));
         Assert.Contains("LevelData", account.Data.Keys);
-        Dictionary<string, string> saved = account.Data.ToDictionary(p => p.Key, p => p.Value.Value);
 
-        // Next start of the same player, whose cloud save has moved on meanwhile.
+        // The player quits; the next start of the program finds the same cloud account, whose save has moved on meanwhile.
+        Application.Quit();
         EngineLoop.Reset();
-        PlayFabAccount cloud = PlayFabStandIn.AddAccount(account.CustomId);
-        foreach (KeyValuePair<string, string> field in saved)
-        {
-            cloud.SetUserData(field.Key, field.Value);
-        }
+        PlayFabAccount cloud = PlayFabStandIn.FindByCustomId(account.CustomId);
         cloud.SetUserData("LevelData", "{\"Level\":12,\"CurrentExperience\":40}");
         cloud.SetStatistic("Rating", 1620);
-        MainMenuScene scene = TestGame.Boot();
+        var steps = new List<string>();
+        MainMenuScene scene = TestGame.BuildMainMenu();
+        Assert.True(Program.RunToWorkshop(scene, Program.FrameLimit, steps.Add));
 
         GameControl game = GameControl.Instance;
+        Assert.Contains(steps, s => s.Contains("save loaded"));
+        Assert.DoesNotContain(steps, s => s.Contains("EULA shown"));
+        Assert.Single(PlayFabStandIn.Accounts);
         Assert.Equal("Workshop", SceneManager.GetActiveScene().name);
         Assert.True(GameControl.InWorkshop);
         Assert.Equal(PlatformType.Steam, game.Platform.Type);

@@ -158,7 +158,7 @@ public class WorkshopAndMenuTests : WandsTest
     }
 
     [Fact]
-    public void LanguageButtonCyclesThePlatformsLanguagesAndTheTextsFollow()
+    public void LanguageButtonCyclesThePlatformsLanguagesTheTextsFollowAndTheChoiceIsKept()
     {
         TextMeshPro tooltip = null, music = null;
         BootToWorkshop(() =>
@@ -186,6 +186,13 @@ public class WorkshopAndMenuTests : WandsTest
         Assert.Equal("English", tooltip.text);
         Assert.Equal(Language.English, m_game.GetCurrentLanguage());
         Assert.Equal("Music", music.text);
+
+        // The player leaves the game in Chinese: the next start of the program is in Chinese.
+        button.Interact();
+        Application.Quit();
+        EngineLoop.Reset();
+        TestGame.Boot();
+        Assert.Equal(Language.Chinese, GameControl.Instance.GetCurrentLanguage());
     }
 
     [Fact]
@@ -331,7 +338,6 @@ public class WorkshopAndMenuTests : WandsTest
 
         EngineLoop.Reset();
         MainMenuScene again = TestGame.BuildMainMenu();
-        TestGame.Backend.AcceptEula(name);
         Assert.True(Program.RunToWorkshop(again, Program.FrameLimit));
         Assert.False(again.EulaUi.AcceptInput);
     }

@@ -1,4 +1,5 @@
-// Stand-in for I2 Localization (I2.Loc): terms looked up in a small table shipped with the code (Resources/I2Languages.json), falling back to the term.
+// Stand-in for I2 Localization (I2.Loc): terms looked up in a small table shipped with the code (Resources/I2Languages.json), falling back to the term;
+// the chosen language is remembered in PlayerPrefs ("I2 Language") and taken from there at the first read.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,8 +18,9 @@ namespace I2.Loc
     public static class LocalizationManager
     {
         private const string DefaultLanguage = "English";
+        private const string LanguageKey = "I2 Language";
         private static Dictionary<string, Dictionary<string, string>> s_table;
-        private static string s_currentLanguage = DefaultLanguage;
+        private static string s_currentLanguage;
 
         public static readonly List<ILocalizationParamsManager> ParamManagers = new List<ILocalizationParamsManager>();
 
@@ -29,24 +31,33 @@ namespace I2.Loc
         {
             EngineLoop.Resetting += () =>
             {
-                s_currentLanguage = DefaultLanguage;
+                s_currentLanguage = null;
                 ParamManagers.Clear();
                 OnLocalizeEvent = null;
             };
         }
 
-        /// <summary>The language by name ("English", "German"...); setting another one re-localizes every text.
-        /// A language the table lacks is accepted too: its texts fall back to the terms.</summary>
+        /// <summary>The language by name ("English", "German"...); setting another one remembers it and re-localizes every text.
+        /// A language the table lacks is accepted too: its texts fall back to the terms. First read: the remembered one if the table has it.</summary>
         public static string CurrentLanguage
         {
-            get { return s_currentLanguage; }
+            get
+            {
+                if (s_currentLanguage == null)
+                {
+                    string saved = PlayerPrefs.GetString(LanguageKey);
+                    s_currentLanguage = HasLanguage(saved) ? saved : DefaultLanguage;
+                }
+                return s_currentLanguage;
+            }
             set
             {
-                if (string.IsNullOrEmpty(value) || value == s_currentLanguage)
+                if (string.IsNullOrEmpty(value) || value == CurrentLanguage)
                 {
                     return;
                 }
                 s_currentLanguage = value;
+                PlayerPrefs.SetString(LanguageKey, value);
                 LocalizeAll(true);
             }
         }
@@ -81,7 +92,7 @@ namespace I2.Loc
         {
             Dictionary<string, string> terms;
             string text;
-            if (Term != null && Table.TryGetValue(s_currentLanguage, out terms) && terms.TryGetValue(Term, out text))
+            if (Term != null && Table.TryGetValue(CurrentLanguage, out terms) && terms.TryGetValue(Term, out text))
             {
                 return text;
             }

@@ -82,6 +82,7 @@ namespace UnityEngine
                 return;
             EngineLoop.QuitRequested = true;
             EngineLoop.SendToAll("OnApplicationQuit");
+            PlayerPrefs.Save();     // Unity writes the prefs when the player quits
         }
     }
 
@@ -101,7 +102,7 @@ namespace UnityEngine
         public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
     }
 
-    // In memory; Save() writes <persistentDataPath>/PlayerPrefs.json, read back at first use.
+    // In memory; Save() (and quitting) writes <persistentDataPath>/PlayerPrefs.json, read back at the program's first use (after each EngineLoop.Reset).
     public static class PlayerPrefs
     {
         static Dictionary<string, object> s_values;
@@ -130,7 +131,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void ResetMemory() { s_values = new Dictionary<string, object>(); }
+        internal static void ResetMemory() { s_values = null; }
 
         public static void SetInt(string key, int value) { Values[key] = value; }
         public static void SetFloat(string key, float value) { Values[key] = value; }

@@ -119,7 +119,8 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Destroys every object and clears scenes, time, coroutines, PlayerPrefs in memory and input; raises Resetting.</summary>
+        /// <summary>The program ends: destroys every object and clears scenes, time, coroutines, PlayerPrefs in memory (the next start
+        /// reads them from their file) and input; raises Resetting.</summary>
         public static void Reset()
         {
             // the scene unloads first (OnDisable, OnDestroy), so scripts drop their static event handlers as at a scene change
