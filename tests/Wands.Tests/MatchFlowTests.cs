@@ -190,7 +190,6 @@ public class MatchFlowTests : WandsTest
     public void SpectatorListsRoomsJoinsADuelWithoutAWielderFollowsTheWieldersAndSwitchesCameras()
     {
         Resources.Load<Assets.Scripts.Settings.WandsBuildSettings>("WandsBuildSettings").Platform = PlatformType.Spectator;
-        TestArena.BuildGameControl();
         // a duel between two other clients, listed in the lobby the game's rooms use
         var props = new ExitGames.Client.Photon.Hashtable { { "C3", 1 }, { "C4", 2 }, { "C6", false }, { "C8", TestArena.ArenaName },
             { "P1", "ann/bob" }, { "P2", "3-Elm/5-Oak" }, { "P5", "3/5" }, { "L2", 0.0 } };
@@ -214,20 +213,15 @@ public class MatchFlowTests : WandsTest
         Program.Child(spectatorPrefab, "Cam1").AddComponent<Camera>();
         Program.Child(spectatorPrefab, "Cam2").AddComponent<Camera>();
 
-        SceneManager.LoadScene("SpectatorMenu");
-        EngineLoop.RunFrames(1);
-        GameObject menu = Program.Inactive("SpectatorMenu");
-        var ui = menu.AddComponent<SpectatorMenuUI>();
-        ui.m_background = Program.Child(menu, "Background");
+        // the Spectator build's first scene as the host builds it, with what the menu shows of a duel and in the arena
+        SpectatorMenuUI ui = Program.BuildSpectatorMenu();
+        GameObject menu = ui.gameObject;
         ui.m_menuMaster = Program.Child(menu, "Menu").AddComponent<CanvasGroup>();
         ui.m_gameMaster = Program.Child(menu, "Game").AddComponent<CanvasGroup>();
         ui.m_fadePanels = new[] { Program.Child(menu, "Fade0").AddComponent<CanvasGroup>(), Program.Child(menu, "Fade1").AddComponent<CanvasGroup>() };
-        ui.m_levelPreview = Program.Child(menu, "Preview").AddComponent<RawImage>();
         ui.m_levelName = Program.Child(menu, "LevelName").AddComponent<Text>();
         ui.m_levels = new Texture[8];
-        ui.m_wandsLogo = Program.Child(menu, "Logo").AddComponent<RawImage>();
         ui.m_outfitPortraits = new Texture[8];
-        ui.m_spectatorInfo = new[] { Program.Child(menu, "Info0").AddComponent<Text>(), Program.Child(menu, "Info1").AddComponent<Text>() };
         ui.m_musicButton = Program.Child(menu, "Music").AddComponent<Button>();
         ui.m_musicButton.gameObject.AddComponent<Image>();
         ui.m_optionsToggleIcons = new Sprite[2];
@@ -253,13 +247,8 @@ public class MatchFlowTests : WandsTest
         var splitButton = Program.Child(ui.m_gameMaster.gameObject, "SplitScreen").AddComponent<SpectatorHUDBtn>();
         splitButton.gameObject.AddComponent<RawImage>();
         splitButton.m_btnControlType = CameraModes.SplitScreen;
-        GameObject button = Program.Child(menu, "Room0");
-        var roomButton = button.AddComponent<BtnRoomInfo>();
-        roomButton.m_info = new[] { Program.Child(button, "Names").AddComponent<Text>(), Program.Child(button, "Arena").AddComponent<Text>(), Program.Child(button, "Type").AddComponent<Text>() };
-        GameObject network = Program.Inactive("Network");
-        network.AddComponent<NetworkSpectator>().m_initialRegionConnect = CloudRegionCode.us;
-        menu.SetActive(true);
-        network.SetActive(true);
+        var roomButton = menu.GetComponentInChildren<BtnRoomInfo>(true);
+        GameObject button = roomButton.gameObject;
 
         // the menu connects, joins the lobby and lists the duel on a room button
         Assert.True(EngineLoop.RunUntil(() => button.activeSelf && roomButton.m_roomInfo != null, 600));
