@@ -225,6 +225,50 @@ public class SaveAndProgressionTests : WandsTest
         Assert.Equal("65", account.Data["VirtualCurrency"].Value);
         Assert.Empty(Stored<List<LootCacheType>>(account, "LootCaches"));
         Assert.False(game.Player.HasLootCaches());
+
+        // every cache item comes from the catalogue at its rarity; an owned one is dust
+        Player player = game.Player;
+        UnityEngine.Random.InitState(7);
+        var items = Enumerable.Range(0, 300).Select(i => LootCacheFactory.Create().Items.Single()).ToList();
+        foreach (ILootCacheItem item in items)
+        {
+            var mask = item as MaskLootCacheItem;
+            var outfit = item as OutfitLootCacheItem;
+            var dust = item as VirtualCurrencyLootCacheItem;
+            if (mask != null)
+            {
+                Assert.Equal(game.Platform.GetMaskObjects()[mask.Skin].Rarity, item.Rarity);
+                Assert.True(game.Platform.GetMaskObjects()[mask.Skin].Cost > 0);          // never a free or default mask
+            }
+            else if (outfit != null)
+            {
+                Assert.Equal(game.Platform.GetOutfitObjects()[outfit.Skin].Rarity, item.Rarity);
+                Assert.True(game.Platform.GetOutfitObjects()[outfit.Skin].Cost > 0);
+            }
+            else
+            {
+                Assert.Equal(Constants.VirtualCurrencyObjects.Single(v => v.Rarity == item.Rarity).Amount, dust.Amount);
+                Assert.True(item.IsDuplicate);
+            }
+        }
+        int common = items.Count(i => i.Rarity == ItemRarity.Common), epic = items.Count(i => i.Rarity == ItemRarity.Epic);
+        Assert.InRange(common, 180, 270);                      // about 76 % common, 22 % rare, 2 % epic
+        Assert.InRange(epic, 1, 20);
+
+        // a mask the player lacks unlocks; the same mask again is a duplicate worth a tenth of its cost (epic: 500)
+        var fresh = new MaskLootCacheItem(MaskMeshType.Plague, MaskType.Plague_5, "new", ItemRarity.Epic);
+        Assert.False(fresh.IsDuplicate);
+        player.UnpackLootCache(new LootCache { Items = new List<ILootCacheItem> { fresh } });
+        var again = new MaskLootCacheItem(MaskMeshType.Plague, MaskType.Plague_5, "again", ItemRarity.Epic);
+        Assert.True(again.IsDuplicate);
+        player.UnpackLootCache(new LootCache { Items = new List<ILootCacheItem> { again } });
+        Assert.Equal(65 + 50, player.Data.VirtualCurrency);
+        Assert.Single(player.Data.UnlockedData.UnlockedMasks, MaskType.Plague_5);
+        player.AddVirtualCurrency(20000);
+        Assert.Equal(16000, player.Data.VirtualCurrency);          // dust is capped
+        player.AddVirtualCurrency(-20000);
+        Assert.Equal(0, player.Data.VirtualCurrency);
+        Assert.Null(player.GetFirstAvailableLootCache());
     }
 
     /// <summary>A duel (TestArena) of the saved player against the remote opponent, in a match of the given type, up to
@@ -291,7 +335,7 @@ public class SaveAndProgressionTests : WandsTest
     }
 
     [Fact]
-    public void MatchExperienceLevelsUpToTenWithACacheAndAStartingRating()
+    public void MatchExperienceLevelsUpToTenWithACacheAndAStartingRatingAndCarriesOver()
     {
         PlayFabAccount account = SeedAccount(Save(9, 1400));     // 50 short of level 10
         TestArena arena = StartDuel(0, 1500);
@@ -316,19 +360,30 @@ public class SaveAndProgressionTests : WandsTest
         Assert.Equal(arena.Game.LobbyArenaControl.PrevEloRatings, arena.Game.LobbyArenaControl.UpdatedEloRatings);
         Assert.Equal(1500, arena.Game.Player.Rating);
         Assert.Equal(1500, account.GetStatistic("Rating"));
-    }
 
-    [Fact]
-    public void LoginFailureFallsBackToOfflineAndStillReachesTheWorkshop()
-    {
-        Steamworks.SteamUser.StandInOwnsApp = true;
-        PlayFabStandIn.Offline = true;
-        GameControl game = SignIn();       // reaches the Workshop
+        // experience carries over several levels, each level a cache
+        Player player = arena.Game.Player;
+        player.AddExperience(PlayerUtils.LevelToXp(10) - data.LevelData.CurrentExperience, true);   // exactly one level
+        Assert.Equal(11, data.LevelData.Level);
+        Assert.Equal(0, data.LevelData.CurrentExperience);
+        player.AddExperience(PlayerUtils.LevelToXp(11) + PlayerUtils.LevelToXp(12) + 30, true);
+        WaitForPlayFab();
+        Assert.Equal(13, data.LevelData.Level);
+        Assert.Equal(30, data.LevelData.CurrentExperience);
+        Assert.Equal(4, data.LootCaches.Count);
+        Assert.Equal(13, Stored<PlayerLevelData>(account, "LevelData").Level);
+        Assert.Equal(2 * Constants.ExperiencePerLevel[99], PlayerUtils.LevelToXp(150));   // past 100 the last step doubles
 
-        Assert.Equal(game.Player.LogInObject.UserName, game.Platform.AccountID);
-        Assert.Equal(1, game.Player.Data.LevelData.Level);
-        Assert.Equal(Constants.DefaultSpells, game.Player.Data.UnlockedData.UnlockedSpells);
-        Assert.Empty(PlayFabStandIn.Accounts);
+        // back in the Workshop the loadouts of the level open
+        EngineLoop.SceneContents["Workshop"] = BuildWorkshop;
+        SceneManager.LoadScene("Workshop");
+        EngineLoop.RunFrames(10);
+        Assert.Equal(3, player.GetUnlockedLoadouts());
+
+        // spell tokens: one per unlock the level allows, never below none
+        Assert.Equal(PlayerUtils.LevelToNumberOfSpellUnlocks(13) - Constants.DefaultSpells.Count, player.GetSpellTokens());
+        player.Data.UnlockedData.UnlockedSpells = new List<Spell>(Constants.BaseSpells);
+        Assert.Equal(0, player.GetSpellTokens());
     }
 
     [Fact]
@@ -357,80 +412,6 @@ public class SaveAndProgressionTests : WandsTest
         Assert.True(EloUtils.GetRatingDiffTooHigh(1500, 720));
         Assert.True(EloUtils.GetRatingDiffTooHigh(2100, 669));
         Assert.True(EloUtils.GetRatingDiffTooHigh(2400, 597));
-    }
-
-    [Fact]
-    public void ExperienceCarriesOverSeveralLevelsAndEachLevelGivesACache()
-    {
-        PlayFabAccount account = SeedAccount(Save(8));
-        Player player = SignIn().Player;
-        Assert.Equal(3, player.GetUnlockedLoadouts());                        // the Workshop opened level 8's loadouts
-
-        player.AddExperience(PlayerUtils.LevelToXp(8), true);                  // exactly one level
-        Assert.Equal(9, player.Data.LevelData.Level);
-        Assert.Equal(0, player.Data.LevelData.CurrentExperience);
-        player.AddExperience(PlayerUtils.LevelToXp(9) + PlayerUtils.LevelToXp(10) + 30, true);
-        WaitForPlayFab();
-        Assert.Equal(11, player.Data.LevelData.Level);
-        Assert.Equal(30, player.Data.LevelData.CurrentExperience);
-        Assert.Equal(3, player.Data.LootCaches.Count);
-        Assert.Equal(1500, player.Rating);                                     // passed level 10 on the way
-        Assert.Equal(1500, account.GetStatistic("Rating"));
-        Assert.Equal(11, Stored<PlayerLevelData>(account, "LevelData").Level);
-        Assert.Equal(2 * Constants.ExperiencePerLevel[99], PlayerUtils.LevelToXp(150));   // past 100 the last step doubles
-
-        // spell tokens: one per unlock the level allows, never below none
-        Assert.Equal(PlayerUtils.LevelToNumberOfSpellUnlocks(11) - Constants.DefaultSpells.Count, player.GetSpellTokens());
-        player.Data.UnlockedData.UnlockedSpells = new List<Spell>(Constants.BaseSpells);
-        Assert.Equal(0, player.GetSpellTokens());
-    }
-
-    [Fact]
-    public void LootCacheItemsComeFromTheCatalogueAndOwnedOnesTurnIntoATenthOfTheirCostInDust()
-    {
-        GameControl game = SignIn();
-        Player player = game.Player;
-        UnityEngine.Random.InitState(7);
-        var items = Enumerable.Range(0, 300).Select(i => LootCacheFactory.Create().Items.Single()).ToList();
-        foreach (ILootCacheItem item in items)
-        {
-            var mask = item as MaskLootCacheItem;
-            var outfit = item as OutfitLootCacheItem;
-            var dust = item as VirtualCurrencyLootCacheItem;
-            if (mask != null)
-            {
-                Assert.Equal(game.Platform.GetMaskObjects()[mask.Skin].Rarity, item.Rarity);
-                Assert.True(game.Platform.GetMaskObjects()[mask.Skin].Cost > 0);          // never a free or default mask
-            }
-            else if (outfit != null)
-            {
-                Assert.Equal(game.Platform.GetOutfitObjects()[outfit.Skin].Rarity, item.Rarity);
-                Assert.True(game.Platform.GetOutfitObjects()[outfit.Skin].Cost > 0);
-            }
-            else
-            {
-                Assert.Equal(Constants.VirtualCurrencyObjects.Single(v => v.Rarity == item.Rarity).Amount, dust.Amount);
-                Assert.True(item.IsDuplicate);
-            }
-        }
-        int common = items.Count(i => i.Rarity == ItemRarity.Common), epic = items.Count(i => i.Rarity == ItemRarity.Epic);
-        Assert.InRange(common, 180, 270);                      // about 76 % common, 22 % rare, 2 % epic
-        Assert.InRange(epic, 1, 20);
-
-        // a mask the player lacks unlocks; the same mask again is a duplicate worth a tenth of its cost (epic: 500)
-        var fresh = new MaskLootCacheItem(MaskMeshType.Plague, MaskType.Plague_5, "new", ItemRarity.Epic);
-        Assert.False(fresh.IsDuplicate);
-        player.UnpackLootCache(new LootCache { Items = new List<ILootCacheItem> { fresh } });
-        var again = new MaskLootCacheItem(MaskMeshType.Plague, MaskType.Plague_5, "again", ItemRarity.Epic);
-        Assert.True(again.IsDuplicate);
-        player.UnpackLootCache(new LootCache { Items = new List<ILootCacheItem> { again } });
-        Assert.Equal(50, player.Data.VirtualCurrency);
-        Assert.Single(player.Data.UnlockedData.UnlockedMasks, MaskType.Plague_5);
-        player.AddVirtualCurrency(20000);
-        Assert.Equal(16000, player.Data.VirtualCurrency);          // dust is capped
-        player.AddVirtualCurrency(-20000);
-        Assert.Equal(0, player.Data.VirtualCurrency);
-        Assert.Null(player.GetFirstAvailableLootCache());
     }
 
     [Fact]

@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// The program's start (jobs.md section 1): MainMenu through platform sign-in, EULA, PlayFab login and save to the Workshop.
+// The program's start: MainMenu through platform sign-in, EULA, PlayFab login and save to the Workshop.
 public class StartupTests : WandsTest
 {
     [Fact]
@@ -53,5 +53,6 @@ public class StartupTests : WandsTest
         Assert.Equal(game.Player.LogInObject.UserName, game.Platform.AccountID);
         Assert.Empty(PlayFabStandIn.Accounts);
         Assert.Equal(1, game.Player.Data.LevelData.Level);
+        Assert.Equal(Constants.DefaultSpells, game.Player.Data.UnlockedData.UnlockedSpells);
     }
 }
