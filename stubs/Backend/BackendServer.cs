@@ -153,11 +153,6 @@ namespace Backend
             }
         }
 
-        public IReadOnlyList<EulaAcceptance> EulaAcceptances
-        {
-            get { lock (m_lock) { return m_eula.Values.ToList(); } }
-        }
-
         public IReadOnlyList<MatchPost> MatchPosts
         {
             get { lock (m_lock) { return m_matches.ToList(); } }

@@ -27,7 +27,6 @@ public static class PhotonCloud
 
     internal const short ErrorGameFull = 32765;
     internal const short ErrorGameClosed = 32764;
-    internal const short ErrorNoRandomMatchFound = 32760;
     internal const short ErrorGameDoesNotExist = 32758;
     internal const short ErrorGameIdAlreadyExists = 32766;
 
@@ -46,7 +45,6 @@ public static class PhotonCloud
     internal static PhotonPlayer local;
     internal static bool queueRunning;
     internal static bool autoJoinLobby;
-    internal static string gameVersion;
     internal static NetworkingPeer peer;
     internal static CloudRegionCode bestRegionInPreferences;
     internal static int session;
@@ -56,30 +54,6 @@ public static class PhotonCloud
         Clear();
         EngineLoop.FrameStarted += Dispatch;
         EngineLoop.Resetting += Clear;
-    }
-
-    /// <summary>All rooms on the server, in every region.</summary>
-    public static IList<Room> Rooms
-    {
-        get { return rooms.AsReadOnly(); }
-    }
-
-    /// <summary>Number of messages waiting for the local client.</summary>
-    public static int PendingMessages
-    {
-        get { return queue.Count; }
-    }
-
-    /// <summary>The server drops the local client: it leaves its room and gets OnConnectionFail(cause) and OnDisconnectedFromPhoton.</summary>
-    public static void DropConnection(DisconnectCause cause = DisconnectCause.DisconnectByServerTimeout)
-    {
-        if (!PhotonNetwork.connected)
-        {
-            return;
-        }
-        DisconnectLocal();
-        Post("OnConnectionFail", cause);
-        Post("OnDisconnectedFromPhoton");
     }
 
     private static void Clear()
@@ -98,7 +72,6 @@ public static class PhotonCloud
         local = new PhotonPlayer(true, -1, string.Empty);
         queueRunning = true;
         autoJoinLobby = false;
-        gameVersion = null;
         peer = new NetworkingPeer();
         bestRegionInPreferences = CloudRegionCode.none;
         session++;

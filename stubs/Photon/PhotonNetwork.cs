@@ -29,11 +29,6 @@ public static class PhotonNetwork
         set { PhotonCloud.queueRunning = value; }
     }
 
-    public static string gameVersion
-    {
-        get { return PhotonCloud.gameVersion; }
-    }
-
     // ---- state ----
 
     public static ClientState connectionStateDetailed
@@ -100,17 +95,6 @@ public static class PhotonNetwork
         get { return PhotonCloud.local; }
     }
 
-    public static string playerName
-    {
-        get { return player.name; }
-        set { player.name = value; }
-    }
-
-    public static PhotonPlayer masterClient
-    {
-        get { return room == null ? null : room.Find(room.masterClientId); }
-    }
-
     public static bool isMasterClient
     {
         get { return room != null && room.masterClientId == player.ID; }
@@ -130,11 +114,6 @@ public static class PhotonNetwork
     public static double time
     {
         get { return Time.time; }
-    }
-
-    public static int ServerTimestamp
-    {
-        get { return (int)(Time.time * 1000f); }
     }
 
     public static int GetPing()
@@ -184,7 +163,6 @@ public static class PhotonNetwork
             Debug.LogWarning("Connect() only works when disconnected. Current state: " + PhotonCloud.state);
             return false;
         }
-        PhotonCloud.gameVersion = version;
         PhotonCloud.state = ClientState.ConnectingToNameServer;
         PhotonCloud.session++;
         PhotonCloud.Respond(() =>
@@ -351,25 +329,6 @@ public static class PhotonNetwork
             Room existing = PhotonCloud.FindRoom(roomName, networkingPeer.CloudRegion);
             return existing != null ? JoinExisting(existing) : CreateAndJoin(roomName, roomOptions, typedLobby ?? inLobby);
         }, "OnPhotonJoinRoomFailed");
-    }
-
-    public static bool JoinRandomRoom()
-    {
-        return JoinRandomRoom(null, 0);
-    }
-
-    /// <summary>Joins the first open, visible, not full room of the current lobby whose lobby-listed properties equal the expected ones.</summary>
-    public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, byte expectedMaxPlayers)
-    {
-        TypedLobby inLobby = insideLobby ? lobby : TypedLobby.Default;
-        return RoomOperation("JoinRandomRoom", () =>
-        {
-            Room match = PhotonCloud.rooms.FirstOrDefault(r => r.region == networkingPeer.CloudRegion && r.lobby.SameAs(inLobby)
-                && r.open && r.visible && !r.IsFull && (expectedMaxPlayers == 0 || r.maxPlayers == expectedMaxPlayers)
-                && (expectedCustomRoomProperties == null || expectedCustomRoomProperties.All(p =>
-                    r.propertiesListedInLobby.Contains(p.Key as string) && Equals(r.customProperties[p.Key], p.Value))));
-            return match != null ? JoinExisting(match) : new object[] { PhotonCloud.ErrorNoRandomMatchFound, "No match found" };
-        }, "OnPhotonRandomJoinFailed");
     }
 
     private static object[] CreateAndJoin(string roomName, RoomOptions options, TypedLobby typedLobby)

@@ -199,11 +199,6 @@ public class PhotonRemoteClient
         }
     }
 
-    public void Rpc(PhotonView view, string method, PhotonTargets target, params object[] args)
-    {
-        Rpc(view.viewID, method, target, args);
-    }
-
     /// <summary>Keeps the event in the room's cache and delivers it to the local client when it is in the room.</summary>
     private void Cache(BufferedEvent cached)
     {

@@ -94,11 +94,6 @@ public class TypedLobby
         Type = type;
     }
 
-    public bool IsDefault
-    {
-        get { return string.IsNullOrEmpty(Name) && Type == LobbyType.Default; }
-    }
-
     internal bool SameAs(TypedLobby other)
     {
         other = other ?? Default;
@@ -122,9 +117,6 @@ public class RoomOptions
 
 public class Region
 {
-    public CloudRegionCode Code;
-    public string HostAndPort;
-    public int Ping;
 }
 
 /// <summary>Marks a method that PhotonView.RPC may call by name.</summary>
@@ -164,20 +156,9 @@ public class PhotonStream
     private readonly List<object> data;
     private int currentItem;
 
-    public PhotonStream(bool write, object[] incomingData)
-    {
-        this.write = write;
-        data = incomingData == null ? new List<object>() : new List<object>(incomingData);
-    }
-
     public bool isWriting
     {
         get { return write; }
-    }
-
-    public bool isReading
-    {
-        get { return !write; }
     }
 
     public void SendNext(object obj)

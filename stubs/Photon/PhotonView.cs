@@ -153,10 +153,6 @@ namespace Photon
         {
         }
 
-        public virtual void OnMasterClientSwitched(PhotonPlayer newMasterClient)
-        {
-        }
-
         public virtual void OnPhotonCreateRoomFailed(object[] codeAndMsg)
         {
         }
@@ -170,10 +166,6 @@ namespace Photon
         }
 
         public virtual void OnJoinedLobby()
-        {
-        }
-
-        public virtual void OnLeftLobby()
         {
         }
 
@@ -209,51 +201,7 @@ namespace Photon
         {
         }
 
-        public virtual void OnPhotonRandomJoinFailed(object[] codeAndMsg)
-        {
-        }
-
         public virtual void OnConnectedToMaster()
-        {
-        }
-
-        public virtual void OnPhotonMaxCccuReached()
-        {
-        }
-
-        public virtual void OnPhotonCustomRoomPropertiesChanged(Hashtable propertiesThatChanged)
-        {
-        }
-
-        public virtual void OnPhotonPlayerPropertiesChanged(object[] playerAndUpdatedProps)
-        {
-        }
-
-        public virtual void OnUpdatedFriendList()
-        {
-        }
-
-        public virtual void OnCustomAuthenticationFailed(string debugMessage)
-        {
-        }
-
-        public virtual void OnCustomAuthenticationResponse(Dictionary<string, object> data)
-        {
-        }
-
-        public virtual void OnOwnershipRequest(object[] viewAndPlayer)
-        {
-        }
-
-        public virtual void OnLobbyStatisticsUpdate()
-        {
-        }
-
-        public virtual void OnPhotonPlayerActivityChanged(PhotonPlayer otherPlayer)
-        {
-        }
-
-        public virtual void OnOwnershipTransfered(object[] viewAndPlayers)
         {
         }
     }

@@ -152,12 +152,6 @@ public class PhotonPlayer
         set { nickName = value ?? string.Empty; }
     }
 
-    public string NickName
-    {
-        get { return name; }
-        set { name = value; }
-    }
-
     public bool isMasterClient
     {
         get

@@ -21,11 +21,6 @@ namespace PlayFab
         public string HttpStatus;
         public PlayFabErrorCode Error;
         public string ErrorMessage;
-
-        public string GenerateErrorReport()
-        {
-            return HttpCode + " " + HttpStatus + " " + Error + ": " + ErrorMessage;
-        }
     }
 
     // Every call answers through exactly one of its two callbacks, on a later frame (see PlayFabStandIn).

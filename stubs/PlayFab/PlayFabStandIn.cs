@@ -141,12 +141,6 @@ namespace PlayFab
             return s_accounts.Find(a => a.PlayFabId == playFabId);
         }
 
-        // Starts a new version of a statistic: values of older versions no longer count (a leaderboard reset).
-        public static void IncrementStatisticVersion(string name)
-        {
-            s_statVersions[name] = StatVersion(name) + 1;
-        }
-
         // Delivers the results of the calls made before this frame, in call order (hooked to EngineLoop.FrameStarted).
         public static void DeliverCallbacks()
         {

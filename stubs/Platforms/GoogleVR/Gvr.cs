@@ -15,13 +15,6 @@ public static class GvrControllerInput
     public static void SetStandInClickButton(bool pressed) { s_buttons.Set(Input.Click, pressed); }
     public static void SetStandInAppButton(bool pressed) { s_buttons.Set(Input.App, pressed); }
 
-    /// <summary>Touching the pad at a centred position (-1..1 on each axis, +y up).</summary>
-    public static void SetStandInTouch(bool touching, Vector2 positionCentered)
-    {
-        s_buttons.Set(Input.Touch, touching);
-        s_touchPos.Set(0, touching ? positionCentered : Vector2.zero);
-    }
-
     // ---- the SDK's members ----
 
     public static bool ClickButton { get { return s_buttons.IsSet(Input.Click); } }

@@ -70,11 +70,6 @@ namespace HTC.UnityPlugin.Vive
             s_buttons.Set((role, button), pressed);
         }
 
-        public static void SetStandInPadTouchVector(HandRole role, Vector2 value)
-        {
-            s_pad.Set(role, value);
-        }
-
         // ---- the SDK's members ----
 
         public static Vector2 GetPadTouchVector(HandRole role)

@@ -5,7 +5,6 @@ public static class OVRHaptics
 {
     public static readonly OVRHapticsChannel LeftChannel = new OVRHapticsChannel();
     public static readonly OVRHapticsChannel RightChannel = new OVRHapticsChannel();
-    public static readonly OVRHapticsChannel[] Channels = { LeftChannel, RightChannel };
 
     public class OVRHapticsChannel
     {
@@ -14,14 +13,12 @@ public static class OVRHaptics
             PlatformLoop.OnReset(() =>
             {
                 StandInLastCall = null;
-                StandInLastClip = null;
                 StandInCallCount = 0;
             });
         }
 
-        /// <summary>Record: the last call that reached this channel ("Queue", "Mix" or "Clear"), its clip, and how many calls came.</summary>
+        /// <summary>Record: the last call that reached this channel ("Queue", "Mix" or "Clear") and how many calls came.</summary>
         public string StandInLastCall { get; private set; }
-        public OVRHapticsClip StandInLastClip { get; private set; }
         public int StandInCallCount { get; private set; }
 
         public void Queue(OVRHapticsClip clip)
@@ -42,7 +39,6 @@ public static class OVRHaptics
         private void Record(string call, OVRHapticsClip clip)
         {
             StandInLastCall = call;
-            StandInLastClip = clip;
             StandInCallCount++;
         }
     }
@@ -69,5 +65,4 @@ public class OVRHapticsClip
 
     public byte[] Samples { get; private set; }
     public int Count { get; private set; }
-    public int Capacity { get { return Samples.Length; } }
 }

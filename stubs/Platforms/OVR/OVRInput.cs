@@ -108,15 +108,7 @@ public static class OVRInput
 
     public static void SetStandInButton(Button button, Controller controller, bool pressed) { Set(Kind.Button, (int)button, controller, pressed); }
     public static void SetStandInButton(RawButton button, Controller controller, bool pressed) { Set(Kind.RawButton, (int)button, controller, pressed); }
-    public static void SetStandInTouch(Touch touch, Controller controller, bool touched) { Set(Kind.Touch, (int)touch, controller, touched); }
-    public static void SetStandInAxis(Axis2D axis, Controller controller, Vector2 value) { s_state.Set((Kind.Axis2D, (int)axis, controller), value); }
     public static void SetStandInAxis(RawAxis2D axis, Controller controller, Vector2 value) { s_state.Set((Kind.RawAxis2D, (int)axis, controller), value); }
-    public static void SetStandInAxis(RawAxis1D axis, Controller controller, float value) { s_state.Set((Kind.RawAxis1D, (int)axis, controller), new Vector2(value, 0f)); }
-
-    public static void SetStandInPose(Controller controller, Vector3 localPosition, Quaternion localRotation)
-    {
-        s_poses[controller] = new KeyValuePair<Vector3, Quaternion>(localPosition, localRotation);
-    }
 
     // ---- the SDK's members ----
 
@@ -125,17 +117,6 @@ public static class OVRInput
     {
         Controller mask = Mask(controller);
         return s_connected.Any(c => (c & mask) != 0);
-    }
-
-    public static Controller GetConnectedControllers()
-    {
-        Controller all = Controller.None;
-        foreach (Controller c in s_connected)
-        {
-            all |= c;
-        }
-
-        return all;
     }
 
     public static Vector3 GetLocalControllerPosition(Controller controller)

@@ -1,4 +1,4 @@
-// Stand-in for Oculus Utilities' OVRManager: headset presence (a test knob), tracking origin and performance levels as plain values.
+// Stand-in for Oculus Utilities' OVRManager: headset presence, tracking origin and performance levels as plain values.
 using StandIns.Platforms;
 using UnityEngine;
 
@@ -25,7 +25,7 @@ public class OVRManager : MonoBehaviour
 
     public TrackingOrigin trackingOriginType = TrackingOrigin.EyeLevel;
 
-    /// <summary>False unless a test or the host sets it with SetStandInHmdPresent.</summary>
+    /// <summary>No headset is present.</summary>
     public static bool isHmdPresent { get; private set; }
 
     public static int cpuLevel { get; set; }
@@ -48,19 +48,6 @@ public class OVRManager : MonoBehaviour
 
             return s_instance;
         }
-    }
-
-    public static void SetStandInHmdPresent(bool present)
-    {
-        isHmdPresent = present;
-    }
-
-    public static void PlatformUIConfirmQuit()
-    {
-    }
-
-    public static void PlatformUIGlobalMenu()
-    {
     }
 
     private void Awake()

@@ -32,7 +32,6 @@ namespace Oculus.Platform.Models
         }
 
         public int Code { get; private set; }
-        public int HttpCode { get { return 0; } }
         public string Message { get; private set; }
     }
 
@@ -70,18 +69,6 @@ namespace Oculus.Platform.Models
         public RoomJoinPolicy JoinPolicy { get; set; }
         public RoomType Type { get; set; }
         public Dictionary<string, string> DataStore { get; set; }
-    }
-
-    public class RoomInviteNotification
-    {
-        public ulong ID { get; set; }
-        public ulong RoomID { get; set; }
-        public ulong SenderID { get; set; }
-        public DateTime SentTime { get; set; }
-    }
-
-    public class RoomInviteNotificationList : ModelList<RoomInviteNotification>
-    {
     }
 
     public class LaunchDetails

@@ -1,4 +1,4 @@
-// Stand-in for the Oculus Platform SDK: Core, Request/Message, Users, Entitlements, Rooms, Notifications, Voip, Achievements, Leaderboards.
+// Stand-in for the Oculus Platform SDK: Core, Request/Message, Users, Entitlements, Rooms, Voip, Achievements, Leaderboards.
 // A request answers on the next frame (or at Request.RunCallbacks); rooms, achievements and leaderboards live in this process.
 using System;
 using System.Collections.Generic;
@@ -24,8 +24,6 @@ namespace Oculus.Platform
     public enum UserPresenceStatus { Unknown = 0, Online = 1, Offline = 2 }
 
     public enum PeerConnectionState { Unknown = 0, Connected = 1, Timeout = 2, Closed = 3 }
-
-    public enum VoipMuteState { Unknown = 0, Muted = 1, Unmuted = 2 }
 
     public class Message
     {
@@ -177,8 +175,6 @@ namespace Oculus.Platform
 
     public static class CAPI
     {
-        public delegate void FilterCallback(short[] pcmData, UIntPtr pcmDataLength, int frequency, int numChannels);
-
         /// <summary>The launch details handle; read it with new LaunchDetails(handle) (set by LaunchDetails.StandInSetLaunch).</summary>
         public static IntPtr ovr_ApplicationLifecycle_GetLaunchDetails()
         {
@@ -198,12 +194,6 @@ namespace Oculus.Platform
         public static void Initialize(string appId = null)
         {
             s_initialized = true;
-        }
-
-        public static Request AsyncInitialize(string appId = null)
-        {
-            s_initialized = true;
-            return Request.Answer(Message.MessageType.Platform_InitializeAsynchronous);
         }
 
         public static bool IsInitialized()
@@ -250,16 +240,6 @@ namespace Oculus.Platform
             return Request.Answer(Message.MessageType.User_GetLoggedInUser, () => Me);
         }
 
-        public static Request<User> Get(ulong userID)
-        {
-            if (userID != Me.ID)
-            {
-                return Request.Fail<User>(Message.MessageType.User_Get, 404, "No user with id " + userID + ".");
-            }
-
-            return Request.Answer(Message.MessageType.User_Get, () => Me);
-        }
-
         public static Request<UserList> GetLoggedInUserFriends()
         {
             return Request.Answer(Message.MessageType.User_GetLoggedInUserFriends, () => new UserList(StandInFriends));
@@ -268,11 +248,6 @@ namespace Oculus.Platform
         public static Request<UserProof> GetUserProof()
         {
             return Request.Answer(Message.MessageType.User_GetUserProof, () => new UserProof { Value = Guid.NewGuid().ToString("N") });
-        }
-
-        public static Request<string> GetAccessToken()
-        {
-            return Request.Answer(Message.MessageType.User_GetAccessToken, () => "OC" + Me.ID + "|" + Guid.NewGuid().ToString("N"));
         }
     }
 
@@ -326,11 +301,6 @@ namespace Oculus.Platform
                     s_onInviteAccepted(new Message<string>(Message.MessageType.Notification_Room_InviteAccepted, roomID.ToString(), null));
                 }
             });
-        }
-
-        public static void SetUpdateNotificationCallback(Message<Room>.Callback callback)
-        {
-            s_onUpdate = callback;
         }
 
         public static void SetRoomInviteAcceptedNotificationCallback(Message<string>.Callback callback)
@@ -495,25 +465,11 @@ namespace Oculus.Platform
         }
     }
 
-    public static class Notifications
-    {
-        public static Request<RoomInviteNotificationList> GetRoomInviteNotifications()
-        {
-            return Request.Answer(Message.MessageType.Notification_GetRoomInvites, () => new RoomInviteNotificationList());
-        }
-
-        public static Request MarkAsRead(ulong notificationID)
-        {
-            return Request.Answer(Message.MessageType.Notification_MarkAsRead);
-        }
-    }
-
     /// <summary>Voice chat: no audio; a connection to a peer reports Connected on the next frame, Stop reports Closed.</summary>
     public static class Voip
     {
         private static readonly Dictionary<ulong, PeerConnectionState> s_peers = new Dictionary<ulong, PeerConnectionState>();
         private static Message<NetworkingPeer>.Callback s_onConnectRequest;
-        private static Message<NetworkingPeer>.Callback s_onStateChange;
 
         static Voip()
         {
@@ -521,18 +477,11 @@ namespace Oculus.Platform
             {
                 s_peers.Clear();
                 s_onConnectRequest = null;
-                s_onStateChange = null;
-                StandInMicrophoneFilter = null;
-                StandInMuteState = VoipMuteState.Unknown;
             });
         }
 
         /// <summary>Record: connection state per peer user id.</summary>
         public static IReadOnlyDictionary<ulong, PeerConnectionState> StandInPeers { get { return s_peers; } }
-
-        /// <summary>Record: the microphone filter the game installed, and the last mute state it set.</summary>
-        public static CAPI.FilterCallback StandInMicrophoneFilter { get; private set; }
-        public static VoipMuteState StandInMuteState { get; private set; }
 
         /// <summary>Test knob: a peer asks to connect (raises the connect-request callback on the next frame).</summary>
         public static void StandInRequestConnect(ulong userID)
@@ -566,30 +515,11 @@ namespace Oculus.Platform
             s_onConnectRequest = callback;
         }
 
-        public static void SetVoipStateChangeCallback(Message<NetworkingPeer>.Callback callback)
-        {
-            s_onStateChange = callback;
-        }
-
-        public static void SetMicrophoneFilterCallback(CAPI.FilterCallback callback)
-        {
-            StandInMicrophoneFilter = callback;
-        }
-
-        public static void SetMicrophoneMuted(VoipMuteState state)
-        {
-            StandInMuteState = state;
-        }
-
         private static void SetState(ulong userID, PeerConnectionState state)
         {
             PlatformLoop.NextFrame(() =>
             {
                 s_peers[userID] = state;
-                if (s_onStateChange != null)
-                {
-                    s_onStateChange(new Message<NetworkingPeer>(Message.MessageType.Notification_Voip_StateChange, new NetworkingPeer { ID = userID, State = state }, null));
-                }
             });
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for the Pico SDK (Pvr_UnitySDKAPI): the controller's keys, touchpad and rotation from a state table a test or the host sets.
+// Stand-in for the Pico SDK (Pvr_UnitySDKAPI): the controller's keys, touchpad and rotation from a state table, at rest (nothing sets it).
 using StandIns.Platforms;
 using UnityEngine;
 
@@ -20,26 +20,6 @@ namespace Pvr_UnitySDKAPI
         static Controller()
         {
             PlatformLoop.OnReset(() => s_rotation = Quaternion.identity);
-        }
-
-        // ---- test/host knobs ----
-
-        public static void SetStandInKey(Pvr_KeyCode key, bool pressed)
-        {
-            s_keys.Set(key, pressed);
-        }
-
-        /// <summary>Touching the pad at raw position x, y (0..255 each, 127.5 = centre).</summary>
-        public static void SetStandInTouch(bool touching, float x, float y)
-        {
-            s_touch.Set(-1, touching ? 1f : 0f);
-            s_touch.Set(0, x);
-            s_touch.Set(1, y);
-        }
-
-        public static void SetStandInRotation(Quaternion rotation)
-        {
-            s_rotation = rotation;
         }
 
         // ---- the SDK's members ----

@@ -1,4 +1,4 @@
-// Stand-in for the Google Play Games plugin wrapper (PlayGames component, Prime31): sign-in gives the machine's user;
+// Stand-in for the Google Play Games plugin wrapper (PlayGames component): sign-in gives the machine's user;
 // achievements of the signed-in user are kept in memory; no leaderboard service, so score lists come back empty.
 using System;
 using System.Collections.Generic;
@@ -19,9 +19,6 @@ public class PlayGames : MonoBehaviour
 
     public class LeaderboardGPGS
     {
-        public string name;
-        public int rank;
-        public int score;
     }
 
     private static readonly Dictionary<string, AchievementGPGS> s_achievements = new Dictionary<string, AchievementGPGS>();
@@ -51,11 +48,6 @@ public class PlayGames : MonoBehaviour
                 callback(true);
             }
         });
-    }
-
-    public void RetrySignIn()
-    {
-        SignIn(null);
     }
 
     public string GetPlayerName()
@@ -114,13 +106,5 @@ public class PlayGames : MonoBehaviour
         }
 
         return achievement;
-    }
-}
-
-namespace Prime31
-{
-    // The code imports this namespace; nothing of it is used.
-    internal static class ImportedNamespace
-    {
     }
 }

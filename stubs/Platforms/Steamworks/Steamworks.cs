@@ -18,8 +18,6 @@ namespace Steamworks
         public override bool Equals(object obj) { return obj is CSteamID && Equals((CSteamID)obj); }
         public override int GetHashCode() { return m_SteamID.GetHashCode(); }
         public override string ToString() { return m_SteamID.ToString(); }
-        public static bool operator ==(CSteamID a, CSteamID b) { return a.m_SteamID == b.m_SteamID; }
-        public static bool operator !=(CSteamID a, CSteamID b) { return a.m_SteamID != b.m_SteamID; }
     }
 
     public struct HAuthTicket : IEquatable<HAuthTicket>
@@ -75,7 +73,6 @@ namespace Steamworks
     public struct GameLobbyJoinRequested_t
     {
         public CSteamID m_steamIDLobby;
-        public CSteamID m_steamIDFriend;
     }
 
     public struct LobbyCreated_t
@@ -101,8 +98,6 @@ namespace Steamworks
     public struct LobbyInvite_t
     {
         public ulong m_ulSteamIDUser;
-        public ulong m_ulSteamIDLobby;
-        public ulong m_ulGameID;
     }
 
     /// <summary>A registered handler for one callback struct; handlers get what Steam posts, on the next frame.</summary>
@@ -162,12 +157,6 @@ namespace Steamworks
         {
         }
 
-        /// <summary>Delivers the callbacks posted so far (they are also delivered at the start of each frame).</summary>
-        public static void RunCallbacks()
-        {
-            PlatformLoop.RunQueued();
-        }
-
         /// <summary>Test/host knob: post a callback as Steam would (e.g. a friend's GameLobbyJoinRequested_t); delivered next frame.</summary>
         public static void StandInPost<T>(T param)
         {
@@ -209,14 +198,6 @@ namespace Steamworks
 
     public static class SteamFriends
     {
-        static SteamFriends()
-        {
-            PlatformLoop.OnReset(() => StandInInviteDialogLobby = null);
-        }
-
-        /// <summary>Record: the lobby the overlay invite dialog was last opened for (null: never).</summary>
-        public static CSteamID? StandInInviteDialogLobby { get; private set; }
-
         public static string GetPersonaName()
         {
             return StandInUser.Name;
@@ -224,7 +205,6 @@ namespace Steamworks
 
         public static void ActivateGameOverlayInviteDialog(CSteamID steamIDLobby)
         {
-            StandInInviteDialogLobby = steamIDLobby;
         }
     }
 

@@ -1,5 +1,5 @@
-// Stand-in for the OpenVR C# bindings (Valve.VR): the system (controller roles, haptic pulses) and the compositor (skybox override).
-// No runtime: roles are what a test or the host sets; pulses and overrides are recorded.
+// Stand-in for the OpenVR C# bindings (Valve.VR): the system (controller roles, haptic pulses) and the compositor (skybox override, inert).
+// No runtime: roles are what a test or the host sets; pulses are recorded.
 using System;
 using System.Collections.Generic;
 using StandIns.Platforms;
@@ -81,20 +81,14 @@ namespace Valve.VR
     {
         internal CVRCompositor()
         {
-            PlatformLoop.OnReset(() => StandInSkyboxOverride = null);
         }
-
-        /// <summary>Record: the skybox override textures in place (null when cleared).</summary>
-        public Texture_t[] StandInSkyboxOverride { get; private set; }
 
         public void SetSkyboxOverride(Texture_t[] pTextures)
         {
-            StandInSkyboxOverride = pTextures;
         }
 
         public void ClearSkyboxOverride()
         {
-            StandInSkyboxOverride = null;
         }
     }
 }

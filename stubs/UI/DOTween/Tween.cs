@@ -227,11 +227,6 @@ namespace DG.Tweening
             }
             return count;
         }
-
-        public static Tweener To(Func<float> getter, Action<float> setter, float endValue, float duration)
-        {
-            return Tweener.Create(null, getter, setter, endValue, duration, (a, b, f) => a + (b - a) * f);
-        }
     }
 
     /// <summary>Settings chained on a tween (they return the same tween).</summary>
@@ -252,12 +247,6 @@ namespace DG.Tweening
         public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
         {
             t.onStart = action;
-            return t;
-        }
-
-        public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
-        {
-            t.onUpdate = action;
             return t;
         }
 
@@ -289,25 +278,10 @@ namespace DG.Tweening
             return t.active && t.playing;
         }
 
-        public static void Play(this Tween t)
-        {
-            t.playing = true;
-        }
-
-        public static void Pause(this Tween t)
-        {
-            t.playing = false;
-        }
-
         public static void PlayBackwards(this Tween t)
         {
             t.backwards = true;
             t.playing = true;
-        }
-
-        public static void Complete(this Tween t)
-        {
-            t.Finish();
         }
     }
 }

@@ -1,20 +1,9 @@
-// Stand-in for the camera and particle effects Beautify, FXAA and MagicalFX: inert components the code switches on and off.
+// Stand-in for the particle effects of MagicalFX: an inert component the code switches on and off.
 using UnityEngine;
-
-namespace BeautifyEffect
-{
-    public class Beautify : MonoBehaviour
-    {
-    }
-}
 
 namespace MagicalFX
 {
     public class FX_Rotation : MonoBehaviour
     {
     }
-}
-
-public class FXAA : MonoBehaviour
-{
 }

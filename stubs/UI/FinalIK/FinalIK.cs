@@ -1,14 +1,6 @@
 // Stand-in for Final IK (RootMotion.FinalIK): the IK components as inert holders of the settings the code writes (no solving).
 using UnityEngine;
 
-namespace RootMotion
-{
-    public class BipedReferences
-    {
-        public Transform head;
-    }
-}
-
 namespace RootMotion.FinalIK
 {
     public class IKSolverVR
@@ -41,7 +33,6 @@ namespace RootMotion.FinalIK
 
     public class FullBodyBipedIK : MonoBehaviour
     {
-        public BipedReferences references = new BipedReferences();
     }
 
     public class FBBIKHeadEffector : MonoBehaviour

@@ -36,11 +36,6 @@ namespace Galvivio.Framework.Logging
             UnityEngine.Debug.LogWarning(Format(message, args));
         }
 
-        public void Warning(string message, object arg0, string tags)
-        {
-            UnityEngine.Debug.LogWarning(Format(message, new[] { arg0 }) + " {" + tags + "}");
-        }
-
         public void Error(string message = null, params object[] args)
         {
             UnityEngine.Debug.LogError(Format(message, args));

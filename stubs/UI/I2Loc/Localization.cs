@@ -66,16 +66,6 @@ namespace I2.Loc
             }
         }
 
-        public static List<string> GetAllLanguages()
-        {
-            return new List<string>(Table.Keys);
-        }
-
-        public static bool HasLanguage(string language)
-        {
-            return language != null && Table.ContainsKey(language);
-        }
-
         /// <summary>The term's text in the current language, else the term itself.</summary>
         public static string GetTranslation(string Term)
         {
@@ -185,12 +175,6 @@ namespace I2.Loc
                 uiText.text = text;
                 return;
             }
-            TypogenicText typogenic = GetComponent<TypogenicText>();
-            if (typogenic != null)
-            {
-                typogenic.Text = text;
-                return;
-            }
             TextMesh textMesh = GetComponent<TextMesh>();
             if (textMesh != null)
             {
@@ -221,13 +205,5 @@ namespace I2.Loc
                 }
             }
         }
-    }
-}
-
-namespace I2.Loc.SimpleJSON
-{
-    /// <summary>Placeholder: the code imports this namespace but uses nothing of it.</summary>
-    public class JSONNode
-    {
     }
 }

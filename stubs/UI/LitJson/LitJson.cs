@@ -50,10 +50,5 @@ namespace LitJson
         {
             return new JsonData(JToken.Parse(json));
         }
-
-        public static string ToJson(object obj)
-        {
-            return JsonConvert.SerializeObject(obj);
-        }
     }
 }

@@ -15,19 +15,6 @@ namespace TMPro
             set { m_text = value ?? string.Empty; }
         }
 
-        public float alpha
-        {
-            get { return color.a; }
-            set
-            {
-                Color c = color;
-                c.a = value;
-                color = c;
-            }
-        }
-
-        public float fontSize { get; set; } = 36f;
-
         /// <summary>This text's own font material (made on first use).</summary>
         public Material fontMaterial
         {
@@ -40,11 +27,6 @@ namespace TMPro
                 return m_fontMaterial;
             }
             set { m_fontMaterial = value; }
-        }
-
-        public void SetText(string sourceText)
-        {
-            text = sourceText;
         }
     }
 

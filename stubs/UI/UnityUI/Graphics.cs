@@ -77,11 +77,6 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent
-        {
-        }
-
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 
     public class Dropdown : Selectable
@@ -90,13 +85,6 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        private string m_text = string.Empty;
-
-        public string text
-        {
-            get { return m_text; }
-            set { m_text = value ?? string.Empty; }
-        }
     }
 }
 
@@ -104,8 +92,6 @@ namespace UnityEngine
 {
     public class Canvas : Behaviour
     {
-        public Camera worldCamera { get; set; }
-
         public static void ForceUpdateCanvases()
         {
         }
@@ -116,9 +102,5 @@ namespace UnityEngine
         public float alpha { get; set; } = 1f;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-    }
-
-    public class CanvasRenderer : Component
-    {
     }
 }

@@ -10,8 +10,6 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        public static bool isDebugBuild { get { return true; } }
-
         static void Write(string kind, object message, Object context)
         {
             string line = kind + (message == null ? "Null" : message.ToString());
@@ -41,11 +39,8 @@ namespace UnityEngine
         public static void LogException(Exception exception) { Write("Exception: ", exception, null); }
         public static void LogException(Exception exception, Object context) { Write("Exception: ", exception, context); }
         public static void LogFormat(string format, params object[] args) { Write("", string.Format(format, args), null); }
-        public static void LogFormat(Object context, string format, params object[] args) { Write("", string.Format(format, args), context); }
         public static void LogWarningFormat(string format, params object[] args) { Write("Warning: ", string.Format(format, args), null); }
-        public static void LogWarningFormat(Object context, string format, params object[] args) { Write("Warning: ", string.Format(format, args), context); }
         public static void LogErrorFormat(string format, params object[] args) { Write("Error: ", string.Format(format, args), null); }
-        public static void LogErrorFormat(Object context, string format, params object[] args) { Write("Error: ", string.Format(format, args), context); }
     }
 
     public enum RuntimePlatform
@@ -57,13 +52,7 @@ namespace UnityEngine
     public static class Application
     {
         public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
-        public static string version { get; set; } = "1.0";
-        public static string productName { get; set; } = "Wands";
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
         public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
 
         public static string persistentDataPath
@@ -97,8 +86,6 @@ namespace UnityEngine
         }
 
         public static string deviceModel { get { return "PC"; } }
-        public static string deviceName { get { return Environment.MachineName; } }
-        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
     }
 
     // In memory; Save() writes <persistentDataPath>/PlayerPrefs.json, read back at first use.
@@ -133,13 +120,9 @@ namespace UnityEngine
         internal static void ResetMemory() { s_values = new Dictionary<string, object>(); }
 
         public static void SetInt(string key, int value) { Values[key] = value; }
-        public static void SetFloat(string key, float value) { Values[key] = value; }
         public static void SetString(string key, string value) { Values[key] = value; }
         public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0f) { return Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
         public static void DeleteAll() { Values.Clear(); }
         public static void Save() { File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values, Formatting.Indented)); }
     }
@@ -181,7 +164,6 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) { return At(s_upFrame, key); }
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 
         internal static void ResetState()
         {

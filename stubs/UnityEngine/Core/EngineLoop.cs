@@ -11,10 +11,8 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
         public static float timeSinceLevelLoad { get; internal set; }
@@ -78,12 +76,10 @@ namespace UnityEngine
         public static void Tick(float deltaTime = 1f / 60f)
         {
             Time.frameCount++;
-            Time.unscaledDeltaTime = deltaTime;
             Time.unscaledTime += deltaTime;
             Time.realtimeSinceStartup += deltaTime;
             Time.deltaTime = deltaTime * Time.timeScale;
             Time.time += Time.deltaTime;
-            Time.fixedTime = Time.time;
             Time.timeSinceLevelLoad += Time.deltaTime;
             s_phase = PhaseFixed;
             try
@@ -137,7 +133,7 @@ namespace UnityEngine
             s_coroutines.Clear();
             s_invokes.Clear();
             s_destroyQueue.Clear();
-            Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = Time.fixedTime = 0f;
+            Time.time = Time.deltaTime = Time.unscaledTime = 0f;
             Time.realtimeSinceStartup = Time.timeSinceLevelLoad = 0f;
             Time.frameCount = 0;
             Time.timeScale = 1f;
@@ -469,7 +465,5 @@ namespace UnityEngine
                 if (Runs(mb))
                     Call(mb, name, arg);
         }
-
-        internal static IEnumerable<GameObject> AllObjects() { return s_objects.ToArray(); }
     }
 }

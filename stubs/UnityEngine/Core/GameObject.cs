@@ -145,8 +145,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() { return Collect<T>(this, false, false, true); }
 
-        public Component[] GetComponents(Type type) { return Array.ConvertAll(Collect<object>(this, false, false, true, type), o => (Component)o); }
-
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -155,36 +153,15 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : default(T);
         }
 
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            object[] all = Collect<object>(this, true, false, includeInactive, type);
-            return all.Length > 0 ? (Component)all[0] : null;
-        }
-
         public T[] GetComponentsInChildren<T>() { return Collect<T>(this, true, false, false); }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return Collect<T>(this, true, false, includeInactive); }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            return Array.ConvertAll(Collect<object>(this, true, false, includeInactive, type), o => (Component)o);
-        }
-
-        public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
 
         public T GetComponentInParent<T>(bool includeInactive)
         {
             T[] all = Collect<T>(this, false, true, includeInactive);
             return all.Length > 0 ? all[0] : default(T);
         }
-
-        public Component GetComponentInParent(Type type)
-        {
-            object[] all = Collect<object>(this, false, true, false, type);
-            return all.Length > 0 ? (Component)all[0] : null;
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return Collect<T>(this, false, true, includeInactive); }
 
         // Components of type T on this object (and its children or parents), depth first.
         static T[] Collect<T>(GameObject start, bool children, bool parents, bool includeInactive, Type type = null)
@@ -223,27 +200,6 @@ namespace UnityEngine
                 list.Add(t.m_gameObject);
             EngineLoop.SendMessage(list, methodName, value, options);
         }
-
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) { SendMessageUpwards(methodName, null, options); }
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            var list = new List<GameObject>();
-            var stack = new Stack<Transform>();
-            stack.Push(m_transform);
-            while (stack.Count > 0)
-            {
-                Transform t = stack.Pop();
-                if (!t.m_gameObject.activeInHierarchy)
-                    continue;
-                list.Add(t.m_gameObject);
-                for (int i = t.m_children.Count - 1; i >= 0; i--)
-                    stack.Push(t.m_children[i]);
-            }
-            EngineLoop.SendMessage(list, methodName, value, options);
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
     }
 
     public class Component : Object
@@ -272,26 +228,15 @@ namespace UnityEngine
         public bool CompareTag(string tag) { return m_gameObject.tag == tag; }
 
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
-        public Component[] GetComponents(Type type) { return m_gameObject.GetComponents(type); }
         public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentInChildren<T>(includeInactive); }
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) { return m_gameObject.GetComponentInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return m_gameObject.GetComponentsInChildren(type, includeInactive); }
         public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(false); }
-        public T GetComponentInParent<T>(bool includeInactive) { return m_gameObject.GetComponentInParent<T>(includeInactive); }
-        public Component GetComponentInParent(Type type) { return m_gameObject.GetComponentInParent(type); }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) { return m_gameObject.GetComponentsInParent<T>(includeInactive); }
 
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_gameObject.SendMessage(methodName, value, options); }
-        public void SendMessage(string methodName, SendMessageOptions options) { m_gameObject.SendMessage(methodName, null, options); }
         public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_gameObject.SendMessageUpwards(methodName, value, options); }
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) { m_gameObject.SendMessageUpwards(methodName, null, options); }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_gameObject.BroadcastMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName, SendMessageOptions options) { m_gameObject.BroadcastMessage(methodName, null, options); }
     }
 
     public class Behaviour : Component

@@ -9,10 +9,6 @@ namespace UnityEngine
     {
         internal bool m_awoken, m_onEnabled, m_started;
 
-        public bool useGUILayout { get; set; } = true;
-
-        public static void print(object message) { Debug.Log(message); }
-
         public Coroutine StartCoroutine(IEnumerator routine) { return StartCoroutine(routine, null); }
 
         public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -80,10 +76,6 @@ namespace UnityEngine
         public void CancelInvoke() { EngineLoop.s_invokes.RemoveAll(i => ReferenceEquals(i.owner, this)); }
 
         public void CancelInvoke(string methodName) { EngineLoop.s_invokes.RemoveAll(i => ReferenceEquals(i.owner, this) && i.method == methodName); }
-
-        public bool IsInvoking() { return EngineLoop.s_invokes.Exists(i => ReferenceEquals(i.owner, this)); }
-
-        public bool IsInvoking(string methodName) { return EngineLoop.s_invokes.Exists(i => ReferenceEquals(i.owner, this) && i.method == methodName); }
     }
 
     public class YieldInstruction { }
@@ -213,20 +205,6 @@ namespace UnityEngine
     {
         public float waitTime { get; set; }
         public WaitForSecondsRealtime(float time) { waitTime = time; }
-    }
-
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitUntil(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting { get { return !m_predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_predicate;
-        public WaitWhile(Func<bool> predicate) { m_predicate = predicate; }
-        public override bool keepWaiting { get { return m_predicate(); } }
     }
 
     public class AsyncOperation : YieldInstruction

@@ -23,8 +23,6 @@ namespace UnityEngine
         internal virtual string GetObjectName() { return m_name; }
         internal virtual void SetObjectName(string value) { m_name = value; }
 
-        public int GetInstanceID() { return m_id; }
-
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
         public override int GetHashCode() { return m_id; }
@@ -87,8 +85,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static Object[] FindObjectsOfType(Type type) { return new List<Object>(FindAll(type)).ToArray(); }
-
         static IEnumerable<Object> FindAll(Type type)
         {
             foreach (GameObject go in EngineLoop.SceneObjects())
@@ -105,15 +101,10 @@ namespace UnityEngine
 
         // ---- instantiation ----
         public static Object Instantiate(Object original) { return Clone(original, null, false, null, null); }
-        public static Object Instantiate(Object original, Transform parent) { return Clone(original, parent, false, null, null); }
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Clone(original, parent, instantiateInWorldSpace, null, null); }
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, true, position, rotation); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Clone(original, parent, true, position, rotation); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false, null, null); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false, null, null); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Clone(original, parent, worldPositionStays, null, null); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, true, position, rotation); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, true, position, rotation); }
 
         static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
         {
@@ -276,7 +267,6 @@ namespace UnityEngine
     {
         public UnityException() { }
         public UnityException(string message) : base(message) { }
-        public UnityException(string message, Exception inner) : base(message, inner) { }
     }
 
     public enum Space { World = 0, Self = 1 }
@@ -310,7 +300,6 @@ namespace UnityEngine
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
         public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
 
     [AttributeUsage(AttributeTargets.Class, Inherited = false)]
@@ -319,15 +308,5 @@ namespace UnityEngine
         public string menuName { get; set; }
         public string fileName { get; set; }
         public int order { get; set; }
-    }
-}
-
-namespace UnityEngine.Serialization
-{
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class FormerlySerializedAsAttribute : Attribute
-    {
-        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-        public string oldName { get; }
     }
 }

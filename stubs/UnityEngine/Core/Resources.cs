@@ -23,8 +23,6 @@ namespace UnityEngine
 
         public static T[] LoadAll<T>(string path) where T : Object { return new T[0]; }
 
-        public static Object[] LoadAll(string path) { return new Object[0]; }
-
         public static AsyncOperation UnloadUnusedAssets()
         {
             var op = new AsyncOperation();
@@ -177,13 +175,9 @@ namespace UnityEngine
 
         public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
 
-        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
-
         public Object LoadAsset(string name, Type type) { return Resources.Placeholder("bundle:" + m_path + ":", name, type, false); }
 
         public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
-
-        public Object[] LoadAllAssets() { return new Object[0]; }
 
         public void Unload(bool unloadAllLoadedObjects) { }
     }

@@ -21,9 +21,6 @@ namespace UnityEngine.SceneManagement
 
         public int handle { get { return m_handle; } }
         public string name { get { return m_name; } }
-        public int buildIndex { get { return m_buildIndex; } }
-        public bool isLoaded { get { return m_handle != 0; } }
-        public bool IsValid() { return m_handle != 0; }
 
         public GameObject[] GetRootGameObjects()
         {
@@ -34,8 +31,6 @@ namespace UnityEngine.SceneManagement
             return list.ToArray();
         }
 
-        public static bool operator ==(Scene a, Scene b) { return a.m_handle == b.m_handle; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_handle != b.m_handle; }
         public override bool Equals(object other) { return other is Scene s && s.m_handle == m_handle; }
         public override int GetHashCode() { return m_handle; }
     }
@@ -57,14 +52,10 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
-        public static int sceneCountInBuildSettings { get { return EngineLoop.ScenesInBuild.Count; } }
-
         public static Scene GetActiveScene() { return s_active; }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) { Queue(sceneName, mode); }
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { Queue(NameOf(sceneBuildIndex), mode); }
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Queue(sceneName, mode); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single); }

@@ -12,24 +12,22 @@ namespace UnityEngine
         Quaternion m_localRotation = new Quaternion(0f, 0f, 0f, 1f);
         Vector3 m_localScale = new Vector3(1f, 1f, 1f);
 
-        public bool hasChanged { get; set; }
-
         public Vector3 localPosition
         {
             get { return m_localPosition; }
-            set { m_localPosition = value; hasChanged = true; }
+            set { m_localPosition = value; }
         }
 
         public Quaternion localRotation
         {
             get { return m_localRotation; }
-            set { m_localRotation = value; hasChanged = true; }
+            set { m_localRotation = value; }
         }
 
         public Vector3 localScale
         {
             get { return m_localScale; }
-            set { m_localScale = value; hasChanged = true; }
+            set { m_localScale = value; }
         }
 
         public Vector3 position
@@ -142,7 +140,6 @@ namespace UnityEngine
                 Vector3 ps = p is null ? new Vector3(1f, 1f, 1f) : p.lossyScale;
                 localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
             }
-            hasChanged = true;
         }
 
         internal void CopyLocal(Transform src)
@@ -166,10 +163,6 @@ namespace UnityEngine
             return new Vector3(Div(v.x, m_localScale.x), Div(v.y, m_localScale.y), Div(v.z, m_localScale.z));
         }
 
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-
-        public void LookAt(Transform target) { LookAt(target.position, new Vector3(0f, 1f, 0f)); }
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, new Vector3(0f, 1f, 0f)); }
 
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)

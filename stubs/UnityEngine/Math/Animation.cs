@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine animation: Animator (parameters kept in dictionaries, nothing animates), AnimatorStateInfo,
-// AnimatorControllerParameter, RuntimeAnimatorController, AnimationCurve and Keyframe.
+// AnimatorControllerParameter, AnimationCurve and Keyframe.
 using System;
 using System.Collections.Generic;
 
@@ -19,10 +19,6 @@ namespace UnityEngine
         public AnimatorControllerParameterType type { get; set; }
     }
 
-    public class RuntimeAnimatorController : Object
-    {
-    }
-
     public struct AnimatorStateInfo
     {
         private readonly string m_name;
@@ -34,7 +30,6 @@ namespace UnityEngine
         }
 
         public float normalizedTime { get; private set; }
-        public float length { get { return 1f; } }
         public bool IsName(string name)
         {
             return m_name != null && (name == m_name || m_name.EndsWith("." + name, StringComparison.Ordinal));
@@ -77,7 +72,6 @@ namespace UnityEngine
             }
         }
 
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
         public bool isInitialized { get { return gameObject != null && gameObject.activeInHierarchy; } }
 
@@ -92,19 +86,6 @@ namespace UnityEngine
                     result.Add(new AnimatorControllerParameter { name = pair.Key, type = pair.Value });
                 }
                 return result.ToArray();
-            }
-        }
-
-        public static int StringToHash(string name)
-        {
-            unchecked
-            {
-                int hash = (int)2166136261;
-                foreach (char c in name)
-                {
-                    hash = (hash ^ c) * 16777619;
-                }
-                return hash;
             }
         }
 
@@ -123,31 +104,14 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { Set(name, value, AnimatorControllerParameterType.Bool); }
         public bool GetBool(string name) { return Get<bool>(name); }
         public void SetFloat(string name, float value) { Set(name, value, AnimatorControllerParameterType.Float); }
-        public float GetFloat(string name) { return Get<float>(name); }
-        public void SetInteger(string name, int value) { Set(name, value, AnimatorControllerParameterType.Int); }
-        public int GetInteger(string name) { return Get<int>(name); }
         public void SetTrigger(string name) { Set(name, true, AnimatorControllerParameterType.Trigger); }
-        public void ResetTrigger(string name) { Set(name, false, AnimatorControllerParameterType.Trigger); }
 
         public void SetLayerWeight(int layerIndex, float weight)
         {
             S.layerWeights[layerIndex] = weight;
         }
 
-        public float GetLayerWeight(int layerIndex)
-        {
-            float weight;
-            return S.layerWeights.TryGetValue(layerIndex, out weight) ? weight : (layerIndex == 0 ? 1f : 0f);
-        }
-
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
-        {
-            layer = Math.Max(0, layer);
-            S.states[layer] = stateName;
-            S.stateStarted[layer] = Time.time - normalizedTime;
-        }
-
-        // The state last started by Play on that layer; normalizedTime counts seconds as if each state lasted 1 s.
+        // The state started on that layer (nothing starts one here, so none); normalizedTime counts seconds as if each state lasted 1 s.
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             string state;
@@ -162,12 +126,6 @@ namespace UnityEngine
     {
         [SerializeField] private float m_Time;
         [SerializeField] private float m_Value;
-
-        public Keyframe(float time, float value)
-        {
-            m_Time = time;
-            m_Value = value;
-        }
 
         public float time { get { return m_Time; } set { m_Time = value; } }
         public float value { get { return m_Value; } set { m_Value = value; } }
@@ -197,13 +155,6 @@ namespace UnityEngine
                 m_keys = value != null ? (Keyframe[])value.Clone() : new Keyframe[0];
                 Array.Sort(m_keys, (a, b) => a.time.CompareTo(b.time));
             }
-        }
-
-        public int length { get { return m_keys.Length; } }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
         }
 
         public float Evaluate(float time)

@@ -43,8 +43,6 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
@@ -83,12 +81,6 @@ namespace UnityEngine
             m_startedAt = Time.time;
         }
 
-        public void PlayDelayed(float delay)
-        {
-            Play();
-            m_offset = -delay;
-        }
-
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
         {
         }
@@ -123,8 +115,6 @@ namespace UnityEngine
 
     public class AudioListener : Behaviour
     {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 }
 
@@ -152,13 +142,10 @@ namespace UnityEngine.Audio
 
     public class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer { get; set; }
     }
 
     public class AudioMixerSnapshot : Object
     {
-        public AudioMixer audioMixer { get; set; }
-
         public void TransitionTo(float timeToReach)
         {
         }

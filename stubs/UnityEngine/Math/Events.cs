@@ -6,35 +6,16 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
 
-    public delegate void UnityAction<T0>(T0 arg0);
-
     [Serializable]
     public class UnityEvent
     {
         private UnityAction m_calls;
 
         public void AddListener(UnityAction call) { m_calls += call; }
-        public void RemoveListener(UnityAction call) { m_calls -= call; }
-        public void RemoveAllListeners() { m_calls = null; }
 
         public void Invoke()
         {
             m_calls?.Invoke();
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0>
-    {
-        private UnityAction<T0> m_calls;
-
-        public void AddListener(UnityAction<T0> call) { m_calls += call; }
-        public void RemoveListener(UnityAction<T0> call) { m_calls -= call; }
-        public void RemoveAllListeners() { m_calls = null; }
-
-        public void Invoke(T0 arg0)
-        {
-            m_calls?.Invoke(arg0);
         }
     }
 }

@@ -18,19 +18,6 @@ namespace UnityEngine
             this.height = height;
         }
 
-        public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
-        public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
-        public Vector2 center { get { return new Vector2(x + width / 2f, y + height / 2f); } }
-        public float xMin { get { return x; } }
-        public float yMin { get { return y; } }
-        public float xMax { get { return x + width; } }
-        public float yMax { get { return y + height; } }
-
-        public bool Contains(Vector2 point)
-        {
-            return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        }
-
         public override string ToString()
         {
             return string.Format(System.Globalization.CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
@@ -51,7 +38,6 @@ namespace UnityEngine
 
         public Vector3 center { get { return m_center; } set { m_center = value; } }
         public Vector3 extents { get { return m_extents; } set { m_extents = value; } }
-        public Vector3 size { get { return m_extents * 2f; } set { m_extents = value * 0.5f; } }
         public Vector3 min { get { return m_center - m_extents; } set { SetMinMax(value, max); } }
         public Vector3 max { get { return m_center + m_extents; } set { SetMinMax(min, value); } }
 
@@ -64,12 +50,6 @@ namespace UnityEngine
         public void Encapsulate(Vector3 point)
         {
             SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-        }
-
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.min);
-            Encapsulate(bounds.max);
         }
 
         public void Expand(float amount)
@@ -91,12 +71,6 @@ namespace UnityEngine
         public float SqrDistance(Vector3 point)
         {
             return (ClosestPoint(point) - point).sqrMagnitude;
-        }
-
-        public bool IntersectRay(Ray ray)
-        {
-            float distance;
-            return IntersectRay(ray, out distance);
         }
 
         // Slab test; distance along the ray to the entry point (0 when the origin is inside).
@@ -177,7 +151,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get { return m_collider; } internal set { m_collider = value; } }
         public Transform transform { get { return m_collider != null ? m_collider.transform : null; } }
-        public Rigidbody rigidbody { get { return m_collider != null ? m_collider.attachedRigidbody : null; } }
     }
 
     // A layer bit mask; layer names come from a fixed table of the layers the game names.
@@ -192,8 +165,6 @@ namespace UnityEngine
 
         private int m_mask;
 
-        public int value { get { return m_mask; } set { m_mask = value; } }
-
         public static implicit operator int(LayerMask mask) { return mask.m_mask; }
         public static implicit operator LayerMask(int intVal) { return new LayerMask { m_mask = intVal }; }
 
@@ -204,25 +175,6 @@ namespace UnityEngine
                 return -1;
             }
             return Array.IndexOf(s_layerNames, layerName);
-        }
-
-        public static string LayerToName(int layer)
-        {
-            return layer >= 0 && layer < s_layerNames.Length ? s_layerNames[layer] : "";
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string name in layerNames)
-            {
-                int layer = NameToLayer(name);
-                if (layer != -1)
-                {
-                    mask |= 1 << layer;
-                }
-            }
-            return mask;
         }
     }
 }

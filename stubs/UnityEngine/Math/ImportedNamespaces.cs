@@ -13,21 +13,7 @@ namespace UnityEngine.Assertions
     }
 }
 
-namespace UnityEngine.VR.Utilities
-{
-    internal static class ImportedNamespace
-    {
-    }
-}
-
 namespace Rewired
-{
-    internal static class ImportedNamespace
-    {
-    }
-}
-
-namespace Google.ProtocolBuffers
 {
     internal static class ImportedNamespace
     {
@@ -41,7 +27,14 @@ namespace Com.Ootii.Cameras
     }
 }
 
-namespace TangentMirrors
+namespace UnityEngine.Serialization
+{
+    internal static class ImportedNamespace
+    {
+    }
+}
+
+namespace I2.Loc.SimpleJSON
 {
     internal static class ImportedNamespace
     {

@@ -1,18 +1,10 @@
-// Stand-in for UnityEngine physics: colliders, Rigidbody, Collision and the Physics queries.
+// Stand-in for UnityEngine physics: colliders, Rigidbody and the Physics queries.
 // No simulation: queries test against the axis-aligned world bounds of the active, enabled colliders.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum ForceMode
-    {
-        Force = 0,
-        Impulse = 1,
-        VelocityChange = 2,
-        Acceleration = 5,
-    }
-
     public enum QueryTriggerInteraction
     {
         UseGlobal = 0,
@@ -26,7 +18,6 @@ namespace UnityEngine
 
         public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 
         // World box: the axis-aligned box around the local box carried into the world by the transform.
         public Bounds bounds
@@ -52,11 +43,6 @@ namespace UnityEngine
         }
 
         public Vector3 ClosestPointOnBounds(Vector3 position)
-        {
-            return bounds.ClosestPoint(position);
-        }
-
-        public Vector3 ClosestPoint(Vector3 position)
         {
             return bounds.ClosestPoint(position);
         }
@@ -99,26 +85,10 @@ namespace UnityEngine
         }
     }
 
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
-
-        protected override Bounds LocalBounds()
-        {
-            return sharedMesh != null ? sharedMesh.bounds : base.LocalBounds();
-        }
-    }
-
     public class Rigidbody : Component
     {
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-        public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
         public void MovePosition(Vector3 position)
         {
             transform.position = position;
@@ -128,32 +98,6 @@ namespace UnityEngine
         {
             transform.rotation = rot;
         }
-
-        // Changes the velocity only; nothing integrates it.
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: velocity += force / mass * Time.fixedDeltaTime; break;
-                case ForceMode.Acceleration: velocity += force * Time.fixedDeltaTime; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
-            }
-        }
-    }
-
-    public class Collision
-    {
-        public Collision(Collider collider)
-        {
-            this.collider = collider;
-        }
-
-        public Collider collider { get; private set; }
-        public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-        public Vector3 relativeVelocity { get; set; }
     }
 
     public static class Physics
@@ -169,48 +113,16 @@ namespace UnityEngine
             return Cast(ray, 0f, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
         }
 
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            RaycastHit hit;
-            return Cast(ray, 0f, maxDistance, layerMask, queryTriggerInteraction, out hit);
-        }
-
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return Cast(new Ray(origin, direction), 0f, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            RaycastHit hit;
-            return Cast(new Ray(origin, direction), 0f, maxDistance, layerMask, queryTriggerInteraction, out hit);
-        }
-
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastAll(ray, 0f, maxDistance, layerMask, queryTriggerInteraction);
-        }
-
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             return Cast(ray, radius, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
-        }
-
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return Cast(new Ray(origin, direction), radius, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
-        }
-
-        public static RaycastHit[] SphereCastAll(Ray ray, float radius, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers,
-            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-        {
-            return CastAll(ray, radius, maxDistance, layerMask, queryTriggerInteraction);
         }
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers,
@@ -260,20 +172,6 @@ namespace UnityEngine
                 }
             }
             return found;
-        }
-
-        private static RaycastHit[] CastAll(Ray ray, float radius, float maxDistance, int layerMask, QueryTriggerInteraction query)
-        {
-            List<RaycastHit> hits = new List<RaycastHit>();
-            foreach (Collider collider in Candidates(layerMask, query))
-            {
-                RaycastHit hit;
-                if (HitCollider(collider, ray, radius, maxDistance, out hit))
-                {
-                    hits.Add(hit);
-                }
-            }
-            return hits.ToArray();
         }
 
         // A ray (or a sphere swept along it) against one collider's box; like Unity, a cast starting inside the box misses it.

@@ -38,8 +38,6 @@ namespace UnityEngine
             return mag < Mathf.Epsilon ? identity : new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
 
-        public Quaternion normalized { get { return Normalize(this); } }
-
         public static Quaternion Inverse(Quaternion q)
         {
             float sqr = Dot(q, q);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine rendering: Material, Shader, textures, Mesh, Sprite, renderers, Light, Camera, Projector, Gizmos.
+// Stand-in for UnityEngine rendering: Material, Shader, textures, Sprite, renderers, Light, Camera, Projector, Gizmos.
 // Nothing is drawn; the values the scripts set are kept so they can be read back.
 using System;
 using System.Collections.Generic;
@@ -62,7 +62,6 @@ namespace UnityEngine
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
         private Dictionary<string, object> Values { get { return Own().values; } }
         private HashSet<string> Keywords { get { return Own().keywords; } }
@@ -91,8 +90,6 @@ namespace UnityEngine
         public bool HasProperty(string propertyName) { return true; }
         public void SetFloat(string propertyName, float value) { Values[propertyName] = value; }
         public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
-        public void SetInt(string propertyName, int value) { Values[propertyName] = (float)value; }
-        public int GetInt(string propertyName) { return (int)Get(propertyName, 0f); }
         public void SetColor(string propertyName, Color value) { Values[propertyName] = value; }
         public Color GetColor(string propertyName) { return Get(propertyName, new Color(0f, 0f, 0f, 0f)); }
         public void SetTexture(string propertyName, Texture value) { Values[propertyName + "#texture"] = value; }
@@ -100,9 +97,6 @@ namespace UnityEngine
         public void SetTextureOffset(string propertyName, Vector2 value) { Values[propertyName + "#offset"] = value; }
         public Vector2 GetTextureOffset(string propertyName) { return Get(propertyName + "#offset", Vector2.zero); }
         public void SetTextureScale(string propertyName, Vector2 value) { Values[propertyName + "#scale"] = value; }
-        public Vector2 GetTextureScale(string propertyName) { return Get(propertyName + "#scale", new Vector2(1f, 1f)); }
-        public void EnableKeyword(string keyword) { Keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { Keywords.Remove(keyword); }
 
         public void CopyPropertiesFromMaterial(Material mat)
         {
@@ -152,27 +146,6 @@ namespace UnityEngine
         }
     }
 
-    public class Mesh : Object
-    {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-        public Bounds bounds
-        {
-            get
-            {
-                if (vertices.Length == 0)
-                {
-                    return new Bounds(Vector3.zero, Vector3.one);
-                }
-                Bounds b = new Bounds(vertices[0], Vector3.zero);
-                foreach (Vector3 v in vertices)
-                {
-                    b.Encapsulate(v);
-                }
-                return b;
-            }
-        }
-    }
-
     public class Font : Object
     {
     }
@@ -190,7 +163,6 @@ namespace UnityEngine
         }
 
         public string text { get; private set; }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
 
         public override string ToString()
         {
@@ -203,12 +175,6 @@ namespace UnityEngine
         private Material[] m_materials = new Material[0];
 
         public bool enabled { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-
-        public Bounds bounds
-        {
-            get { return new Bounds(transform.position, transform.lossyScale); }
-        }
 
         public Material[] sharedMaterials
         {
@@ -295,18 +261,11 @@ namespace UnityEngine
 
     public class SkinnedMeshRenderer : Renderer
     {
-        public Mesh sharedMesh { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-
-        public void BakeMesh(Mesh mesh)
-        {
-        }
     }
 
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
     }
 
     public class LineRenderer : Renderer
@@ -315,9 +274,6 @@ namespace UnityEngine
 
         public float startWidth { get; set; } = 1f;
         public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
 
         public int positionCount
         {
@@ -328,12 +284,6 @@ namespace UnityEngine
         public void SetVertexCount(int count)
         {
             positionCount = count;
-        }
-
-        public void SetWidth(float start, float end)
-        {
-            startWidth = start;
-            endWidth = end;
         }
 
         public void SetPosition(int index, Vector3 position)
@@ -350,14 +300,11 @@ namespace UnityEngine
     public class TextMesh : Component
     {
         public string text { get; set; } = string.Empty;
-        public Color color { get; set; } = Color.white;
     }
 
     public class Light : Behaviour
     {
         public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public Color color { get; set; } = Color.white;
     }
 
     public class Projector : Behaviour
@@ -390,13 +337,7 @@ namespace UnityEngine
         }
 
         public int cullingMask { get; set; } = -1;
-        public int eventMask { get; set; } = -1;
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public float depth { get; set; }
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
-        public Color backgroundColor { get; set; } = Color.black;
         public DepthTextureMode depthTextureMode { get; set; }
         public bool useOcclusionCulling { get; set; } = true;
     }
@@ -406,10 +347,6 @@ namespace UnityEngine
         public static Color color { get; set; } = Color.white;
 
         public static void DrawSphere(Vector3 center, float radius)
-        {
-        }
-
-        public static void DrawRay(Ray r)
         {
         }
     }

@@ -1,14 +1,4 @@
-// Stand-in for small Unity namespaces: UnityEngine.CrashLog, UnityEngine.Analytics, UnityEngine.PostProcessing (stack v1), all inert.
-namespace UnityEngine.CrashLog
-{
-    public static class CrashReporting
-    {
-        public static void Init(string cloudProjectId, string appVersion = "", string userId = "")
-        {
-        }
-    }
-}
-
+// Stand-in for small Unity namespaces: UnityEngine.Analytics, UnityEngine.PostProcessing (stack v1), all inert.
 namespace UnityEngine.Analytics
 {
     public enum Gender
@@ -35,10 +25,6 @@ namespace UnityEngine.PostProcessing
     {
         public struct BasicSettings
         {
-            public float postExposure;
-            public float temperature;
-            public float tint;
-            public float hueShift;
             public float saturation;
             public float contrast;
         }
@@ -48,7 +34,6 @@ namespace UnityEngine.PostProcessing
             public BasicSettings basic;
         }
 
-        public bool enabled { get; set; }
         public Settings settings { get; set; } = new Settings { basic = new BasicSettings { saturation = 1f, contrast = 1f } };
     }
 }

@@ -30,11 +30,6 @@ namespace UnityEngine.Networking
         public long ResponseCode { get; private set; }
         public byte[] Bytes { get; private set; } = new byte[0];
 
-        public static int PendingCount
-        {
-            get { lock (sm_pending) { return sm_pending.Count; } }
-        }
-
         public static HttpTransfer Begin(string url, string method, WWWForm form, Action<HttpTransfer> onDone = null)
         {
             var transfer = new HttpTransfer { Url = url, m_onDone = onDone };
@@ -182,11 +177,6 @@ namespace UnityEngine.Networking
     /// <summary>Not Unity's: lets a host or test see and wait for web requests in flight (their completion still shows on the next frame).</summary>
     public static class WebRequests
     {
-        public static int Pending
-        {
-            get { return HttpTransfer.PendingCount; }
-        }
-
         public static bool WaitAll(int millisecondsTimeout = 5000)
         {
             return HttpTransfer.WaitAll(millisecondsTimeout);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking.UnityWebRequest (2017 API: Send(), isError, isNetworkError) and DownloadHandler.
+// Stand-in for UnityEngine.Networking.UnityWebRequest (2017 API: Send(), isNetworkError) and DownloadHandler.
 using System;
 using System.Text;
 
@@ -7,11 +7,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         internal byte[] m_data = new byte[0];
-
-        public byte[] data
-        {
-            get { return m_data; }
-        }
 
         public string text
         {
@@ -89,26 +84,6 @@ namespace UnityEngine.Networking
         public bool isNetworkError
         {
             get { return isDone && m_transfer.NetworkError; }
-        }
-
-        public bool isError
-        {
-            get { return isNetworkError; }
-        }
-
-        public bool isHttpError
-        {
-            get { return isDone && m_transfer.ResponseCode >= 400; }
-        }
-
-        public long responseCode
-        {
-            get { return isDone ? m_transfer.ResponseCode : 0; }
-        }
-
-        public string error
-        {
-            get { return isDone ? m_transfer.Error : null; }
         }
 
         public void Dispose()

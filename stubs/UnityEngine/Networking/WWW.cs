@@ -14,11 +14,6 @@ namespace UnityEngine
         {
             Fields.Add(new KeyValuePair<string, string>(fieldName, value ?? string.Empty));
         }
-
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        }
     }
 
     /// <summary>Starts on construction: GET, or POST of the form. A coroutine yielding it resumes once the response has arrived.</summary>
@@ -41,32 +36,6 @@ namespace UnityEngine
         public override bool keepWaiting
         {
             get { return !m_transfer.IsDone; }
-        }
-
-        public string url
-        {
-            get { return m_transfer.Url; }
-        }
-
-        public bool isDone
-        {
-            get { return m_transfer.IsDone; }
-        }
-
-        public float progress
-        {
-            get { return m_transfer.IsDone ? 1f : 0f; }
-        }
-
-        /// <summary>Null when the request succeeded, else the network error or "404 Not Found".</summary>
-        public string error
-        {
-            get { return m_transfer.Error; }
-        }
-
-        public byte[] bytes
-        {
-            get { return m_transfer.Bytes; }
         }
 
         public string text
