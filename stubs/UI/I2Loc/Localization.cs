@@ -46,7 +46,7 @@ namespace I2.Loc
                 if (s_currentLanguage == null)
                 {
                     string saved = PlayerPrefs.GetString(LanguageKey);
-                    s_currentLanguage = HasLanguage(saved) ? saved : DefaultLanguage;
+                    s_currentLanguage = Table.ContainsKey(saved) ? saved : DefaultLanguage;
                 }
                 return s_currentLanguage;
             }
@@ -75,16 +75,6 @@ namespace I2.Loc
                 }
                 return s_table;
             }
-        }
-
-        public static List<string> GetAllLanguages()
-        {
-            return new List<string>(Table.Keys);
-        }
-
-        public static bool HasLanguage(string language)
-        {
-            return language != null && Table.ContainsKey(language);
         }
 
         /// <summary>The term's text in the current language, else the term itself.</summary>
@@ -196,12 +186,6 @@ namespace I2.Loc
                 uiText.text = text;
                 return;
             }
-            TypogenicText typogenic = GetComponent<TypogenicText>();
-            if (typogenic != null)
-            {
-                typogenic.Text = text;
-                return;
-            }
             TextMesh textMesh = GetComponent<TextMesh>();
             if (textMesh != null)
             {
@@ -232,13 +216,5 @@ namespace I2.Loc
                 }
             }
         }
-    }
-}
-
-namespace I2.Loc.SimpleJSON
-{
-    /// <summary>Placeholder: the code imports this namespace but uses nothing of it.</summary>
-    public class JSONNode
-    {
     }
 }

@@ -33,8 +33,6 @@ namespace UnityEngine
                 .Select(f => Load<T>(path + "/" + Path.GetFileName(f).Replace(".prefab.json", ""))).Where(o => o != null).ToArray();
         }
 
-        public static Object[] LoadAll(string path) { return new Object[0]; }
-
         public static AsyncOperation UnloadUnusedAssets()
         {
             var op = new AsyncOperation();
@@ -207,13 +205,9 @@ namespace UnityEngine
 
         public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
 
-        public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
-
         public Object LoadAsset(string name, Type type) { return Resources.Placeholder("bundle:" + m_path + ":", name, type, false); }
 
         public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
-
-        public Object[] LoadAllAssets() { return new Object[0]; }
 
         public void Unload(bool unloadAllLoadedObjects) { }
     }
