@@ -172,8 +172,8 @@ namespace Assets.Scripts.Player
             // Begin setting the current tile & grabbing any player info
             m_currentTile = newTile;
 
-            // Release the old tile
-            if (oldTile != null)
+            // Release the old tile, if it is ours (after a refused teleport it is the opponent's)
+            if (oldTile != null && oldTile.Occupant == Player.Wielder.photonView)
             {
                 PunSingleton<TileManager>.Instance?.OccupyTile(oldTile);
             }

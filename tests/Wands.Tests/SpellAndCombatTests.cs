@@ -70,6 +70,9 @@ public class SpellAndCombatTests : WandsTest
 
         Assert.Equal(target.transform.position, arena.LocalPlayer.transform.position);
         Assert.Same(target, arena.LocalWielder.CurrentTile);
+        // the opponent keeps its tile, here and on its client
+        Assert.Same(arena.OpponentWielder, taken.OccupantWielder);
+        Assert.DoesNotContain(arena.Opponent.ReceivedRpcs, r => r.Method == "PunOccupyTile" && (int)r.Args[0] == taken.photonView.viewID && !(bool)r.Args[1]);
     }
 
     [Fact]
