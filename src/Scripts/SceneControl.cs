@@ -720,6 +720,8 @@ public class SceneControl : PunSingleton<SceneControl>
         }
         if (MatchStarted || CountdownHandler.Instance.IsCountdownActive)
         {
+            // NetworkMain has dropped the leaver already; PlayerManager's handler, which counts the players, may run after this one
+            PlayerManager.Instance.PlayerCount = NetworkMain.Instance.GetActivePlayers().Count;
             EndMatch(PlayerManager.Instance.LocalPlayer.Wielder.ViewID);
             return;
         }

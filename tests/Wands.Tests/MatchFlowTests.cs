@@ -76,7 +76,7 @@ public class MatchFlowTests : WandsTest
     }
 
     [Fact]
-    public void OpponentLeavingDuringTheMatchMakesTheLocalWielderTheWinner()
+    public void OpponentLeavingDuringTheMatchMakesTheLocalWielderTheWinnerAndReturnsToLobby()
     {
         TestArena arena = TestArena.Create();
         EndState? result = null;
@@ -88,6 +88,7 @@ public class MatchFlowTests : WandsTest
         Assert.True(EngineLoop.RunUntil(() => result != null, 120));
         Assert.Equal(EndState.Won, result);
         Assert.Equal(arena.LocalWielder.ViewID, (int)RoomProperty.GetRoomProperty("G1"));
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 600));
     }
 
     [Fact]
@@ -208,7 +209,6 @@ public class MatchFlowTests : WandsTest
         {
             Program.Inactive("AssetHandler").AddComponent<Assets.Scripts.Platform.AssetHandler>().gameObject.SetActive(true);
             arena.BuildSceneObjects(4);
-            arena.Scene.gameObject.SetActive(true);
         };
         GameObject spectatorPrefab = Resources.Load<GameObject>("Spectators/Spectator");
         Program.Child(spectatorPrefab, "Cam1").AddComponent<Camera>();

@@ -228,16 +228,13 @@ public class SaveAndProgressionTests : WandsTest
     }
 
     /// <summary>A duel (TestArena) of the saved player against the remote opponent, in a match of the given type, up to
-    /// its start. Unity wakes the arena's SceneControl (which makes GameControl's LobbyArenaControl) before raising
-    /// sceneLoaded; TestArena wakes it at Spawn, so LobbyArenaControl is handed that scene load here.</summary>
+    /// its start.</summary>
     static TestArena StartDuel(int matchType, int opponentRating)
     {
         TestArena arena = TestArena.Create();
         PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "C3", matchType }, { "P1", "Opponent" } });
         arena.Opponent.SetProperties(new ExitGames.Client.Photon.Hashtable { { "EL", opponentRating }, { "WI", true } });
         arena.Spawn();
-        typeof(LobbyArenaControl).GetMethod("SceneLoaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .Invoke(arena.Game.LobbyArenaControl, new object[] { SceneManager.GetActiveScene(), LoadSceneMode.Single });
         Assert.True(EngineLoop.RunUntil(() => arena.Scene.MatchStarted, 600));
         return arena;
     }

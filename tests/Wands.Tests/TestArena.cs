@@ -15,7 +15,8 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// An arena as the scene holds it: GameControl, the scene's singletons, a row of tiles, a Photon room that the local
-/// client created and a remote opponent (PhotonRemoteClient) joined. Create() stops before SceneControl.Start has run;
+/// client created and a remote opponent (PhotonRemoteClient) joined. Create() stops after the scene's objects have woken
+/// (SceneControl among them) and before their Start has run;
 /// Spawn() runs frames until both wielders exist (the local one spawned by SceneControl/PlayerManager, the opponent's
 /// instantiated by the remote client, as the network delivers it).
 /// </summary>
@@ -54,9 +55,9 @@ public class TestArena
 
     public static GameControl BuildGameControl()
     {
-        Inactive("AssetHandler").AddComponent<AssetHandler>().gameObject.SetActive(true);
         GameObject root = Inactive("GameControl");
         root.AddComponent<WandsLanguageController>();
+        root.AddComponent<AssetHandler>();
         root.AddComponent<AudioListener>();
         PlatformHandler handler = Child(root, "PlatformHandler").AddComponent<PlatformHandler>();
         Child(root, "Leaderboards").AddComponent<WandsLeaderboards>();
@@ -74,6 +75,8 @@ public class TestArena
     {
         PhotonNetwork.ConnectUsingSettings("1.1.02");
         EngineLoop.RunUntil(() => PhotonNetwork.connectedAndReady, 120);
+        SceneManager.LoadScene("Lobby");
+        EngineLoop.RunFrames(1);
         new GameObject("LobbyNetwork").AddComponent<NetworkScene>(); // the Lobby's NetworkMain follows who is in the room
         PhotonNetwork.player.SetCustomProperties(WielderProperties());
         var props = new Hashtable { { "C4", 2 }, { "C5", false }, { "C8", ArenaName }, { "G0", 0 } };
@@ -93,12 +96,12 @@ public class TestArena
 
     void BuildScene(int tileCount)
     {
+        EngineLoop.SceneContents[ArenaName] = () => BuildSceneObjects(tileCount);
         SceneManager.LoadScene(ArenaName);
         EngineLoop.RunFrames(1);
-        BuildSceneObjects(tileCount);
     }
 
-    /// <summary>The objects the arena scene holds (SceneControl's object stays inactive until Spawn activates it).</summary>
+    /// <summary>The objects the arena scene holds, awake at the scene's load.</summary>
     public void BuildSceneObjects(int tileCount)
     {
         GameObject sceneRoot = Inactive("SceneControl");
@@ -129,8 +132,8 @@ public class TestArena
         SceneView(managers, 3);
         managers.AddComponent<TimeManager>();
         SoundManager sound = managers.AddComponent<SoundManager>();
-        sound.m_musicSources = new[] { Child(managers, "Music").AddComponent<AudioSource>() };
-        sound.m_musicSources[0].clip = Resources.Load<AudioClip>("Music/Battle");
+        sound.m_musicSources = new[] { Child(managers, "Music").AddComponent<AudioSource>(), Child(managers, "SuddenDeathMusic").AddComponent<AudioSource>() };
+        sound.m_musicSources[0].clip = sound.m_musicSources[1].clip = Resources.Load<AudioClip>("Music/Battle");
         sound.m_master = Resources.Load<UnityEngine.Audio.AudioMixer>("Mixer");
         sound.m_matchMusic = new[] { sound.m_musicSources[0].clip, sound.m_musicSources[0].clip };
         managers.AddComponent<PauseController>();
@@ -148,22 +151,23 @@ public class TestArena
         Set(menu, "m_menuParent", Child(menu.gameObject, "MenuParent"));
         Set(menu, "m_optionsParent", Child(menu.gameObject, "Options"));
         Set(menu, "m_rotatingRingsParent", Child(menu.gameObject, "Rings"));
+        Set(menu, "m_resumeBtn", Child(menu.gameObject, "Resume").AddComponent<Assets.Scripts.InteractObjects.InteractableButton>());
         Set(hud, "m_menu", menu);
         GameObject notification = Child(hudObject, "Notification");
         Set(hud, "m_notificationParent", notification.transform);
         Set(hud, "m_notificationLocalize", notification.AddComponent<I2.Loc.Localize>());
         Set(hud, "m_notificationParams", notification.AddComponent<I2.Loc.LocalizationParamsManager>());
         Set(hud, "m_endMenuBtnParent", Child(hudObject, "EndButtons"));
+        sceneRoot.SetActive(true);
         hudObject.SetActive(true);
         managers.SetActive(true);
         tiles.SetActive(true);
     }
 
-    /// <summary>Activates SceneControl (its Start spawns the local wielder), lets the opponent instantiate its wielder
-    /// and runs frames until both wielders have their wands.</summary>
+    /// <summary>Lets the opponent instantiate its wielder and runs frames (SceneControl's Start spawns the local wielder)
+    /// until both wielders have their wands.</summary>
     public void Spawn()
     {
-        Scene.gameObject.SetActive(true);
         OpponentWielderView = Opponent.Instantiate("Wielder", Tiles[1].transform.position, Quaternion.identity);
         Opponent.SetProperties(new Hashtable { { "TI", Tiles[1].photonView.viewID } });
         Opponent.Rpc(OpponentWielderView, "PunSetDummyTile", PhotonTargets.OthersBuffered, Tiles[1].photonView.viewID);

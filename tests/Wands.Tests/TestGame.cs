@@ -43,6 +43,17 @@ public static class TestGame
         typeof(AssetHandler).GetField("sm_assetBundleManager", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         typeof(GameControl).GetProperty("InWorkshop").SetValue(null, false);
         TileManager.sm_freeTiles.Clear();
+        // no handlers left in the game's static events by the objects of an earlier run
+        foreach (System.Type type in typeof(GameControl).Assembly.GetTypes())
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!type.ContainsGenericParameters && typeof(System.Delegate).IsAssignableFrom(field.FieldType) && !field.IsInitOnly)
+                {
+                    field.SetValue(null, null);
+                }
+            }
+        }
     }
 
     static void StopBackend()

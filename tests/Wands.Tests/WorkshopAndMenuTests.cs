@@ -270,11 +270,11 @@ public class WorkshopAndMenuTests : WandsTest
         Localize scheme = null, tracking = null;
         WandInput? input = null;
         Action<AimInput, WandInput> onInput = (aim, wand) => input = wand;
-        PlayerAim.OnInputChanged += onInput;
         try
         {
             BootToWorkshop(() =>
             {
+                PlayerAim.OnInputChanged += onInput;
                 Sound();
                 WorkshopPlayer("Daydream");
                 OptionsButton(BtnOptionsTypes.ControlScheme, out _, out scheme);
