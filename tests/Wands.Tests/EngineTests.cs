@@ -47,6 +47,7 @@ public class EngineTests : WandsTest
 
         LoadSfx sfx = new GameObject("LoadSfx").AddComponent<LoadSfx>();
         AudioSource source = sfx.gameObject.AddComponent<AudioSource>();
+        source.clip = Resources.Load<AudioClip>("Sfx/Loading");
         Program.Set(sfx, "m_loadAudioSource", source);
         Program.Set(sfx, "m_maxVolume", 1f);
         sfx.ToggleLoadSource(true); // the "FadeSound" coroutine, started by name
@@ -59,6 +60,7 @@ public class EngineTests : WandsTest
 
         AudioSource lava = new GameObject("Lava").AddComponent<Lava>().GetComponent<AudioSource>();
         AudioSource cooled = new GameObject("Lava").AddComponent<Lava>().GetComponent<AudioSource>();
+        lava.clip = cooled.clip = Resources.Load<AudioClip>("Sfx/Lava");
         EngineLoop.RunFrames(60);
         cooled.gameObject.SetActive(false); // OnDisable cancels the pending Invoke
         cooled.gameObject.SetActive(true);

@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts;
 using Assets.Scripts.Enums;
+using Assets.Scripts.InteractObjects;
 using Assets.Scripts.Network;
 using Assets.Scripts.Player;
 using Assets.Scripts.Spells;
@@ -92,34 +94,79 @@ public class MatchFlowTests : WandsTest
     }
 
     [Fact]
-    public void TrainingDummyTakesDamageBreaksCountsTheAchievementAndComesBack()
+    public void BasementEnteredFromTheWorkshopHasATrainingDummyThatBreaksCountsTheAchievementAndComesBack()
     {
         // on Rift, where the platform keeps achievements
         Resources.Load<Assets.Scripts.Settings.WandsBuildSettings>("WandsBuildSettings").Platform = PlatformType.Rift;
         Oculus.Platform.Entitlements.StandInEntitled = true;
-        GameControl game = TestArena.BuildGameControl();
-        Assert.True(EngineLoop.RunUntil(() => game.Player != null && game.Player.LogInObject != null, 120));
-        SceneManager.LoadScene("Basement");
-        EngineLoop.RunFrames(1);
-        GameObject ui = Program.Inactive("UI_Basement");
-        CanvasGroup bar = Program.Child(ui, "Bar").AddComponent<CanvasGroup>();
-        Image hp = Program.Child(ui, "HP").AddComponent<Image>();
-        Program.Set(ui.AddComponent<UI_Basement>(), "m_bars", new[] { bar });
-        Program.Set(ui.GetComponent<UI_Basement>(), "m_hp", new[] { hp });
-        GameObject dummyObject = Program.Inactive("TrainingDummy");
-        TrainingDummy dummy = dummyObject.AddComponent<TrainingDummy>();
-        Program.Set(dummy, "m_collider", dummyObject.AddComponent<CapsuleCollider>());
-        Program.Set(dummy, "m_soundHandler", Program.Child(dummyObject, "Sfx").AddComponent<SoundHandler>());
-        ui.SetActive(true);
-        dummyObject.SetActive(true);
+        InteractableGameObject entrance = null;
+        EngineLoop.SceneContents["Workshop"] = () =>
+        {
+            Program.BuildWorkshop();
+            GameObject fade = Program.Inactive("FadeHandler");
+            fade.AddComponent<FadeHandler>();
+            Program.Child(fade, "FadeSphere").AddComponent<MeshRenderer>();
+            // the wand bench, whose spell selection the entrance closes, and the projector it clears
+            GameObject select = Program.Inactive("SpellSelect");
+            Program.Child(select, "Relics");
+            select.AddComponent<SpellSelectUI>();
+            GameObject wand = Program.Inactive("WorkshopWand");
+            WorkshopWand workshopWand = wand.AddComponent<WorkshopWand>();
+            Program.Set(workshopWand, "m_meshMaterials", new List<RendererMaterialPair>());
+            workshopWand.m_iconActiveMaterials = workshopWand.m_iconInActiveMaterials = new Material[0];
+            GameObject handle = Program.Child(wand, "classic");
+            Program.Set(handle.AddComponent<InteractableGameObject>(), "m_meshMaterials", new List<RendererMaterialPair>());
+            Program.Set(handle.AddComponent<WandHandle>(), "m_workshopWand", workshopWand);
+            workshopWand.m_wandHandle = handle.AddComponent<MeshRenderer>();
+            GameObject projector = Program.Inactive("Projector");
+            var screen = projector.AddComponent<Assets.Scripts.UI.Workshop.UI_ProjectorScreen>();
+            screen.m_infoObj = Program.Child(projector, "Info");
+            screen.m_spellInfoObj = Program.Child(projector, "SpellInfo");
+            Program.Set(screen, "m_buyBtn", Program.Child(projector, "Buy"));
+            Program.Set(screen, "m_screens", new Texture[1]);
+            GameObject door = Program.Inactive("TutorialEntrance");
+            door.AddComponent<BoxCollider>();
+            entrance = door.AddComponent<InteractableGameObject>();
+            Program.Set(entrance, "m_meshMaterials", new List<RendererMaterialPair>());
+            door.AddComponent<TutorialEntrance>();
+            foreach (GameObject go in new[] { fade, select, wand, projector, door })
+            {
+                go.SetActive(true);
+            }
+        };
+        CanvasGroup bar = null;
+        Image hp = null;
+        TrainingDummy dummy = null;
+        EngineLoop.SceneContents["Basement"] = () =>
+        {
+            GameObject ui = Program.Inactive("UI_Basement");
+            bar = Program.Child(ui, "Bar").AddComponent<CanvasGroup>();
+            hp = Program.Child(ui, "HP").AddComponent<Image>();
+            Program.Set(ui.AddComponent<UI_Basement>(), "m_bars", new[] { bar });
+            Program.Set(ui.GetComponent<UI_Basement>(), "m_hp", new[] { hp });
+            GameObject dummyObject = Program.Inactive("TrainingDummy");
+            dummy = dummyObject.AddComponent<TrainingDummy>();
+            Program.Set(dummy, "m_collider", dummyObject.AddComponent<CapsuleCollider>());
+            Program.Set(dummy, "m_soundHandler", Program.Child(dummyObject, "Sfx").AddComponent<SoundHandler>());
+            ui.SetActive(true);
+            dummyObject.SetActive(true);
+        };
+        TestGame.Boot();
+
+        // the player steps through the Workshop's tutorial entrance: a private room, then the Basement
+        entrance.Interact();
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Basement", 600));
+        Assert.True(PhotonNetwork.inRoom);
+        Assert.Equal((int)MatchType.InviteOnly, (int)RoomProperty.GetRoomProperty("C3"));
         EngineLoop.RunFrames(2);
 
         // spells hit it as a projectile's DealDamage does in the Basement
         Assert.True(dummy.TakeDamage(40f));
         Assert.Equal(0.6f, hp.fillAmount, 3);
         Assert.True(dummy.TakeDamage(70f));
+        Assert.Equal(0f, hp.fillAmount);
         Assert.Equal(0f, bar.alpha);
-        Assert.False(dummyObject.GetComponent<CapsuleCollider>().enabled);
+        Assert.False(dummy.GetComponent<CapsuleCollider>().enabled);
         Assert.False(dummy.TakeDamage(10f));
         Oculus.Platform.Models.AchievementProgressList progress = null;
         Oculus.Platform.Achievements.GetAllProgress().OnComplete(m => progress = m.Data);

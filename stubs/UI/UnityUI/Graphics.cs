@@ -37,8 +37,16 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
+        private float m_fillAmount = 1f;
+
         public Sprite sprite { get; set; }
-        public float fillAmount { get; set; } = 1f;
+
+        /// <summary>Kept within 0..1, as Unity does.</summary>
+        public float fillAmount
+        {
+            get { return m_fillAmount; }
+            set { m_fillAmount = Mathf.Clamp01(value); }
+        }
 
         public void SetNativeSize()
         {

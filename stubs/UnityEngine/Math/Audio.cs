@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine audio: AudioSource, AudioClip, AudioListener and UnityEngine.Audio mixers. No sound is made;
-// a source reports isPlaying from Play until Stop/Pause or, unless looping, until its clip's length has passed.
+// a source with a clip reports isPlaying from Play until Stop/Pause or, unless looping, until its clip's length has passed.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Audio;
@@ -77,7 +77,7 @@ namespace UnityEngine
 
         public void Play()
         {
-            m_playing = true;
+            m_playing = clip != null;
             m_paused = false;
             m_offset = 0f;
             m_startedAt = Time.time;
