@@ -21,7 +21,7 @@ using Xunit;
 using static Program;
 using static TestArena;
 
-// Player data, saving and progression on the PlayFab stand-in (jobs 8, 10, 12, 24, 25).
+// Player data, saving and progression on the PlayFab stand-in (jobs 8, 10, 12, 23, 24, 25).
 public class SaveAndProgressionTests : WandsTest
 {
     /// <summary>The Steam user's PlayFab account as an earlier session left it (custom id = MD5 of the Steam id).</summary>
@@ -285,6 +285,21 @@ public class SaveAndProgressionTests : WandsTest
         Assert.Equal("2. " + me + " 1614", Line(board, 0, 1));
         Assert.Equal("3. Novice 1400", Line(board, 0, 2));
         Assert.Equal("2. " + me + " 1614", Line(board, 1, 1));
+    }
+
+    [Fact]
+    public void LeavingARunningRankedMatchCostsARatingTierSavesItAndReturnsToTheWorkshop()
+    {
+        PlayFabAccount account = SeedAccount(Save(12), 1600);
+        TestArena arena = StartDuel(1, 1550);
+
+        Assets.Scripts.UI.HUD.HUD.Instance.LeaveArena(false);       // the in-match menu's Leave
+        WaitForPlayFab();
+        Assert.Equal(1576, arena.Game.Player.Rating);
+        Assert.Equal(1576, account.GetStatistic("Rating"));
+        Assert.Contains(arena.Opponent.ReceivedRpcs, r => r.Method == "PunOpponentLeft");
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Workshop", 300));
+        Assert.False(PhotonNetwork.inRoom);
     }
 
     [Fact]

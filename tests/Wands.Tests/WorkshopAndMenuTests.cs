@@ -416,7 +416,7 @@ public class WorkshopAndMenuTests : WandsTest
     }
 
     [Fact]
-    public void InMatchMenuPauseAndLeavingARankedMatchCostsRating()
+    public void InMatchMenuTurnsTheMusicOffAndTheAppPausePausesTheMatch()
     {
         TestArena arena = TestArena.Create();
         arena.Spawn();
@@ -440,17 +440,6 @@ public class WorkshopAndMenuTests : WandsTest
         EngineLoop.RunFrames(2);
         Assert.True(arena.Game.IsGamePaused);
         Assert.Equal("HUD/Notification/Paused", hud.GetNotificationTerm());
-
-        arena.Game.Player = new Player(new Assets.Scripts.SaveLoad.SaveManager(new PlayFabManager()), new PlayerLogInObject("Tester", "tester-1", true));
-        arena.Game.Player.Data.LevelData.Level = 10;        // rated player
-        PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "C3", 1 } });     // ranked
-        PhotonNetwork.player.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "EL", 1500 } });
-        EngineLoop.RunFrames(1);
-        hud.LeaveArena(false);
-        Assert.Equal(1476, arena.Game.Player.Rating);       // one rating tier lost for leaving a running ranked match
-        Assert.Contains(arena.Opponent.ReceivedRpcs, r => r.Method == "PunOpponentLeft");
-        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Workshop", 300));
-        Assert.False(PhotonNetwork.inRoom);
     }
 
     [Fact]
