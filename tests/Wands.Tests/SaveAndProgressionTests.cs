@@ -21,7 +21,7 @@ using Xunit;
 using static Program;
 using static TestArena;
 
-// Player data, saving and progression on the PlayFab stand-in (jobs 8, 10, 12, 24, 25).
+// Player data, saving and progression on the PlayFab stand-in (jobs 8, 10, 12, 23, 24, 25).
 public class SaveAndProgressionTests : WandsTest
 {
     /// <summary>The Steam user's PlayFab account as an earlier session left it (custom id = MD5 of the Steam id).</summary>
@@ -272,16 +272,13 @@ public class SaveAndProgressionTests : WandsTest
     }
 
     /// <summary>A duel (TestArena) of the saved player against the remote opponent, in a match of the given type, up to
-    /// its start. Unity wakes the arena's SceneControl (which makes GameControl's LobbyArenaControl) before raising
-    /// sceneLoaded; TestArena wakes it at Spawn, so LobbyArenaControl is handed that scene load here.</summary>
+    /// its start.</summary>
     static TestArena StartDuel(int matchType, int opponentRating)
     {
         TestArena arena = TestArena.Create();
         PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "C3", matchType }, { "P1", "Opponent" } });
         arena.Opponent.SetProperties(new ExitGames.Client.Photon.Hashtable { { "EL", opponentRating }, { "WI", true } });
         arena.Spawn();
-        typeof(LobbyArenaControl).GetMethod("SceneLoaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .Invoke(arena.Game.LobbyArenaControl, new object[] { SceneManager.GetActiveScene(), LoadSceneMode.Single });
         Assert.True(EngineLoop.RunUntil(() => arena.Scene.MatchStarted, 600));
         return arena;
     }
@@ -334,6 +331,21 @@ public class SaveAndProgressionTests : WandsTest
         Assert.Equal("2. " + me + " 1614", Line(board, 1, 1));
         Assert.False(PhotonNetwork.inRoom);      // NetworkCrib left the room and turned the board to the leaderboards
         Assert.True(board.transform.Find("Leaderboards").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void LeavingARunningRankedMatchCostsARatingTierSavesItAndReturnsToTheWorkshop()
+    {
+        PlayFabAccount account = SeedAccount(Save(12), 1600);
+        TestArena arena = StartDuel(1, 1550);
+
+        Assets.Scripts.UI.HUD.HUD.Instance.LeaveArena(false);       // the in-match menu's Leave
+        WaitForPlayFab();
+        Assert.Equal(1576, arena.Game.Player.Rating);
+        Assert.Equal(1576, account.GetStatistic("Rating"));
+        Assert.Contains(arena.Opponent.ReceivedRpcs, r => r.Method == "PunOpponentLeft");
+        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Workshop", 300));
+        Assert.False(PhotonNetwork.inRoom);
     }
 
     [Fact]

@@ -269,11 +269,11 @@ public class WorkshopAndMenuTests : WandsTest
         Localize scheme = null, tracking = null;
         WandInput? input = null;
         Action<AimInput, WandInput> onInput = (aim, wand) => input = wand;
-        PlayerAim.OnInputChanged += onInput;
         try
         {
             BootToWorkshop(() =>
             {
+                PlayerAim.OnInputChanged += onInput;
                 Sound();
                 WorkshopPlayer("Daydream");
                 OptionsButton(BtnOptionsTypes.ControlScheme, out _, out scheme);
@@ -414,7 +414,7 @@ public class WorkshopAndMenuTests : WandsTest
     }
 
     [Fact]
-    public void InMatchMenuPauseAndLeavingARankedMatchCostsRating()
+    public void InMatchMenuTurnsTheMusicOffAndTheAppPausePausesTheMatch()
     {
         TestArena arena = TestArena.Create();
         arena.Spawn();
@@ -438,17 +438,6 @@ public class WorkshopAndMenuTests : WandsTest
         EngineLoop.RunFrames(2);
         Assert.True(arena.Game.IsGamePaused);
         Assert.Equal("HUD/Notification/Paused", hud.GetNotificationTerm());
-
-        arena.Game.Player = new Player(new Assets.Scripts.SaveLoad.SaveManager(new PlayFabManager()), new PlayerLogInObject("Tester", "tester-1", true));
-        arena.Game.Player.Data.LevelData.Level = 10;        // rated player
-        PhotonNetwork.room.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "C3", 1 } });     // ranked
-        PhotonNetwork.player.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "EL", 1500 } });
-        EngineLoop.RunFrames(1);
-        hud.LeaveArena(false);
-        Assert.Equal(1476, arena.Game.Player.Rating);       // one rating tier lost for leaving a running ranked match
-        Assert.Contains(arena.Opponent.ReceivedRpcs, r => r.Method == "PunOpponentLeft");
-        Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Workshop", 300));
-        Assert.False(PhotonNetwork.inRoom);
     }
 
     [Fact]
