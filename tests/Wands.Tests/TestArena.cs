@@ -208,6 +208,7 @@ public class TestArena
             {
                 Set(hand, bar, Child(hand.gameObject, bar).AddComponent<MeshRenderer>());
             }
+            hand.gameObject.SetActive(false);       // switched on in a match by PlayerControl.UpdateStatsInput
             Set(control, "m_statsHandlerController", hand);
             player.AddComponent<PlayerMovement>();
             PlayerAim aim = player.AddComponent<PlayerAim>();
