@@ -327,16 +327,22 @@ public class PlatformTests : WandsTest
         Assert.Equal(new[] { action + " Down", action + " Hold", action + " Up" }, player.Actions);
     }
 
-    [Fact]
-    public void SteamInviteIsAcceptedIntoTheFriendsPhotonRoom()
+    // The friend's game: a Photon room, and a Steam lobby describing it.
+    static ulong FriendsSteamLobby()
     {
-        // The friend's game: a Photon room, and a Steam lobby describing it.
         ulong lobby = 0;
         Callback<LobbyCreated_t>.Create(created => lobby = created.m_ulSteamIDLobby);
         SteamMatchmaking.CreateLobby(ELobbyType.k_ELobbyTypeFriendsOnly, 2);
         EngineLoop.RunFrames(1);
         PhotonRemoteClient.CreateRoom("friends-room", new RoomOptions { MaxPlayers = 2 }, null, "Friend", null, CloudRegionCode.eu);
         SteamMatchmaking.SetLobbyData(new CSteamID(lobby), "description", "friends-room@£$€eu");
+        return lobby;
+    }
+
+    [Fact]
+    public void SteamInviteIsAcceptedIntoTheFriendsPhotonRoom()
+    {
+        ulong lobby = FriendsSteamLobby();
 
         SteamUser.StandInOwnsApp = true;
         GameControl game = Boot(PlatformType.Steam);
@@ -353,12 +359,7 @@ public class PlatformTests : WandsTest
     [Fact]
     public void SteamInviteToAFullRoomIsNotFollowed()
     {
-        ulong lobby = 0;
-        Callback<LobbyCreated_t>.Create(created => lobby = created.m_ulSteamIDLobby);
-        SteamMatchmaking.CreateLobby(ELobbyType.k_ELobbyTypeFriendsOnly, 2);
-        EngineLoop.RunFrames(1);
-        PhotonRemoteClient.CreateRoom("friends-room", new RoomOptions { MaxPlayers = 2 }, null, "Friend", null, CloudRegionCode.eu);
-        SteamMatchmaking.SetLobbyData(new CSteamID(lobby), "description", "friends-room@£$€eu");
+        ulong lobby = FriendsSteamLobby();
         SteamMatchmaking.SetLobbyData(new CSteamID(lobby), "status", "full");
         GameControl game = Boot(PlatformType.Steam);
         EngineLoop.RunUntil(() => SignedIn(game), 120);
