@@ -440,7 +440,6 @@ public class PlatformTests : WandsTest
         Entitlements.StandInEntitled = true;
         LaunchDetails.StandInSetLaunch(Oculus.Platform.LaunchType.Coordinated, 5555, new User { ID = 4242, OculusID = "friend" }, new User { ID = 4343, OculusID = "other" });
         MainMenuScene scene = TestGame.BuildMainMenu();
-        new GameObject("Loading").AddComponent<I2.Loc.Localize>(); // MainMenu's loading text, which the account merge writes to
         scene.PlatformHandler.InstantiatePlatformObject(PlatformType.GearVr);
         Assert.False(Program.RunToWorkshop(scene, 900));
 
@@ -448,6 +447,28 @@ public class PlatformTests : WandsTest
         Assert.Equal("5555", PhotonNetwork.room.name);
         Assert.Equal(PeerConnectionState.Connected, Voip.StandInPeers[4242UL]);
         Assert.True(PlayFab.PlayFabStandIn.LoggedIn.Data.ContainsKey("IsMigrated"));
+    }
+
+    [Fact]
+    public void GearVrFirstStartOfARiftPlayerMergesTheAccountsIntoTheWorkshop()
+    {
+        Entitlements.StandInEntitled = true;
+        MainMenuScene scene = TestGame.BuildMainMenu();
+        scene.PlatformHandler.InstantiatePlatformObject(PlatformType.Rift);
+        Assert.True(Program.RunToWorkshop(scene, Program.FrameLimit));
+        scene.GameControl.Player.AddVirtualCurrency(120, true); // the Rift player's progress, saved
+        string riftAccount = PlayFab.PlayFabStandIn.LoggedIn.PlayFabId;
+
+        EngineLoop.Reset(); // the same Oculus user's first GearVR start on this machine: the merge writes to MainMenu's loading text
+        Entitlements.StandInEntitled = true;
+        scene = TestGame.BuildMainMenu();
+        scene.PlatformHandler.InstantiatePlatformObject(PlatformType.GearVr);
+        Assert.True(Program.RunToWorkshop(scene, Program.FrameLimit));
+        Assert.Equal(riftAccount, PlayFab.PlayFabStandIn.LoggedIn.PlayFabId);
+        Assert.Equal("True", PlayFab.PlayFabStandIn.LoggedIn.Data["IsMigrated"].Value);
+        Assert.Equal("120", PlayFab.PlayFabStandIn.LoggedIn.Data["VirtualCurrency"].Value);
+        Assert.Equal(120, scene.GameControl.Player.Data.VirtualCurrency);
+        Assert.Single(PlayFab.PlayFabStandIn.Accounts); // the device has no OVR account to merge in, and the merge makes none
     }
 
     [Fact]
