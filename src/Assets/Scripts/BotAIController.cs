@@ -200,7 +200,8 @@ public class BotAIController : Wielder
 				m_think = false;
 				m_actions.Pop();
 				
-				SwitchAction();
+				if (m_actions.Count > 0)
+					SwitchAction();
 			}
 		}
 	}
@@ -343,7 +344,7 @@ public class BotAIController : Wielder
 	{
 		SceneControl.Instance.OccupyTile(CurrentTile.photonView.viewID, -1);
 
-		Tile newTile = SceneControl.Instance.GetStartTile(0);
+		Tile newTile = SceneControl.Instance.GetStartTile(Index - 1);
 		SetCurrentTile(newTile);
 		
 		ResetDummyPos(newTile.transform.position, false);
