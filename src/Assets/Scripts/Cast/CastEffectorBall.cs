@@ -7,6 +7,7 @@ public class CastEffectorBall : CastEffectorBase
 
     private void Start()
     {
+        base.Start();
         if (!NetworkUtils.ConnectedToGame || photonView.owner.isLocal) { return; }
         var player = transform.GetComponentInParent<Assets.Scripts.Player.Dummy>();
         if (player == null) { return; }

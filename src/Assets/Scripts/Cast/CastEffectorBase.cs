@@ -22,7 +22,7 @@ public class CastEffectorBase : Photon.MonoBehaviour
         }
     }
 
-    private void Start()
+    protected void Start()
     {
         SetActive(false, 0f);
         AwakeInit();
