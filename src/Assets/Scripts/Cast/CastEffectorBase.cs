@@ -24,7 +24,10 @@ public class CastEffectorBase : Photon.MonoBehaviour
 
     protected void Start()
     {
-        SetActive(false, 0f);
+        if (!NetworkUtils.ConnectedToGame || photonView.isMine)
+        {
+            SetActive(false, 0f);
+        }
         AwakeInit();
         if (m_childEffector != null)
         {
