@@ -112,7 +112,7 @@ public class PlayerAim : PlayerBase
 			// flickering through enemies who are right up against a wall.
 			m_aimDotTf.position = AimRay.GetPoint(Mathf.Clamp(AimDistance - 0.15f, m_minAimDistance, m_maxAimDistance));
 		}
-		else if (m_aimDotTf == null)
+		else if (m_aimDotTf != null)
 		{
 			SetActive(false, true);
 		}
