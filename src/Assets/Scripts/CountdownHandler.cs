@@ -20,6 +20,7 @@ public class CountdownHandler : MonoBehaviour
     private static CountdownHandler sm_instance;
     private bool m_countdownRunning;
     private int m_lastTickFrame = -1;
+    private float m_countdownEnd;
     private SceneControl m_sceneControl;
 
     public static CountdownHandler Instance
@@ -128,12 +129,19 @@ public class CountdownHandler : MonoBehaviour
     // Called by PUN: the master client started a countdown in the room.
     private void OnPhotonCustomRoomPropertiesChanged(ExitGames.Client.Photon.Hashtable changed)
     {
-        if (!(changed[RoomProperty.COUNTDOWN_TIME] is float endTime) || PhotonNetwork.isMasterClient || IsCountdownActive)
+        if (!(changed[RoomProperty.COUNTDOWN_TIME] is float endTime) || PhotonNetwork.isMasterClient)
         {
             return;
         }
 
-        StartCountdown(Mathf.Max(0f, endTime - (float)PhotonNetwork.time));
+        float remaining = Mathf.Max(0f, endTime - (float)PhotonNetwork.time);
+        if (IsCountdownActive)
+        {
+            m_countdownEnd = Time.time + remaining;
+            return;
+        }
+
+        StartCountdown(remaining);
     }
 
     public void CancelCountdown()
@@ -164,8 +172,8 @@ public class CountdownHandler : MonoBehaviour
             OnCountdownStart();
         }
 
-        float endTime = Time.time + duration;
-        while (Time.time < endTime)
+        m_countdownEnd = Time.time + duration;
+        while (Time.time < m_countdownEnd)
         {
             m_lastTickFrame = Time.frameCount;
             yield return null;
