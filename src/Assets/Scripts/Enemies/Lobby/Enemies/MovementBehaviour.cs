@@ -13,6 +13,12 @@ namespace Lobby
 
         protected abstract void Update();
 
+        private void Awake()
+        {
+            // Behaviour is driven only through UpdateBehaviour, not by the engine's frame loop.
+            enabled = false;
+        }
+
         public void Setup(Transform target, EnemyData enemyData)
         {
             m_target = target;
