@@ -47,6 +47,7 @@ namespace Lobby
                 {
                     for (int i = 0; i < m_bigWaveSize; i++)
                     {
+                        if (!m_spawnPoints.Any(p => !p.m_occupied)) break;
                         var spawnPoint = m_spawnPoints.Where(p => !p.m_occupied).GetRandomElement();
                         spawnPoint.m_occupied = true;
                         var enemy = Instantiate(m_bigEnemyPrefab, spawnPoint.transform.position, Quaternion.identity);
@@ -57,6 +58,7 @@ namespace Lobby
                 }
                 else
                 {
+                    if (!m_spawnPoints.Any(p => !p.m_occupied)) { yield return new WaitForSeconds(m_spawnRate); continue; }
                     var spawnPoint = m_spawnPoints.Where(p => !p.m_occupied).GetRandomElement();
                     spawnPoint.m_occupied = true;
                     var enemy = Instantiate(m_enemyPrefab, spawnPoint.transform.position, Quaternion.identity);
