@@ -172,6 +172,7 @@ public class NetworkCrib : NetworkMain
         {
             switch (GameControl.Platform.Type)
             {
+                case PlatformTypes.Steam:
                 case PlatformTypes.GearVR:
                     IterateOculus(roomList, friendNames);
                     break;
@@ -203,12 +204,12 @@ public class NetworkCrib : NetworkMain
             if ( friendNames.Contains( room.name ) )
 			{
 				MonoSingleton<UI_Mirus>.Instance.AddFriend( room.name, m_connectedRegion, room );
-                break;
+                continue;
 			}
 			else if (room.customProperties.ContainsKey( "P1" ) && friendNames.Contains( (string)room.customProperties["P1"] ) )
 			{
 				MonoSingleton<UI_Mirus>.Instance.AddFriend( (string)room.customProperties["P1"], m_connectedRegion, room );
-                break;
+                continue;
 			}
 		}
 	}
