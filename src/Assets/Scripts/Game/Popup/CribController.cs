@@ -219,7 +219,7 @@ public class CribController : MonoSingleton<CribController>
         InputManager.Instance.UpdateCustomRay(ref m_dragMaskRay);
         if (enable)
         {
-            MouseOverDragPlane();
+            if (!MouseOverDragPlane()) { m_dragEnabled = false; return; }
             m_dragObject.BeginDrag(m_dragPoint, Quaternion.Euler(Quaternion.LookRotation(m_dragPlane.forward).eulerAngles + new Vector3(270f, 0f, 0f)));
             m_dragObjectstartRot = InputManager.Instance.AimPivot.rotation;
         }
