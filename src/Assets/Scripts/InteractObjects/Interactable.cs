@@ -98,7 +98,7 @@ namespace Assets.Scripts.InteractObjects
 
         public virtual void Interact()
         {
-            if (m_lockInteract) return;
+            if (InteractionLocked) return;
 
             if (OnInteract == null) return;
 
