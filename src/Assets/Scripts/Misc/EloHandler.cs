@@ -12,6 +12,7 @@ namespace Assets.Scripts.Misc
     public class EloHandler
     {
         private const int DefaultRating = 1500;
+        private const int NoRating = int.MinValue;
 
         private int[] m_startScores = { DefaultRating, DefaultRating };
 
@@ -19,6 +20,13 @@ namespace Assets.Scripts.Misc
         public void SetStartValues()
         {
             m_startScores = ReadScores();
+            for (int i = 0; i < m_startScores.Length; i++)
+            {
+                if (m_startScores[i] == NoRating)
+                {
+                    m_startScores[i] = DefaultRating;
+                }
+            }
         }
 
         /// <summary>The ratings as the match started; with refresh, re-read from the players where they can be.</summary>
@@ -77,7 +85,7 @@ namespace Assets.Scripts.Misc
 
         private static int[] ReadScores()
         {
-            int[] scores = { DefaultRating, DefaultRating };
+            int[] scores = { NoRating, NoRating };
             if (PhotonNetwork.player != null)
             {
                 scores[0] = ReadScore(PhotonNetwork.player);
@@ -96,7 +104,7 @@ namespace Assets.Scripts.Misc
         private static int ReadScore(PhotonPlayer player)
         {
             object value = PlayerProperty.GetPlayerProperty("EL", player);
-            return value is int ? (int)value : DefaultRating;
+            return value is int ? (int)value : NoRating;
         }
     }
 }
