@@ -93,7 +93,7 @@ namespace Assets.Scripts.Network
                 if (_traitParent != null) _traitParent.gameObject.SetActive(false);
             }
 
-            if (PunSingleton<SceneControl>.Instance.MatchStarted)
+            if (PunSingleton<SceneControl>.Instance != null && PunSingleton<SceneControl>.Instance.MatchStarted)
             {
                 PunSingleton<SoundManager>.Instance.PlayBattleMusic(PunSingleton<TimeManager>.Instance.CurrentMatchTime);
             }
