@@ -231,7 +231,7 @@ namespace Assets.Scripts.Player
         {
             if (Movement?.GetCurrentTile() != null)
             {
-                StartCoroutine(Rotate(Quaternion.Angle(transform.rotation, Movement.GetCurrentTile().transform.rotation)));
+                StartCoroutine(Rotate(Mathf.DeltaAngle(transform.eulerAngles.y, Movement.GetCurrentTile().transform.eulerAngles.y)));
             }
             PunSingleton<TileManager>.Instance?.SetStartingTilesRotation();
         }
@@ -430,7 +430,7 @@ namespace Assets.Scripts.Player
                 return;
             }
 
-            PlayerWand = playerWand;
+            PlayerWand = playerWand != null ? playerWand : PlayerWand;
             PlayerWand.UpdateLoadout(out Wand.m_relics, Wand.m_availableSpells.Where(x => x.Type != Spell.Spell_Teleport).ToArray());
             foreach (var spell in Wand.m_availableSpells)
             {
@@ -563,6 +563,13 @@ namespace Assets.Scripts.Player
                 if (interactObj == null)
                 {
                     InteractObject spellSelectInteractObj = hit.collider.GetComponent<InteractObject>();
+
+                    if (spellSelectInteractObj != null && m_highlightedInteractObj != null)
+                    {
+                        m_highlightedInteractObj.LookExit();
+                        m_highlightedInteractObj = null;
+                        m_dragObject = null;
+                    }
 
                     if (spellSelectInteractObj != m_spellSelectInteractObj && m_spellSelectInteractObj != null)
                     {
