@@ -37,7 +37,7 @@ public class WandManager
         if (GameControl.Instance.Player == null)
             return false;
 
-        return !GameControl.Instance.Player.GetLoadoutSpells(ActiveWandIndex).ToList().Contains(Spell.None);
+        return !GameControl.Instance.Player.GetLoadoutSpells(wandIndex).ToList().Contains(Spell.None);
     }
 
     public static void SetSpell(int slotIndex, Spell spell)
