@@ -423,7 +423,7 @@ public class PlayerControl : PlayerBase
 				TrackInteractObjects();
 			}
 			else if (Movement.GetCurrentTile().HasPickup || SceneControl.Instance.HUD.IsEndMenuActive ||
-				SceneControl.Instance.HUD.IsMenuActive || LoadoutHandler.Instance.IsActive) {
+				SceneControl.Instance.HUD.IsMenuActive || (LoadoutHandler.Instance != null && LoadoutHandler.Instance.IsActive)) {
 				TrackInteractObjects();
 			}
 
