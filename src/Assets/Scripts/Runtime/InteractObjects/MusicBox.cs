@@ -73,7 +73,7 @@ public class MusicBox : MonoBehaviour
     {
         yield return m_rotationWait;
 
-        while (m_isPlaying || AudioSource.isPlaying)
+        while (m_isPlaying && AudioSource.isPlaying)
         {
             if (m_ballerina != null)
                 m_ballerina.Rotate(new Vector3(0f, 0f, Time.deltaTime * m_rotationSpeed), Space.Self);
