@@ -74,7 +74,7 @@ public class SpectatorPlayerInfo : MonoBehaviour
 		}
 		if (m_wielder == null || string.IsNullOrEmpty(m_loadout.text))
 		{
-            SetInfo(PlayerManager.Instance.AllWielders[(int)Mathf.Clamp01(m_characterIndex - 1)]);
+            SetInfo(PlayerManager.Instance.AllWielders[Mathf.Max(0, m_characterIndex - 1)], true);
             return;
 		}
 		if (m_wielder.HpFill != StatsOrbs[0].Fill)
