@@ -372,7 +372,7 @@ public class SpellBase_Projectile : SpellBase
             else
             {
                 xOffset = UnityEngine.Random.Range(-.35f, .35f);
-                m_spellArcPoints[2] += Vector3.up * Mathf.CeilToInt(xOffset);
+                m_spellArcPoints[2] = m_threadedHitPoint + Vector3.up * xOffset;
             }
         }
 
