@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class Spell_DevilsTwins : SpellBase
@@ -151,12 +152,12 @@ public class Spell_DevilsTwins : SpellBase
         Tile tile = SceneControl.sm_freeTiles[UnityEngine.Random.Range(0, SceneControl.sm_freeTiles.Count)];
         if (tile.IsElevatorTile)
         {
-            if (SceneControl.sm_freeTiles.Count > 1)
+            if (SceneControl.sm_freeTiles.Count > 1 && SceneControl.sm_freeTiles.Any(t => !t.IsElevatorTile))
                 return GetRandomTile();
             return null;
         }
         SceneControl.sm_freeTiles.Remove(tile);
-        return tile.IsOccupied || tile.IsEffectActive ? GetRandomTile() : tile;
+        return tile.IsOccupied || tile.IsEffectActive ? (SceneControl.sm_freeTiles.Count > 0 ? GetRandomTile() : null) : tile;
     }
 
     #endregion Internals
