@@ -19,6 +19,7 @@ public class Spell_StoneDemon : Tile_AreaEffect
         if (m_newTile == null || m_newTile.GetEffectEnabled(this))
         {
             AbortSpellCasting(false);
+            return;
         }
 
         m_player.ResetHighlightedTile();
