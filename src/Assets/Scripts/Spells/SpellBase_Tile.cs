@@ -68,6 +68,7 @@ namespace Assets.Scripts.Spells
             }
             else
             {
+                m_movingTile = null;
                 SetHighlightEffectPosition(tile.transform.position);
             }
 
