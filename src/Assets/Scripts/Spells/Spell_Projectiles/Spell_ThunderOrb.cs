@@ -73,7 +73,7 @@ public class Spell_ThunderOrb : SpellBase_Projectile
             else
             {
                 randomRange = Random.Range(-0.35f, 0.35f);
-                m_spellArcPoints[2] = m_spellArcPoints[2] + Vector3.up * Mathf.CeilToInt(randomRange);
+                m_spellArcPoints[2] = m_threadedHitPoint + Vector3.up * randomRange;
             }
         }
 
