@@ -518,6 +518,9 @@ public class SpellBase_Beam : SpellBase
             return true;
         }
 
+        m_hitWielder = null;
+        m_hitDummy = null;
+        m_hitTurret = null;
         return false;
     }
 }
