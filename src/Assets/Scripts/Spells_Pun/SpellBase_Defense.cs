@@ -90,7 +90,7 @@ public abstract class SpellBase_Defense : SpellBase
 
         if (m_drainMana)
         {
-            if (Wand.OutOfMana(-m_manaDrainPerSecond * Time.deltaTime))
+            if (Wand.OutOfMana(m_manaDrainPerSecond * Time.deltaTime))
             {
                 AbortSpellCasting();
                 return;
