@@ -135,6 +135,12 @@ namespace Assets.Scripts.Tiles
                 return;
             }
 
+            if (m_currentCoroutine != null)
+            {
+                StopCoroutine(m_currentCoroutine);
+                m_currentCoroutine = null;
+            }
+
             SetSaturationAndContrast(profile, SaturationTargetInside, ContrastTargetInside);
 
             if (SoundManager.Instance == null)
