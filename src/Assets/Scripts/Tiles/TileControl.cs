@@ -74,7 +74,7 @@ namespace Assets.Scripts.Tiles
 
         private bool CanGetDisplayValues(out bool[] values, Tile tile)
         {
-            values = new bool[m_detailObjects.Count];
+            values = null;
             for (int i = 0; i < m_tileTemplates.Count; i++)
             {
                 if (m_tileTemplates[i].m_tile != tile)
