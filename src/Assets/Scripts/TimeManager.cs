@@ -137,6 +137,10 @@ namespace Assets.Scripts
 
 			if (PhotonNetwork.isMasterClient && PhotonNetwork.time > 0.0001f)
 			{
+				if (PhotonNetwork.room.customProperties.ContainsKey("L2"))
+				{
+					m_matchStartTime = (double)PhotonNetwork.room.customProperties["L2"];
+				}
 				m_matchStartTime += newTime;
 				Hashtable roomProperties = new Hashtable
 				{
