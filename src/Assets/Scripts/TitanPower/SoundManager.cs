@@ -591,7 +591,7 @@ public class SoundManager : PunSingleton<SoundManager>, Assets.Scripts.Interface
     {
         if (NetworkUtils.ConnectedToGame)
         {
-            photonView.RPC("StopSoundClip", PhotonTargets.AllBuffered, clipName, false);
+            photonView.RPC("PunStopSfx", PhotonTargets.AllBuffered, clipName, false);
         }
         else
         {
