@@ -59,7 +59,7 @@ namespace Assets.Scripts.UI
             }
 
             m_text.transform.position = textPosition;
-            m_scrollbar.transform.position = new Vector3(m_scrollbar.transform.position.x, m_scrollbarTopPosition - (m_scrollbarBottomPosition - m_scrollbarTopPosition) * ((m_text.transform.position.y - m_textTopPosition) / m_textBottomPosition), m_scrollbar.transform.position.z);
+            m_scrollbar.transform.position = new Vector3(m_scrollbar.transform.position.x, m_scrollbarTopPosition - (m_scrollbarBottomPosition - m_scrollbarTopPosition) * ((m_text.transform.position.y - m_textTopPosition) / (m_textBottomPosition - m_textTopPosition)), m_scrollbar.transform.position.z);
         }
 
         private IEnumerator DisplayEula()
