@@ -111,17 +111,19 @@ namespace Assets.Scripts.UI
                 var oculusUsers = GameControl.Instance.GetUserList();
                 ulong roomId = GameControl.Instance.GetRoomID();
 
+                int slot = 0;
                 for (int i = 0; i < oculusUsers.Length; i++)
                 {
-                    if (i >= m_friendInviteHandlers.Length)
+                    if (slot >= m_friendInviteHandlers.Length)
                         break;
 
-                    var ui = m_friendInviteHandlers[i];
+                    var ui = m_friendInviteHandlers[slot];
                     
                     if (oculusUsers[i].PresenceStatus == UserPresenceStatus.Online)
                     {
                         ui.gameObject.SetActive(true);
                         ui.SetUser(oculusUsers[i].OculusID, oculusUsers[i].InviteToken, roomId, oculusUsers[i].SmallImageUrl);
+                        slot++;
                     }
                     else
                         ui.gameObject.SetActive(false);
