@@ -269,6 +269,7 @@ namespace Assets.Scripts.UI.HUD
         public void SetEndMenuActive(bool enable, Enums.EndState endState)
         {
             StopAllCoroutines();
+            m_notificationCoroutine = null;
             ToggleMenuActive(false);
             ResetNotification();
             State = endState;
