@@ -107,6 +107,16 @@ namespace Assets.Scripts.UI.Lobby
             iTween.Stop(gameObject);
             m_ratingTickSource.Stop();
             CalculateRatings();
+            var prevRatings = GameControl.Instance.LobbyArenaControl.PrevEloRatings;
+            var newRatings = GameControl.Instance.LobbyArenaControl.UpdatedEloRatings;
+            if(GameControl.Instance.Player.HasUnlockedRating)
+            {
+                m_playerRating.text = string.Format("{0}", newRatings[0]);
+            }
+            if(PlayerManager.Instance.IsGameFull && prevRatings[1] > 0)
+            {
+                m_opponentRating.text = string.Format("{0}", newRatings[1]);
+            }
             EmptyAddOns();
         }
 
