@@ -173,7 +173,7 @@ public class WandUI : WandBase
 
         Transform icoParent = null;
 
-        for (int i = 0; i < m_allRelicTransforms.Length; i++)
+        for (int i = 0; m_allRelicTransforms != null && i < m_allRelicTransforms.Length; i++)
         {
             if (m_allRelicTransforms[i].name.Contains(spell.Name.Replace(" ", string.Empty).ToLower()))
             {
