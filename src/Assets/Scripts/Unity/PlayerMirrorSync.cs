@@ -46,6 +46,7 @@ namespace Assets.Scripts.Player
             if (dummyMovement == null)
             {
                 ResetPreviousDummy();
+                m_dummyMovement = null;
                 return;
             }
 
