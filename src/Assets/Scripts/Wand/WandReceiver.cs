@@ -11,9 +11,11 @@ namespace Assets.Scripts.Wand
 
         public IEnumerator DrainManaContinuous(int drainAmount)
         {
-            photonView.RPC("DrainMana", PhotonTargets.Others, drainAmount / 10);
-            yield return new WaitForSeconds(0.1f);
-            StartCoroutine(DrainManaContinuous(drainAmount));
+            while (true)
+            {
+                photonView.RPC("DrainMana", PhotonTargets.Others, drainAmount / 10);
+                yield return new WaitForSeconds(0.1f);
+            }
         }
 
         [PunRPC]
@@ -28,9 +30,11 @@ namespace Assets.Scripts.Wand
 
         public IEnumerator DrainHPContinuous(int drainAmount)
         {
-            photonView.RPC("DrainHP", PhotonTargets.Others, drainAmount / 10);
-            yield return new WaitForSeconds(0.1f);
-            StartCoroutine(DrainHPContinuous(drainAmount));
+            while (true)
+            {
+                photonView.RPC("DrainHP", PhotonTargets.Others, drainAmount / 10);
+                yield return new WaitForSeconds(0.1f);
+            }
         }
 
         [PunRPC]
