@@ -249,9 +249,9 @@ namespace Assets.Scripts.Wand
         {
             if (selectIndex < 0)
             {
-                if (HighlightedRelic != null)
+                if (HighlightedRelic is RadialElement_Spell highlightedSpell)
                 {
-                    (HighlightedRelic as RadialElement_Spell).SelectSpell();
+                    highlightedSpell.SelectSpell();
                 }
                 return;
             }
