@@ -234,7 +234,7 @@ namespace Assets.Scripts.WandsInput
                 }
             }
 
-            return m_previousSwipeState;
+            return m_previousSwipeState &= ~InputState.Down;
         }
 
         private InputState GetSwipeState(Vector2 currentPoint, Vector2 swipeStartPoint)
@@ -267,7 +267,7 @@ namespace Assets.Scripts.WandsInput
                 }
 
                 m_previousSwipeState = InputState.AxisDown;
-
+                m_eulaSwipeAction?.Invoke(m_previousSwipeState, offset.magnitude);
                 return m_previousSwipeState | InputState.Down;
             }
 
