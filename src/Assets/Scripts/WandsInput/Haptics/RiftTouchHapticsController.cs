@@ -48,7 +48,7 @@ namespace Assets.Scripts.WandsInput.Haptics
             m_clipHard = new OVRHapticsClip(m_clipHard.Samples, m_clipHard.Samples.Length);
 
             samplesCount = 4;
-            for (int i = 0; i < 255; i++)
+            for (int i = 0; i < 256; i++)
             {
                 m_clipIncreasing[i] = new OVRHapticsClip(samplesCount);
 
