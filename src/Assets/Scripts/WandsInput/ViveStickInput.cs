@@ -79,13 +79,13 @@ namespace Assets.Scripts.WandsInput
             ViveInput.AddPressUp(m_primaryController, ControllerButton.Grip, m_inputActions[5]);
 
             // Teleport
-            m_inputActions[6] = () => ButtonAction(InputState.Down, ControllerButton.Grip);
+            m_inputActions[6] = () => { if (m_playerControl != null && !m_playerControl.WandsInputManager.InputLocked) m_listener.OnTeleportInput(InputState.Down); };
             ViveInput.AddPressDown(m_primaryController, ControllerButton.Grip, m_inputActions[6]);
 
-            m_inputActions[7] = () => ButtonAction(InputState.Hold, ControllerButton.Grip);
+            m_inputActions[7] = () => { if (m_playerControl != null && !m_playerControl.WandsInputManager.InputLocked) m_listener.OnTeleportInput(InputState.Hold); };
             ViveInput.AddPress(m_primaryController, ControllerButton.Grip, m_inputActions[7]);
 
-            m_inputActions[8] = () => ButtonAction(InputState.Up, ControllerButton.Grip);
+            m_inputActions[8] = () => { if (m_playerControl != null && !m_playerControl.WandsInputManager.InputLocked) m_listener.OnTeleportInput(InputState.Up); };
             ViveInput.AddPressUp(m_primaryController, ControllerButton.Grip, m_inputActions[8]);
 
             // Menu
@@ -187,7 +187,6 @@ namespace Assets.Scripts.WandsInput
                 case ControllerButton.Grip:
                 {
                     m_listener.OnPointTriggerInput(inputState);
-                    m_listener.OnTeleportInput(inputState);
                     break;
                 }
 
