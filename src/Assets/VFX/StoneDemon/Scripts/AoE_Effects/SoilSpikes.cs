@@ -97,7 +97,7 @@ public class SoilSpikes : AreaEffectHandler {
     }
 
     private void DealDamage() {
-        if (NetworkUtils.ConnectedToGame && !m_targetView.owner.isLocal) {
+        if (NetworkUtils.ConnectedToGame && (m_targetView == null || !m_targetView.owner.isLocal)) {
             return;
         }
 
