@@ -129,7 +129,7 @@ public class SpellSelectUI : MonoSingleton<SpellSelectUI> {
 	}
 
 	public void UnlockSpell(Spell spell) {
-		if (SpellSelectUI.onSlotDeselected == null) {
+		if (SpellSelectUI.onSpellUnlock == null) {
 			return;
 		}
 		SpellSlot spellSlot = null;
@@ -140,6 +140,9 @@ public class SpellSelectUI : MonoSingleton<SpellSelectUI> {
 					break;
 				}
 			}
+		}
+		if (spellSlot == null) {
+			return;
 		}
 		GameObject gameObject = Instantiate(UI_ProjectorScreen.Instance.UnlockRelicEffect, spellSlot.transform);
 		Destroy(gameObject, 5f);
@@ -171,7 +174,7 @@ public class SpellSelectUI : MonoSingleton<SpellSelectUI> {
 	}
 
 	public void EnableSpellSlots(bool enable) {
-		foreach (SpellSlot allSpellSlot in m_allSpellSlots) {
+		foreach (SpellSlot allSpellSlot in AllSpellSlots) {
 			allSpellSlot.Enable(enable, true);
 		}
 	}
