@@ -44,6 +44,7 @@ public class Meteor : SpellBase_Projectile
     void FetchTile()
     {
         var hitInfo = Physics.OverlapSphere(m_player.Aim.CurrentHitPoint, 1f, Tile.TileMask);
+        m_targetTile = null;
         if (hitInfo.Length > 0)
             m_targetTile = hitInfo[0].GetComponent<Tile>();
     }
