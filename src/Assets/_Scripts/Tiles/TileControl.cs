@@ -61,7 +61,7 @@ public class TileControl : MonoSingleton<TileControl>
     /// <returns></returns>
     private bool CanGetDisplayValues(out bool[] values, Tile tile)
     {
-        values = new bool[m_detailObjects.Count];
+        values = null;
 
         for (int i = 0; i < m_tileTemplates.Count; i++)
         {
