@@ -214,15 +214,15 @@ public class GravelGrenade : MonoBehaviour {
         var touchedColliders = Physics.OverlapSphere(transform.position, m_effectiveRange, m_hitMask);
 
         if (touchedColliders.Length > 0) {
-            Transform root = null;
+            var roots = new HashSet<Transform>();
 
             foreach (var col in touchedColliders) {
-                if (col.transform.root == root) {
+                if (roots.Contains(col.transform.root)) {
                     continue;
                 }
 
                 if (col.CompareTag("Player") || col.CompareTag("Dummy")) {
-                    root = col.transform.root;
+                    roots.Add(col.transform.root);
                     DealDamage(col);
                 }
                 else if (col.CompareTag("Destructable")) {
