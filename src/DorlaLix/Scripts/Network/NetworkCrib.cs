@@ -238,7 +238,10 @@ namespace Assets.Scripts.Network
             PlayerProperty.SetPlayerProperty("P0", GameControl.Instance.GetInputAim());
 
             if (m_reconnectLevel >= 0)
+            {
                 StartCoroutine(ReconnectToMatch(m_reconnectLevel));
+                m_reconnectLevel = -1;
+            }
         }
 
         public override void OnJoinedRoom()
