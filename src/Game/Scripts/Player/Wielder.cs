@@ -978,7 +978,7 @@ public class Wielder : Photon.PunBehaviour, IPauseObject
 
     public void SetManaRegenMultiplier(float value)
     {
-        m_manaRegMultiplier = 5f;
+        m_manaRegMultiplier = value;
     }
 
     private void OnMatchEnd(EndState endState)
