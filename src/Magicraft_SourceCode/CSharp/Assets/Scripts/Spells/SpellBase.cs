@@ -180,10 +180,6 @@ namespace Assets.Scripts.Spells
 				}
 				m_prepFireCoroutine = StartCoroutine(PrepareFireDelayed());
 			}
-			else
-			{
-				PrepareFire();
-			}
 			
 			if (m_spellPressHaptics != null)
 			{
@@ -195,6 +191,11 @@ namespace Assets.Scripts.Spells
 			}
 
 			OnPress();
+
+			if (m_castTime <= 0)
+			{
+				PrepareFire();
+			}
 		}
 		
 		public virtual void SpellHold()
