@@ -462,6 +462,9 @@ namespace Assets.Scripts.Spells
 		  m_hitPoint = hit.point;
 		  return true;
 		}
+		m_hitWielder = null;
+		m_hitDummy = null;
+		m_hitTurret = null;
 		return false;
 	  }
 
