@@ -102,6 +102,8 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 
 	private bool m_destroyOnPlayerHit;
 
+	private Coroutine m_arrivalCoroutine;
+
 	private bool m_bounceActive;
 
 	private int m_maxBounces;
@@ -197,6 +199,7 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 		LayerMask mask = m_hitMask - (1 << PlayerManager.Instance.LocalPlayer.gameObject.layer);
 		if (DetectCollision(out var hit, 0.25f, mask))
 		{
+			StopCoroutine(m_arrivalCoroutine);
 			CollisionDetected(hit);
 		}
 		else
@@ -245,6 +248,7 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 		LayerMask mask = val - ((m_spell.m_player == null) ? (1 << LayerMask.NameToLayer("Player")) : (1 << m_spell.m_player.gameObject.layer));
 		if (DetectCollision(out var hit, 0.25f, mask))
 		{
+			StopCoroutine(m_arrivalCoroutine);
 			CollisionDetected(hit);
 		}
 		else
@@ -428,7 +432,7 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 			{
 				return false;
 			}
-			StartCoroutine(AwaitCollisionArrival(hit));
+			m_arrivalCoroutine = StartCoroutine(AwaitCollisionArrival(hit));
 			m_collisionActive = false;
 			return true;
 		}
