@@ -132,12 +132,12 @@ public class LoadoutHandler : MonoSingleton<LoadoutHandler>
 
     public void SelectWand(int index, bool skipChange = false)
     {
-        SetWandSelectionActive(false);
+        PlayerControl player = SceneControl.Instance.LocalPlayer;
+
+        SetWandSelectionActive(false, IsActive ? player : null);
 
         if (!skipChange)
         {
-            PlayerControl player = SceneControl.Instance.LocalPlayer;
-
             if (player != null)
             {
                 //Call the the PhotonNetwork to change the loadout
