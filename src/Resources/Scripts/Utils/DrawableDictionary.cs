@@ -164,7 +164,7 @@ namespace Assets.Scripts.Utils
         {
             if (_dict == null)
             {
-                return new Dictionary<TKey, TValue>.Enumerator();
+                return new Dictionary<TKey, TValue>().GetEnumerator();
             }
             return _dict.GetEnumerator ();
         }
