@@ -88,6 +88,7 @@ namespace Assets.Scripts.Utils.Tweeners
 		{
 			if (m_reverse)
 			{
+				m_reverse = false;
 				EndTweener();
 				return;
 			}
