@@ -70,6 +70,7 @@ public class Tile_AreaEffect : SpellBase_Tile
 		if (m_newTile?.GetEffectEnabled(this) == true)
 		{
 			AbortSpellCasting();
+			return;
 		}
 		m_player?.ResetHighlightedTile();
 		RemoveActiveEffect();
