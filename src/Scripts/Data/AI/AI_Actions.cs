@@ -69,7 +69,7 @@ public class AI_Actions
             case AIStance.Damage:
                 if (AI.m_visibleTiles.Contains(AI.Target.CurrentTile))
                 {
-                    if (!AI.Target.CurrentTile.IsEffectActive && AI.m_aoeSpells.Count > 0)
+                    if (!AI.Target.CurrentTile.IsEffectActive && AI.m_aoeSpells.Count > 0 && AI.m_currentSpells.Contains(Spells.Spell_AcidCloud))
                         return AI.Wand.m_availableSpells[AI.m_currentSpells.ToList().IndexOf(Spells.Spell_AcidCloud)];
                 }
                 if (AI.m_allProjectiles.Count > 0)
