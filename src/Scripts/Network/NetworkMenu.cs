@@ -182,7 +182,9 @@ namespace Assets.Scripts.Network
         {
             if (!string.IsNullOrEmpty(m_oculusRoomId))
             {
-                JoinRoom(m_oculusRoomId);
+                string roomId = m_oculusRoomId;
+                m_oculusRoomId = null;
+                JoinRoom(roomId);
             }
         }
     }
