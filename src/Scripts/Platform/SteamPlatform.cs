@@ -116,6 +116,11 @@ namespace Assets.Scripts.Platform
             }
 
             string[] roomInfo = this.GetRoomDescription().Split(new[] { "@£$€" }, StringSplitOptions.None);
+            if (roomInfo.Length < 2)
+            {
+                return;
+            }
+
             CloudRegionCode code = CloudRegionCode.us;
             Enum.TryParse(roomInfo[1], out code);
             NetworkMain.Instance.JoinInvite(roomInfo[0], code);
@@ -183,11 +188,18 @@ namespace Assets.Scripts.Platform
 
         private void CreateLobbyCallback(LobbyCreated_t param)
         {
+            if (param.m_eResult != EResult.k_EResultOK)
+            {
+                return;
+            }
+
             CurrentRoomID = param.m_ulSteamIDLobby;
             m_currentRoom = new CSteamID(param.m_ulSteamIDLobby);
-            if (OnJoinedSteamLobby != null)
+            Action onJoined = OnJoinedSteamLobby;
+            OnJoinedSteamLobby = null;
+            if (onJoined != null)
             {
-                OnJoinedSteamLobby();
+                onJoined();
             }
 
             this.SetRoomStatus(0);
@@ -225,6 +237,11 @@ namespace Assets.Scripts.Platform
 
         private void JoinLobbyCallback(LobbyEnter_t param)
         {
+            if (param.m_EChatRoomEnterResponse != (uint)EChatRoomEnterResponse.k_EChatRoomEnterResponseSuccess)
+            {
+                return;
+            }
+
             this.CurrentRoomID = param.m_ulSteamIDLobby;
             this.m_currentRoom = new CSteamID(param.m_ulSteamIDLobby);
             if (this.OnJoinedSteamLobby != null)
