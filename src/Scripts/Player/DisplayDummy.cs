@@ -120,7 +120,7 @@ namespace Assets.Scripts.Player
                 }
             }
 
-            if (m_availableMasks.IsEmpty())
+            if (m_availableMasks.IsEmpty() && type != MaskMeshType.Frenzied)
             {
                 type = MaskMeshType.Frenzied;
                 GetAvailableMasks(ref type);
@@ -191,6 +191,10 @@ namespace Assets.Scripts.Player
 
         private void SetMask(ref MaskType mask, MaskMeshType type, int index)
         {
+            if (m_availableMasks.IsEmpty())
+            {
+                return;
+            }
             m_currentMaskIndex = Mathf.Clamp(index, 0, m_availableMasks.Count - 1);
             mask = m_availableMasks[m_currentMaskIndex];
             DummyResources.SetMask(mask, type);
