@@ -38,18 +38,19 @@ public class ServerBridge : MonoBehaviour
 
     IEnumerator GetText(string url)
     {
+        Callback callback = receiveCallback;
         UnityWebRequest www = UnityWebRequest.Get(url);
         yield return www.Send();
 
         if (www.isError)
         {
-            if (receiveCallback != null) receiveCallback(string.Empty);
+            if (callback != null) callback(string.Empty);
         }
         else
         {
             string message = www.downloadHandler.text;
 
-            if (receiveCallback != null) receiveCallback(message);
+            if (callback != null) callback(message);
         }
     }
 
