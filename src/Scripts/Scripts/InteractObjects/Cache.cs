@@ -160,6 +160,12 @@ namespace Assets.Scripts.InteractObjects
             PlayVFX();
 
             m_activeItem = CreateItemMesh(item);
+
+            if (m_activeItem == null)
+            {
+                onCompleted();
+                return;
+            }
             
             var scale = m_activeItem.transform.localScale;
             var position = m_activeItem.transform.position;
@@ -177,7 +183,11 @@ namespace Assets.Scripts.InteractObjects
 
         public void AnimateOutItem(Action onCompleted)
         {
-            if (m_activeItem == null) return;
+            if (m_activeItem == null)
+            {
+                onCompleted();
+                return;
+            }
 
             m_activeItem.transform.DOMove(m_activeItem.transform.position + Vector3.up * 1, 0.5f);
             m_activeItem.transform.DOScale(Vector3.zero, 0.6f).OnComplete(() =>
