@@ -67,7 +67,7 @@ public class Spell_BloodArrow : SpellBase_Projectile
 		}
 		else
 		{
-			CreateProjectile(m_spellArcPoints, m_tempMoveSpeed, m_spellDmg * Wand.DmgMp, FireTime, wielderId);
+			CreateProjectile(m_spellArcPoints, m_tempMoveSpeed, m_spellDmg, FireTime, wielderId);
 		}
 	}
 }
