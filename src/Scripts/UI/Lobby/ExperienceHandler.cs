@@ -127,7 +127,7 @@ namespace Assets.Scripts.UI.Lobby {
             }
 
             m_pendingBagdeName = returnType.ToString();
-            int lvlUpXp = PlayerUtils.LevelToXp(m_level + 1);
+            int lvlUpXp = PlayerUtils.LevelToXp(m_level);
             int val = BadgeUtils.ExperienceObjects[returnType].Value;
             int newVal = m_currentXp + val;
             int xpDiff = newVal - lvlUpXp;
@@ -176,6 +176,9 @@ namespace Assets.Scripts.UI.Lobby {
                 float amount = newVal / (float)lvlUpXp;
                 m_activeTweener = m_gainXpBar.material.DOFloat(amount, "_MaxValue", m_speed).SetDelay(m_delay).OnStart(PlayAudioSource).OnComplete(ShowExperienceGain).SetEase(Ease.Linear);
                 m_currentXp += val;
+            } else {
+                m_diff = xpDiff;
+                m_activeTweener = m_gainXpBar.material.DOFloat(1, "_MaxValue", m_speed).SetDelay(m_delay).OnStart(PlayAudioSource).OnComplete(LevelUp).SetEase(Ease.Linear);
             }
         }
 
