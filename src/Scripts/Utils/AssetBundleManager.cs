@@ -76,6 +76,8 @@ namespace Assets.Scripts.Utils
 
         public void UnloadAssetBundle(string bundleName)
         {
+            bundleName = bundleName.ToLower();
+
             if (!m_bundles.ContainsKey(bundleName))
             {
                 return;
@@ -87,6 +89,8 @@ namespace Assets.Scripts.Utils
 
         public T LoadAsset<T>(string bundleName, string name, bool forceLoadBundle = true) where T : UnityEngine.Object
         {
+            bundleName = bundleName.ToLower();
+
             if (m_bundles.ContainsKey(bundleName))
             {
                 return m_bundles[bundleName].LoadAsset<T>(name);
@@ -103,6 +107,8 @@ namespace Assets.Scripts.Utils
 
         public T[] LoadAssets<T>(string bundleName, bool forceLoadBundle = true) where T : UnityEngine.Object
         {
+            bundleName = bundleName.ToLower();
+
             if (m_bundles.ContainsKey(bundleName))
             {
                 return m_bundles[bundleName].LoadAllAssets<T>();
