@@ -263,7 +263,7 @@ namespace Assets.Scripts.WandsInput
                     return m_previousSwipeState = returnState;
                 }
             }
-            return m_previousSwipeState;
+            return m_previousSwipeState &= ~InputState.Down;
         }
 
         private InputState GetSwipeState(Vector2 currentPoint, Vector2 swipeStartPoint)
