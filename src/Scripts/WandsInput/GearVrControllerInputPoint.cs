@@ -61,7 +61,7 @@ namespace Assets.Scripts.WandsInput
             foreach (var pair in ButtonBindings)
             {
                 InputState state = GetButtonInputState(pair.Key);
-                if (state != InputState.None)
+                if (state != InputState.None && pair.Value != null)
                 {
                     pair.Value(state);
                 }
