@@ -45,9 +45,11 @@ public class CacheAnimator : MonoBehaviour
 	{
 		if (!activated)
 		{
-			anim.SetTrigger("open");
+			if (anim != null)
+				anim.SetTrigger("open");
 			activated = true;
-			cacheFx.Play();
+			if (cacheFx != null)
+				cacheFx.Play();
 		}
 	}
 }
