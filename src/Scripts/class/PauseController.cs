@@ -373,7 +373,7 @@ namespace Assets.Scripts.Controllers
 
             if (active)
             {
-                if (PunSingleton<SceneControl>.Instance != null)
+                if (PunSingleton<SceneControl>.Instance != null && PlayerManager.Instance.LocalPlayer != null)
                 {
                     //! If local player, write countdown to ui
                     StopAllCoroutines();
@@ -386,7 +386,7 @@ namespace Assets.Scripts.Controllers
             }
             else
             {
-                if (PunSingleton<SceneControl>.Instance != null)
+                if (PunSingleton<SceneControl>.Instance != null && PlayerManager.Instance.LocalPlayer != null)
                 {
                     StopAllCoroutines();
                     HUD.Instance?.DisableNotification(false);
