@@ -98,7 +98,7 @@ namespace Assets.Scripts
             LobbyUI.Instance.PlayerDisconnected(IsPreMatchActive);
 
             // Update rematch value
-            if (ReadyRematchCount > 1 || m_rematchPending || IsReady)
+            if (ReadyRematchCount > 0)
             {
                 ReadyRematchCount = Mathf.Clamp(ReadyRematchCount - 1, 0, 1);
             }
