@@ -40,7 +40,7 @@ public class LightningStrike : ProjectileMover
 
         SetProjectileActive(opponentID);
 
-        Invoke("LightningHit", spell.m_moveSpeed);
+        Invoke("LightningHit", spell != null ? spell.m_moveSpeed : speed);
     }
 
     void LightningHit()
