@@ -22,6 +22,11 @@ public class ProjectileShooter : InteractObject
     protected override void OnDisable()
     {
         StopAllCoroutines();
+        if (m_fireCoroutine != null)
+        {
+            m_fireCoroutine = null;
+            SetInteractable(true);
+        }
     }
 
     private IEnumerator Fire()
