@@ -89,13 +89,13 @@ namespace Assets.Scripts.WandsInput
 
             //Teleport Rocket
 
-            m_inputActions[6] = () => ButtonAction(InputState.Down, TeleportButton);
+            m_inputActions[6] = () => { if (TeleportButton != PointButton) ButtonAction(InputState.Down, TeleportButton); };
             ViveInput.AddPressDown(m_primaryController, TeleportButton, m_inputActions[6]);
 
-            m_inputActions[7] = () => ButtonAction(InputState.Hold, TeleportButton);
+            m_inputActions[7] = () => { if (TeleportButton != PointButton) ButtonAction(InputState.Hold, TeleportButton); };
             ViveInput.AddPress(m_primaryController, TeleportButton, m_inputActions[7]);
 
-            m_inputActions[8] = () => ButtonAction(InputState.Up, TeleportButton);
+            m_inputActions[8] = () => { if (TeleportButton != PointButton) ButtonAction(InputState.Up, TeleportButton); };
             ViveInput.AddPressUp(m_primaryController, TeleportButton, m_inputActions[8]);
 
             //Menu Button
