@@ -99,7 +99,9 @@ public class HolySingularity : MonoBehaviour {
     {
         yield return new WaitForSeconds(waitTime);
         for (int i = 0; i < m_affectedProjectiles.Count; i++) {
-            m_affectedProjectiles[i].Explode();
+            if (m_affectedProjectiles[i] != null) {
+                m_affectedProjectiles[i].Explode();
+            }
         }
         NetworkUtils.DestroyObject(gameObject);
     }
