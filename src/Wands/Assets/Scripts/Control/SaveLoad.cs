@@ -131,6 +131,7 @@ public class SaveLoad {
 
     private static void EncryptAndSerialize(string filename, PlayerData data, SymmetricAlgorithm key) {
         FileStream fs = File.Open(filename, FileMode.OpenOrCreate);
+        key.IV = new byte[key.BlockSize / 8];
         CryptoStream cs = new CryptoStream(fs, key.CreateEncryptor(), CryptoStreamMode.Write);
         BinaryFormatter bf = new BinaryFormatter();
         bf.Serialize(cs, data);
@@ -140,6 +141,7 @@ public class SaveLoad {
 
     private static PlayerData DecryptAndDeserialize(string filename, SymmetricAlgorithm key) {
         FileStream fs = File.Open(filename, FileMode.Open);
+        key.IV = new byte[key.BlockSize / 8];
         CryptoStream cs = new CryptoStream(fs, key.CreateDecryptor(), CryptoStreamMode.Read);
         BinaryFormatter bf = new BinaryFormatter();
         bf.Binder = new PlayerDataBinder();
