@@ -54,7 +54,7 @@ namespace Assets.Scripts.Wand
             if (relicIcons.IsEmpty())
                 return;
 
-            int relicIndexOffset = spells.Length - 1;
+            int relicIndexOffset = Mathf.Min(spells.Length, relicIcons.Count) - 1;
             for (int i = 0; i < spells.Length; i++)
             {
                 Enums.Spell spellType = spells[i].Type;
