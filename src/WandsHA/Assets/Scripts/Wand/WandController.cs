@@ -515,7 +515,7 @@ namespace Assets.Scripts.Wand
                 m_activeSpell.AbortSpellCasting();
 
             if (m_availableSpells.Count > 0)
-                ChangeSpell(m_availableSpells[WandInput == WandInput.Point ? 0 : 1]);
+                ChangeSpell(m_availableSpells[WandInput == WandInput.Point || m_availableSpells.Count < 2 ? 0 : 1]);
         }
 
         /// <summary>
