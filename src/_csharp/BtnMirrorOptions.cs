@@ -118,6 +118,14 @@ public class BtnMirrorOptions : InteractBtn
                 MonoSingleton<UI_Mirus>.Instance.WriteMirrorMessage(new string[] { "Connecting..." });
                 yield return new WaitForSeconds(0.45f);
                 yield return null;
+
+                string state = PhotonNetwork.connectionStateDetailed.ToString();
+                if (state == "Disconnected" || state == "PeerCreated")
+                {
+                    SetIObjsActive(typeof(BtnMirrorOptions), true);
+                    MonoSingleton<UI_Mirus>.Instance.WriteMirrorMessage(new string[] { "Connection failed." });
+                    yield break;
+                }
             }
         }
 
