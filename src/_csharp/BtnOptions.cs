@@ -26,6 +26,7 @@ public class BtnOptions : InteractBtn
 
     public override void Start()
     {
+        base.Start();
         switch (m_btnOptionsType)
         {
             case BtnOptionsTypes.Sfx:
