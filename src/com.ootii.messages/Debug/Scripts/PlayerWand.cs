@@ -41,7 +41,7 @@ public class PlayerWand : MonoBehaviour
         if (m_icons == null)
         {
             m_icons = new List<Transform>();
-            m_icons.AddRange(m_iconParent.GetComponentsInChildren<Transform>(true));
+            for (int cnt = 0; cnt < m_iconParent.childCount; ++cnt) { m_icons.Add(m_iconParent.GetChild(cnt)); }
         }
 
         for (int cnt = 0; cnt < m_icons.Count; ++cnt)
