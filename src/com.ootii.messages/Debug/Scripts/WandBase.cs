@@ -115,9 +115,10 @@ public abstract class WandBase : PunBehaviour
                     {
                         foreach (Wielder wielder in SceneControl.sm_allWielders)
                         {
-                            if (wielder.photonView.owner.isLocal == photonView.owner.isLocal)
+                            if (wielder.photonView.ownerId == photonView.ownerId)
                             {
                                 m_wielder = wielder;
+                                break;
                             }
                         }
                     }
