@@ -393,9 +393,9 @@ namespace Assets.Scripts.UI.Workshop
                 m_vanityRoller.ShowCacheObject();
                 m_vanityRoller.EnableCacheCollider();
             }
-            else if (type == MirusMenuType.Character)
+            else if (type == MirusMenuType.Character || type == MirusMenuType.List)
             {
-                DisableCacheObject(false);
+                DisableCacheObject(type == MirusMenuType.List && !GameControl.Instance.Player.HasLootCaches());
                 EnableCharacter();
                 m_vanityRoller.EnableCharacterCollider();
             }
