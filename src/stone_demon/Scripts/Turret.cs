@@ -141,8 +141,11 @@ public class Turret : SpellBase_Projectile, IDestructableObject
         }
 
         m_spellDmg = 12;
-        m_localStartPos = (m_rigidBody == null || m_handler.m_affectedTile.IsElevatorTile) ?
-            transform.localPosition : transform.position;
+        if (m_rigidBody == null || m_handler.m_affectedTile != null)
+        {
+            m_localStartPos = (m_rigidBody == null || m_handler.m_affectedTile.IsElevatorTile) ?
+                transform.localPosition : transform.position;
+        }
 
         m_fireRateActual    = m_fireRate - 1f;
         m_nextFireTime      = m_fireRateActual / 2f;
@@ -315,7 +318,7 @@ public class Turret : SpellBase_Projectile, IDestructableObject
     {
         Vector3 dir = m_targetTf.position - transform.position;
         dir.y = 0f;
-        if (m_rigidBody != null && !m_handler.m_affectedTile.IsElevatorTile)
+        if (m_rigidBody != null && (m_handler.m_affectedTile == null || !m_handler.m_affectedTile.IsElevatorTile))
         {
             m_rigidBody.rotation = Quaternion.RotateTowards(m_rigidBody.rotation,
             Quaternion.LookRotation(dir, Vector3.up), Time.deltaTime * m_rotationSpeed);
@@ -438,7 +441,7 @@ public class Turret : SpellBase_Projectile, IDestructableObject
     {
         var offset = Mathf.Sin(Time.time * m_animSpeed) * 0.05f;
 
-        if (m_rigidBody != null && !m_handler.m_affectedTile.IsElevatorTile)
+        if (m_rigidBody != null && (m_handler.m_affectedTile == null || !m_handler.m_affectedTile.IsElevatorTile))
         {
             m_rigidBody.MovePosition(m_localStartPos + new Vector3(0f, offset, 0f));
         }
