@@ -47,7 +47,7 @@ public class Tile_Projectile : SpellBase_Projectile, ITileSpell
 			}
 			else
 			{
-				CreateProjectile(m_spellArcPoints, m_moveSpeed, m_spellDmg * Wand.DmgMp, FireTime, opponentID);
+				CreateProjectile(m_spellArcPoints, m_moveSpeed, m_spellDmg, FireTime, opponentID);
 			}
 		}
 	}

@@ -52,7 +52,7 @@ public class Spell_HailOfDeath : SpellBase_Projectile
 		}
 		else
 		{
-			CreateProjectile(m_spellArcPoints, m_moveSpeed, m_spellDmg * Wand.DmgMp, FireTime, opponentID);
+			CreateProjectile(m_spellArcPoints, m_moveSpeed, m_spellDmg, FireTime, opponentID);
 		}
 	}
 
