@@ -204,7 +204,7 @@ namespace Assets.Scripts.WandsInput
                     return m_previousSwipeState = state;
                 }
             }
-            return m_previousSwipeState;
+            return m_previousSwipeState &= ~InputState.Down;
         }
 
         private InputState GetSwipeState(Vector2 currentPoint, Vector2 swipeStartPoint)
