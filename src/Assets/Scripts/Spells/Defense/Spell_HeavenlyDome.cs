@@ -23,7 +23,7 @@ public class Spell_HeavenlyDome : SpellBase_Defense
 
 	protected override void OnUpdate()
 	{
-		if (Wand.OutOfEnergy(-m_manaDrainPerSecond * Time.deltaTime, m_costType))
+		if (Wand.OutOfEnergy(m_manaDrainPerSecond * Time.deltaTime, m_costType))
 		{
 			AbortSpellCasting();
 			return;

@@ -56,7 +56,7 @@ public class Spell_ShieldOfLight : SpellBase_Defense
 
 	protected override void OnUpdate()
 	{
-		if (Wand.OutOfEnergy(-m_manaDrainPerSecond * Time.deltaTime, m_costType))
+		if (Wand.OutOfEnergy(m_manaDrainPerSecond * Time.deltaTime, m_costType))
 		{
 			AbortSpellCasting();
 			return;
