@@ -256,13 +256,14 @@ public abstract class SpellBase : Photon.PunBehaviour
 		    }
 		    m_prepFireCoroutine = StartCoroutine(PrepareFireDelayed());
 	    }
-	    else
-	    {
-		    PrepareFire();
-	    }
 
 
 	    OnPress();
+
+	    if (m_castTime <= 0.0f)
+	    {
+		    PrepareFire();
+	    }
     }
 
     /// <summary>
