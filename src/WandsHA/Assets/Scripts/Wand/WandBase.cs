@@ -93,8 +93,11 @@ namespace Assets.Scripts.Wand
                     for (int i = 0; i < PlayerManager.Instance.WielderCount; i++)
                     {
                         Wielder wielder = PlayerManager.Instance.AllWielders[i];
-                        if (wielder.photonView.owner.isLocal == photonView.owner.isLocal)
+                        if (wielder.photonView.ownerId == photonView.ownerId)
+                        {
                             m_wielder = wielder;
+                            break;
+                        }
                     }
                 }
             }
