@@ -57,6 +57,15 @@ public class BtnJoinMatch : InteractBtn
             MonoSingleton<UI_Mirus>.Instance.WriteMirrorMessage("Connecting...");
             yield return wait;
             yield return null;
+
+            string state = PhotonNetwork.connectionStateDetailed.ToString();
+            if (state == "Disconnected" || state == "PeerCreated")
+            {
+                InteractObject.SetIObjsActive(typeof(BtnJoinMatch), true);
+                InteractObject.SetIObjsActive(typeof(BtnMirrorOptions), true);
+                MonoSingleton<UI_Mirus>.Instance.WriteMirrorMessage("Connection failed.");
+                yield break;
+            }
         }
 
         InteractObject.SetIObjsActive(typeof(BtnJoinMatch), true);
