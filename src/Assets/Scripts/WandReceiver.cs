@@ -17,9 +17,11 @@ public class WandReceiver : WandBase {
     #region Networked Battle Functions
     public IEnumerator DrainManaContinuous(int drainAmount)
     {
-        photonView.RPC("DrainMana", PhotonTargets.Others, drainAmount / 10);
-        yield return new WaitForSeconds(0.1f);
-        StartCoroutine(DrainManaContinuous(drainAmount));
+        while (true)
+        {
+            photonView.RPC("DrainMana", PhotonTargets.Others, drainAmount / 10);
+            yield return new WaitForSeconds(0.1f);
+        }
     }
 
     [PunRPC]
@@ -33,9 +35,11 @@ public class WandReceiver : WandBase {
 
     public IEnumerator DrainHPContinuous(int drainAmount)
     {
-        photonView.RPC("DrainHP", PhotonTargets.Others, drainAmount / 10);
-        yield return new WaitForSeconds(0.1f);
-        StartCoroutine(DrainHPContinuous(drainAmount));
+        while (true)
+        {
+            photonView.RPC("DrainHP", PhotonTargets.Others, drainAmount / 10);
+            yield return new WaitForSeconds(0.1f);
+        }
     }
 
     [PunRPC]
