@@ -327,4 +327,49 @@ public class MatchFlowTests : WandsTest
         Assert.Equal(0.5f, spectator.Cam01.rect.width);
         Assert.Equal(PlayerManager.Instance.AllWielders[1].Dummy.transform.position + Vector3.up * 1.7f, second.transform.position);
     }
+
+    [Fact]
+    public void SurvivalKeepsSpawningWhenAllSpawnPointsWereHeldAndOneIsFreed()
+    {
+        SpellBase_Projectile missile = TestArena.SpellPrefab<SpellBase_Projectile>(Spell.Spell_MagicMissile);
+        missile.m_projectileBehaviour = ProjectileBehaviour.Straight;
+        missile.m_spellDmg = 30;
+        TestArena arena = TestArena.Create();
+        arena.Spawn();
+        arena.Opponent.Leave();
+        arena.StartMatch();
+        var data = ScriptableObject.CreateInstance<Lobby.EnemyData>();
+        data.m_movementType = Lobby.MovementType.Stationary;
+        data.m_health = 50;
+        data.m_fireRate = 1000f;
+        GameObject prefab = Resources.Load<GameObject>("Enemies/SurvivalEnemy");
+        prefab.AddComponent<SphereCollider>().tag = "Destructable";
+        Program.Set(prefab.AddComponent<Lobby.Enemy>(), "m_enemyData", data);
+        GameObject manager = Program.Inactive("Survival");
+        GameObject points = Program.Child(manager, "SpawnPoints");
+        for (int i = 0; i < 2; i++)
+        {
+            Program.Child(points, "Point" + i).AddComponent<Lobby.SurvivalSpawnPoint>().transform.position = new Vector3(i * 4f, 2f, 20f);
+        }
+        var survival = manager.AddComponent<Lobby.SurvivalManager>();
+        Program.Set(survival, "m_spawnPointsRoot", points.transform);
+        Program.Set(survival, "m_enemyPrefab", prefab.GetComponent<Lobby.Enemy>());
+        Program.Set(survival, "m_spawnRate", 2f);
+        manager.SetActive(true);
+
+        // both spawn points are held after 2 s; the third spawn at 4 s finds none free
+        EngineLoop.RunFrames(5 * 60);
+        Lobby.Enemy target = Object.FindObjectsOfType<Lobby.Enemy>().First();
+        for (int shot = 0; shot < 2 && target != null; shot++)
+        {
+            arena.Input.OnPrimaryAxisInput(InputState.AxisUp | InputState.Down);
+            arena.AimAt(target.transform.position);
+            arena.PressPrimary();
+            EngineLoop.RunUntil(() => target == null, 120);
+        }
+        Assert.True(target == null);
+
+        // the freed point gets a new enemy at a later spawn
+        Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<Lobby.Enemy>().Length == 2, 5 * 60));
+    }
 }

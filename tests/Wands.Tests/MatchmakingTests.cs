@@ -179,6 +179,29 @@ public class MatchmakingTests : WandsTest
     }
 
     [Fact]
+    public void AnOpponentWhoRangTheBellAndLeftDoesNotReadyTheNextOne()
+    {
+        PhotonRemoteClient opponent = EnterLobbyWithOpponent();
+        Assert.True(EngineLoop.RunUntil(() => CountdownHandler.Instance.IsWarmupActive, 600));
+        opponent.Rpc(LobbyView, "PunPingReady", PhotonTargets.Others, true, false);
+        EngineLoop.RunFrames(2);
+        opponent.Leave();
+        Assert.True(EngineLoop.RunUntil(() => PlayerManager.Instance.WielderCount == 1, 300));
+
+        // a new opponent comes in; the player rings the bell, the newcomer hasn't yet
+        var next = PhotonRemoteClient.Join(null, "Next", new Hashtable { { "WI", true }, { "C0", (int)CharacterType.Inquisitor }, { "EL", 1500 }, { "PL", 12 }, { "SC", 0 } });
+        next.Instantiate("LobbyWielder", Vector3.forward * 3f, Quaternion.identity);
+        Assert.True(EngineLoop.RunUntil(() => PlayerManager.Instance.WielderCount == 2, 300));
+        Assert.True(EngineLoop.RunUntil(() => CountdownHandler.Instance.IsWarmupActive, 600));
+        LobbyManager.Instance.ToggleReady();
+        EngineLoop.RunFrames(60);
+        Assert.False(CountdownHandler.Instance.IsCountdownActive);
+
+        next.Rpc(LobbyView, "PunPingReady", PhotonTargets.Others, true, false);
+        Assert.True(EngineLoop.RunUntil(() => CountdownHandler.Instance.IsCountdownActive, 60));
+    }
+
+    [Fact]
     public void AGuestInTheLobbyCountsDownWithTheHostAndFollowsItIntoTheArena()
     {
         EnterWorkshop();

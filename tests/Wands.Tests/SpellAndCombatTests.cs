@@ -258,4 +258,73 @@ public class SpellAndCombatTests : WandsTest
         Assert.False(wielder.TakeDamage(DamageType.Once, 30f, Vector3.forward));
         Assert.Equal(80f, wielder.HP);
     }
+
+    [Fact]
+    public void ReleasingTheStickOnTheWandsMenuOptionOpensTheMenu()
+    {
+        // the wand's radial holds, after its spell slots, the Menu option
+        TestArena.PreparePrefabs();
+        GameObject elements = Resources.Load<GameObject>("Wand").transform.Find("Radial" + WandInput.Stick + "/Radial_Elements").gameObject;
+        GameObject slot = Program.Child(elements, "SlotMenu");
+        var menu = slot.AddComponent<Assets.Scripts.UI.SpellSelection.RadialElement_Option>();
+        menu.m_option = Option.Menu;
+        menu.m_radialParent = slot.transform;
+        TestArena arena = TestArena.Create();
+        arena.Spawn();
+        arena.StartMatch();
+        menu = arena.LocalPlayer.Wand.GetComponentInChildren<Assets.Scripts.UI.SpellSelection.RadialElement_Option>(true);
+
+        // the stick opens the radial on a spell, the player looks at the Menu option and lets the stick go
+        arena.Input.OnPrimaryAxisInput(InputState.AxisUp | InputState.Down);
+        EngineLoop.RunFrames(30);
+        menu.LookEnter();
+        arena.Input.OnPrimaryAxisInput(InputState.Up);
+        EngineLoop.RunFrames(2);
+
+        Assert.True(Assets.Scripts.UI.HUD.HUD.Instance.IsMenuActive);
+    }
+
+    [Fact]
+    public void AutoFireArchingSpellWithoutCastTimeFliesToWhereTheWandAims()
+    {
+        SpellBase_Projectile missile = TestArena.SpellPrefab<SpellBase_Projectile>(Spell.Spell_MagicMissile);
+        missile.m_projectileBehaviour = ProjectileBehaviour.Arching;
+        missile.m_autoFire = true;
+        Program.Set(missile, "m_castCost", 10);
+        TestArena arena = TestArena.Create();
+        arena.Spawn();
+        arena.StartMatch();
+
+        arena.Input.OnPrimaryAxisInput(InputState.AxisUp | InputState.Down);
+        arena.AimAt(arena.OpponentWielder.Dummy.transform.position);
+        arena.Input.OnPrimaryInput(InputState.Down);
+        EngineLoop.RunFrames(2);
+
+        var shot = arena.Opponent.ReceivedRpcs.Single(r => r.Method == "CreateProjectile");
+        Vector3 end = ((Vector3[])shot.Args[0])[2];
+        Assert.True(Vector3.Distance(end, arena.OpponentWielder.Dummy.transform.position) < 1.5f, "the shot ends at " + end);
+        Assert.Equal(90f, arena.LocalWielder.Mana);
+    }
+
+    [Fact]
+    public void BouncingProjectileThatHitsAtItsStartDealsItsDamageOnce()
+    {
+        SpellBase_Projectile missile = TestArena.SpellPrefab<SpellBase_Projectile>(Spell.Spell_MagicMissile);
+        missile.m_projectileBehaviour = ProjectileBehaviour.Straight;
+        missile.m_bounceActive = true;
+        missile.m_maxBounces = 1;
+        TestArena arena = TestArena.Create();
+        arena.Spawn();
+        arena.StartMatch();
+        int spell = arena.OpponentSpell(Spell.Spell_MagicMissile);
+        Vector3 me = arena.LocalPlayer.transform.position + Vector3.up * 0.5f;
+        Wielder wielder = arena.LocalWielder;
+
+        // the opponent's missile starts right in front of the local player
+        arena.OpponentFires(spell, me + new Vector3(0f, 0f, 0.6f), me - new Vector3(0f, 0f, 3f), 10);
+        EngineLoop.RunUntil(() => wielder.HP < 100f, 300);
+        EngineLoop.RunFrames(60);
+
+        Assert.Equal(90f, wielder.HP);
+    }
 }

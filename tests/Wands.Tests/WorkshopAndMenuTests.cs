@@ -264,6 +264,36 @@ public class WorkshopAndMenuTests : WandsTest
     }
 
     [Fact]
+    public void MusicBoxStopsWhenItsTuneEndsAndTheWorkshopMusicFadesBackIn()
+    {
+        MusicBox box = null;
+        BootToWorkshop(() =>
+        {
+            Sound();
+            GameObject phono = Inactive("Phonograph");
+            phono.AddComponent<BoxCollider>();
+            phono.AddComponent<AudioSource>();
+            Interactive<Phonograph>(phono);
+            phono.SetActive(true);
+            GameObject boxObj = Inactive("MusicBox");
+            boxObj.AddComponent<BoxCollider>();
+            boxObj.AddComponent<AudioSource>().clip = new AudioClip { length = 6f };     // a six-second tune
+            Interactive<InteractableGameObject>(boxObj);
+            box = boxObj.AddComponent<MusicBox>();
+            boxObj.SetActive(true);
+        });
+        AudioSource workshopMusic = SoundManager.Instance.m_musicSources[0];
+        EngineLoop.RunFrames(2);
+
+        box.GetComponent<InteractableGameObject>().Interact();
+        EngineLoop.RunFrames(240);
+        Assert.Equal(0f, workshopMusic.volume);
+        Assert.True(box.GetComponent<AudioSource>().isPlaying);
+        // the tune ends at 6 s: the box stops and the Workshop music comes back
+        Assert.True(EngineLoop.RunUntil(() => workshopMusic.volume == 1f, 600));
+    }
+
+    [Fact]
     public void DaydreamControlSchemeAndOpponentTrackingAreStoredAndTakeEffect()
     {
         Localize scheme = null, tracking = null;
@@ -652,5 +682,77 @@ public class WorkshopAndMenuTests : WandsTest
         Renderer classic = Assert.Single(wandHandler.GetWands());
         Assert.Equal("Classic", classic.name);
         Assert.True(classic.gameObject.activeInHierarchy);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void WardrobeShowsTheCacheOrTheCharacterAsThePlayerTurnsTheRoller(bool hasCache)
+    {
+        UI_Mirus mirus = null;
+        UI_Vanity vanity = null;
+        InteractableGameObject handle = null;
+        InteractableText wardrobeButton = null;
+        GameObject character = null, cache = null, hollowCache = null;
+        BootToWorkshop(() =>
+        {
+            Sound();
+            MirrorWithMirus(out handle, ui =>
+            {
+                mirus = ui;
+                vanity = mirus.GetComponent<UI_Vanity>();
+                GameObject button = Child(mirus.transform.Find("Start").gameObject, "Wardrobe");
+                button.AddComponent<BoxCollider>();
+                button.AddComponent<BtnMirusStart>().m_btnPointer = MirusMenuType.Wardrobe;
+                wardrobeButton = button.GetComponent<InteractableText>();
+                Set(wardrobeButton, "m_textComponent", button.AddComponent<TextMeshPro>());
+                GameObject wardrobe = Child(mirus.gameObject, "Wardrobe");
+                character = Child(wardrobe, "CharacterBase");
+                Child(character, "Base");
+                GameObject roller = Child(wardrobe, "Roller");
+                VanityRoller vanityRoller = roller.AddComponent<VanityRoller>();
+                Set(vanityRoller, "m_characterObject", character);
+                Set(vanityRoller, "m_cacheObject", cache = Child(roller, "Cache"));
+                Cache box = Child(cache, "Box").AddComponent<Cache>();
+                Set(box, "m_animator", box.gameObject.AddComponent<Animator>());
+                Set(box, "m_mirrusHandles", new InteractableGameObject[0]);
+                Set(vanityRoller, "m_hollowCacheObject", hollowCache = Child(roller, "HollowCache"));
+                GameObject wands = Child(roller, "Wands");
+                wands.AddComponent<VanityWandHandler>();
+                Set(vanityRoller, "m_wandHandlerObject", wands);
+                Set(vanity, "m_characterBase", character);
+                Set(vanity, "m_vanityRoller", vanityRoller);
+                Set(vanity, "m_outfitEquipper", Equipper(wardrobe, "Outfits"));
+                Set(vanity, "m_maskEquipper", Equipper(wardrobe, "Masks"));
+                Set(vanity, "m_wandEquipper", Equipper(wardrobe, "Wands"));
+                Set(vanity, "m_vanityBtns", new[] { Interactive<InteractableButton>(Child(wardrobe, "CharacterArrows")), Interactive<InteractableButton>(Child(wardrobe, "ItemArrows")) });
+                Set(vanity, "m_vanityRotationBtns", new InteractableButton[0]);
+            });
+        });
+        if (hasCache)
+        {
+            m_game.Player.AddLootCacheType(LootCacheType.Default);     // as a level-up awards it
+        }
+
+        handle.Interact();
+        Assert.True(EngineLoop.RunUntil(() => wardrobeButton.gameObject.activeInHierarchy && !wardrobeButton.InteractionLocked, 300));
+        wardrobeButton.Interact();
+        Assert.Equal(MirusMenuType.Wardrobe, mirus.m_currentMenuType);
+        if (hasCache)
+        {
+            // The wardrobe opens on the cache; the roller's arrow turns it to the character.
+            Assert.True(cache.activeSelf);
+            Assert.False(character.activeSelf);
+            vanity.RotateVanitySelection(true);
+            Assert.True(character.activeSelf);
+            Assert.False(cache.activeSelf);
+        }
+        else
+        {
+            // Without a cache the wardrobe shows the character beside the hollow cache.
+            Assert.True(character.activeSelf);
+            Assert.False(cache.activeSelf);
+            Assert.True(hollowCache.activeSelf);
+        }
     }
 }
