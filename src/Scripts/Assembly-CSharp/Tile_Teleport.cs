@@ -57,15 +57,15 @@ public class Tile_Teleport : SpellBase_Tile
 
 	private void SpawnStartEffect(Vector3 startPosition)
 	{
-		Vector3? vector = (m_previousTile ? new Vector3?(m_previousTile.transform.position) : null);
-		Vector3 vector2 = (vector ?? startPosition) + Vector3.up;
-		Vector3? vector3 = (m_targetTile ? new Vector3?(m_targetTile.transform.position) : null);
-		Vector3 vector4 = (vector3 ?? startPosition) + Vector3.up;
+		Vector3? previousTilePosition = (m_previousTile ? new Vector3?(m_previousTile.transform.position) : null);
+		Vector3 startPoint = (previousTilePosition ?? startPosition) + Vector3.up;
+		Vector3? targetTilePosition = (m_targetTile ? new Vector3?(m_targetTile.transform.position) : null);
+		Vector3 endPoint = (targetTilePosition ?? startPosition) + Vector3.up;
 		Vector3[] points = new Vector3[3]
 		{
-			vector2,
-			MathUtils.GetMidPoint(vector2, vector4),
-			vector4
+			startPoint,
+			MathUtils.GetMidPoint(startPoint, endPoint),
+			endPoint
 		};
 		SpawnEffect("Teleport", startPosition, points);
 	}

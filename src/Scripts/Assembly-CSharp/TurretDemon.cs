@@ -44,9 +44,9 @@ public class TurretDemon : TurretBase
 	{
 		if (!(Summoned == null))
 		{
-			SpellBase_Summon spellBase_Summon = Summoned.Spell as SpellBase_Summon;
-			m_spellDmg = spellBase_Summon.ProjectileDamage;
-			m_targetCaster = spellBase_Summon.CanTargetCaster;
+			SpellBase_Summon summonSpell = Summoned.Spell as SpellBase_Summon;
+			m_spellDmg = summonSpell.ProjectileDamage;
+			m_targetCaster = summonSpell.CanTargetCaster;
 		}
 	}
 
@@ -94,20 +94,20 @@ public class TurretDemon : TurretBase
 		{
 			return;
 		}
-        if ((bool)GameControl.InBasement)
+        if (GameControl.InBasement)
         {
-            Assets.Scripts.Player.TrainingDummy[] array = Object.FindObjectsOfType<Assets.Scripts.Player.TrainingDummy>();
-            if (array != null && array.Length != 0)
+            Assets.Scripts.Player.TrainingDummy[] trainingDummies = Object.FindObjectsOfType<Assets.Scripts.Player.TrainingDummy>();
+            if (trainingDummies != null && trainingDummies.Length != 0)
             {
-                TargetTf = array[Random.Range(0, array.Length)].transform;
+                TargetTf = trainingDummies[Random.Range(0, trainingDummies.Length)].transform;
             }
         }
         else
         {
-            List<Transform> list = new List<Transform>();
-            list.AddRange(Object.FindObjectsOfType<Assets.Scripts.Player.Dummy>().Select((x) => x.Movement.Body.transform));
-            list.AddRange(Object.FindObjectsOfType<Oxymora>().Select((x) => x.transform));
-            if (list == null || list.Count == 0)
+            List<Transform> targets = new List<Transform>();
+            targets.AddRange(Object.FindObjectsOfType<Assets.Scripts.Player.Dummy>().Select((x) => x.Movement.Body.transform));
+            targets.AddRange(Object.FindObjectsOfType<Oxymora>().Select((x) => x.transform));
+            if (targets == null || targets.Count == 0)
             {
                 if (Summoned == null || Summoned.Spell == null)
                 {
@@ -118,34 +118,34 @@ public class TurretDemon : TurretBase
                     TargetTf = Summoned.Spell.Wielder.Player.ColliderTf;
                 }
             }
-            else if (list.Count == 1)
+            else if (targets.Count == 1)
             {
-                TargetTf = list[0].transform;
+                TargetTf = targets[0].transform;
             }
             else
             {
-                TargetTf = GetBestTarget(list.ToArray());
+                TargetTf = GetBestTarget(targets.ToArray());
             }
         }
 	}
 
 	private Transform GetBestTarget(Transform[] targetTfs)
 	{
-		float num = 100f;
+		float closestDistance = 100f;
 		Transform result = null;
 		for (int i = 0; i < targetTfs.Length; i++)
 		{
-			Transform transform = targetTfs[i];
-			if (transform == null)
+			Transform target = targetTfs[i];
+			if (target == null)
 			{
 				continue;
 			}
-			float num2 = MathUtils.Distance2D(base.transform.position, transform.transform.position);
-			Ray ray = new Ray(transform.transform.position + Vector3.up * 1.5f, (GetFirePos() - (transform.transform.position + Vector3.up * 1.5f)).normalized);
-			if (SightClear(ray) && num2 < num)
+			float distance = MathUtils.Distance2D(base.transform.position, target.transform.position);
+			Ray ray = new Ray(target.transform.position + Vector3.up * 1.5f, (GetFirePos() - (target.transform.position + Vector3.up * 1.5f)).normalized);
+			if (SightClear(ray) && distance < closestDistance)
 			{
-				num = num2;
-				result = transform;
+				closestDistance = distance;
+				result = target;
 			}
 		}
 		return result;

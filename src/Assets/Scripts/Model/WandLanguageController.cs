@@ -46,18 +46,18 @@ public class WandsLanguageController : MonoBehaviour, ILocalizationParamsManager
 
     public string GetNextLanguage(bool setLanguage)
     {
-        int num = (int)((global::Assets.Scripts.Enums.Language)Enum.Parse(typeof(global::Assets.Scripts.Enums.Language), LocalizationManager.CurrentLanguage) + 1);
-        if (num > GameControl.Instance.Platform.GetAvailableLanguages().Count - 1)
+        int nextIndex = (int)((global::Assets.Scripts.Enums.Language)Enum.Parse(typeof(global::Assets.Scripts.Enums.Language), LocalizationManager.CurrentLanguage) + 1);
+        if (nextIndex > GameControl.Instance.Platform.GetAvailableLanguages().Count - 1)
         {
-            num = 0;
+            nextIndex = 0;
         }
 
         if (setLanguage)
         {
-            SetLanguage((global::Assets.Scripts.Enums.Language)num);
+            SetLanguage((global::Assets.Scripts.Enums.Language)nextIndex);
         }
 
-        return GameControl.Instance.Platform.GetAvailableLanguages()[num].ToString();
+        return GameControl.Instance.Platform.GetAvailableLanguages()[nextIndex].ToString();
     }
 
     public virtual string GetParameterValue(string paramName)

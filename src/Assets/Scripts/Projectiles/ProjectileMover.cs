@@ -244,8 +244,7 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 			SetProjectileActive(opponentID);
 		}
 		m_collisionActive = true;
-		LayerMask val = m_hitMask;
-		LayerMask mask = val - ((m_spell.m_player == null) ? (1 << LayerMask.NameToLayer("Player")) : (1 << m_spell.m_player.gameObject.layer));
+		LayerMask mask = m_hitMask - ((m_spell.m_player == null) ? (1 << LayerMask.NameToLayer("Player")) : (1 << m_spell.m_player.gameObject.layer));
 		if (DetectCollision(out var hit, 0.25f, mask))
 		{
 			StopCoroutine(m_arrivalCoroutine);
@@ -295,8 +294,8 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 		base.transform.LookAt(base.transform.position + GetDirection(base.transform.position, m_bezierFollowTime));
 		Vector3 point = Bezier.GetPoint(P0, P1, P2, m_bezierFollowTime);
 		base.transform.position = point;
-		Vector3 a = (m_returnToSender ? P0 : P2);
-		if (Vector3.Distance(base.transform.position, a) < 0.1f)
+		Vector3 endPoint = (m_returnToSender ? P0 : P2);
+		if (Vector3.Distance(base.transform.position, endPoint) < 0.1f)
 		{
 			m_returnToSender = false;
 			m_followPath = false;
@@ -355,8 +354,8 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 
 	protected void ResetBezierCurve(Vector3 forward)
 	{
-		Vector3 vector = base.transform.position + forward * BezierLength;
-		SetBezierPointsAndLength(base.transform.position, MathUtils.GetMidPoint(base.transform.position, vector), vector);
+		Vector3 endPoint = base.transform.position + forward * BezierLength;
+		SetBezierPointsAndLength(base.transform.position, MathUtils.GetMidPoint(base.transform.position, endPoint), endPoint);
 	}
 
 	protected virtual void Bounce(Vector3 normal)
@@ -461,11 +460,11 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 			return;
 		}
 		m_collided = true;
-		bool flag = true;
+		bool enableHitEffect = true;
 		int sfxIndex = 0;
 		if (col == null)
 		{
-			OnCollision(sfxIndex, col, hitPoint, flag);
+			OnCollision(sfxIndex, col, hitPoint, enableHitEffect);
 			return;
 		}
 		switch (col.gameObject.tag)
@@ -497,38 +496,38 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 		case "Shield":
 		{
 			sfxIndex = 1;
-			SpellBase_Defense componentInParent = col.GetComponentInParent<SpellBase_Defense>();
-			if (componentInParent == null)
+			SpellBase_Defense shield = col.GetComponentInParent<SpellBase_Defense>();
+			if (shield == null)
 			{
 				break;
 			}
-			componentInParent.OnSpellHit(m_spellDmg, hitPoint);
+			shield.OnSpellHit(m_spellDmg, hitPoint);
 			if (this is LightningStrike)
 			{
 				break;
 			}
-			if (componentInParent.m_reflective)
+			if (shield.m_reflective)
 			{
 				ReturnToSender();
 				return;
 			}
-			if (!(this is FlamingPhoenix) && componentInParent.m_deflective)
+			if (!(this is FlamingPhoenix) && shield.m_deflective)
 			{
 				if (m_bounceActive && m_currentBounces < m_maxBounces)
 				{
 					m_currentBounces++;
 					Bounce(normal);
 				}
-				else if (m_spell != null && componentInParent.photonView.owner == m_spell.photonView.owner)
+				else if (m_spell != null && shield.photonView.owner == m_spell.photonView.owner)
 				{
 					Bounce(normal);
 				}
 				else
 				{
-					Vector3 normalized = (m_originalMoveVectors[0] - base.transform.position).normalized;
-					Vector3 vector = Vector3.Reflect(base.transform.forward, normal);
-					float num = Mathf.Clamp01((Vector3.Dot(normal, componentInParent.transform.forward) + Vector3.Dot(normalized, componentInParent.transform.forward)) / 2f);
-					Bounce(normalized, vector, num);
+					Vector3 toSender = (m_originalMoveVectors[0] - base.transform.position).normalized;
+					Vector3 mirrored = Vector3.Reflect(base.transform.forward, normal);
+					float accuracy = Mathf.Clamp01((Vector3.Dot(normal, shield.transform.forward) + Vector3.Dot(toSender, shield.transform.forward)) / 2f);
+					Bounce(toSender, mirrored, accuracy);
 				}
 				break;
 			}
@@ -538,12 +537,12 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 			ManualDestroy();
 			break;
 		default:
-			flag = false;
+			enableHitEffect = false;
 			break;
 		}
 		if (m_collided)
 		{
-			OnCollision(sfxIndex, col, hitPoint, flag);
+			OnCollision(sfxIndex, col, hitPoint, enableHitEffect);
 		}
 	}
 
@@ -558,10 +557,10 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 		{
 			DealSplashDamage(col);
 		}
-		AudioSource component = base.gameObject.GetComponent<AudioSource>();
-		if (component != null)
+		AudioSource audioSource = base.gameObject.GetComponent<AudioSource>();
+		if (audioSource != null)
 		{
-			component.Stop();
+			audioSource.Stop();
 		}
 		if (PlayerManager.Instance.LocalSpectator != null)
 		{
@@ -609,45 +608,45 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 		}
 		if (GameControl.InBasement)
 		{
-			TrainingDummy componentInParent = col.GetComponentInParent<TrainingDummy>();
-			if (componentInParent != null)
+			TrainingDummy trainingDummy = col.GetComponentInParent<TrainingDummy>();
+			if (trainingDummy != null)
 			{
 				DisableDecal();
-				dmgReceived = componentInParent.TakeDamage(dmg);
+				dmgReceived = trainingDummy.TakeDamage(dmg);
 				return;
 			}
 		}
-		PlayerControl componentInParent2 = col.GetComponentInParent<PlayerControl>();
-		if (componentInParent2 != null)
+		PlayerControl playerControl = col.GetComponentInParent<PlayerControl>();
+		if (playerControl != null)
 		{
 			DisableDecal();
 			if (m_spell != null)
 			{
-				if (splashDmg && componentInParent2.Wielder == m_spell.Wielder)
+				if (splashDmg && playerControl.Wielder == m_spell.Wielder)
 				{
 					dmg /= 2;
 				}
 				m_spell.AddTotalDamage(dmg);
 			}
-			dmgReceived = componentInParent2.Wielder.TakeDamage(m_dmgType, dmg, normal);
+			dmgReceived = playerControl.Wielder.TakeDamage(m_dmgType, dmg, normal);
 			return;
 		}
-		Dummy componentInParent3 = col.GetComponentInParent<Dummy>();
-		if (componentInParent3 != null)
+		Dummy dummy = col.GetComponentInParent<Dummy>();
+		if (dummy != null)
 		{
 			DisableDecal();
-			componentInParent3.OnHit(m_dmgType, dmg, normal);
-			if (componentInParent3.IsDuplicate && !splashDmg && m_currentBounces == 0)
+			dummy.OnHit(m_dmgType, dmg, normal);
+			if (dummy.IsDuplicate && !splashDmg && m_currentBounces == 0)
 			{
 				ReturnToSender();
 			}
 		}
 		else if (col.CompareTag("Destructable"))
 		{
-			TurretBase componentInParent4 = col.GetComponentInParent<TurretBase>();
-			if (componentInParent4 != null)
+			TurretBase turret = col.GetComponentInParent<TurretBase>();
+			if (turret != null)
 			{
-				componentInParent4.OnHit(dmg);
+				turret.OnHit(dmg);
 			}
 			else
 			{
@@ -658,34 +657,33 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 
 	protected void DealSplashDamage(Collider hitCol)
 	{
-		Collider[] array = Physics.OverlapSphere(base.transform.position, m_splashRadius, m_splashDamageMask);
-		array = array.OrderBy((Collider x) => x.tag).ToArray();
-		Collider[] array2 = array;
-		foreach (Collider val in array2)
+		Collider[] colliders = Physics.OverlapSphere(base.transform.position, m_splashRadius, m_splashDamageMask);
+		colliders = colliders.OrderBy((Collider x) => x.tag).ToArray();
+		foreach (Collider splashCol in colliders)
 		{
-			if (val == hitCol)
+			if (splashCol == hitCol)
 			{
 				continue;
 			}
-			float num = Mathf.Lerp(m_spellDmg, m_minSplashDamage, Mathf.Clamp01(Vector3.Distance(val.transform.position, base.transform.position) / m_splashRadius));
-			if (val.CompareTag("Player") || val.CompareTag("Dummy"))
+			float damage = Mathf.Lerp(m_spellDmg, m_minSplashDamage, Mathf.Clamp01(Vector3.Distance(splashCol.transform.position, base.transform.position) / m_splashRadius));
+			if (splashCol.CompareTag("Player") || splashCol.CompareTag("Dummy"))
 			{
-				if (NotShielded(val.transform.position, val.CompareTag("Dummy")))
+				if (NotShielded(splashCol.transform.position, splashCol.CompareTag("Dummy")))
 				{
-					DealDamage(val, (int)num, val.ClosestPointOnBounds(base.transform.position), splashDmg: true);
+					DealDamage(splashCol, (int)damage, splashCol.ClosestPointOnBounds(base.transform.position), splashDmg: true);
 				}
 			}
-			else if (val.CompareTag("Destructable"))
+			else if (splashCol.CompareTag("Destructable"))
 			{
-				num /= (float)array.Length;
-				TurretBase componentInParent = val.GetComponentInParent<TurretBase>();
-				if (componentInParent != null)
+				damage /= colliders.Length;
+				TurretBase turret = splashCol.GetComponentInParent<TurretBase>();
+				if (turret != null)
 				{
-					componentInParent.OnHit(num);
+					turret.OnHit(damage);
 				}
 				else
 				{
-					val.transform.SendMessageUpwards("OnHit", num, SendMessageOptions.DontRequireReceiver);
+					splashCol.transform.SendMessageUpwards("OnHit", damage, SendMessageOptions.DontRequireReceiver);
 				}
 			}
 		}
@@ -718,16 +716,16 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 		}
 		else if (m_hitObj != null)
 		{
-			ProjectileSfxPlayer componentInChildren = m_hitObj.GetComponentInChildren<ProjectileSfxPlayer>();
-			if (componentInChildren != null)
+			ProjectileSfxPlayer sfxPlayer = m_hitObj.GetComponentInChildren<ProjectileSfxPlayer>();
+			if (sfxPlayer != null)
 			{
 				if (sfxIndex == 2)
 				{
-					componentInChildren.SetAudioClip(ProjectileSfxPlayer.SfxTypes.Player);
+					sfxPlayer.SetAudioClip(ProjectileSfxPlayer.SfxTypes.Player);
 				}
 				else
 				{
-					componentInChildren.SetAudioClip(ProjectileSfxPlayer.SfxTypes.Object);
+					sfxPlayer.SetAudioClip(ProjectileSfxPlayer.SfxTypes.Object);
 				}
 			}
 		}
@@ -764,19 +762,18 @@ public class ProjectileMover : BezierFollower, IPauseObject, IEffectEmitter
 		{
 			Emitters = effectParent.GetComponentsInChildren<ParticleSystem>();
 		}
-		ParticleSystem[] emitters = Emitters;
-		foreach (ParticleSystem val in emitters)
+		foreach (ParticleSystem emitter in Emitters)
 		{
 			switch (newState)
 			{
 			case EmitterState.Play:
-				val.Play();
+				emitter.Play();
 				break;
 			case EmitterState.Pause:
-				val.Pause();
+				emitter.Pause();
 				break;
 			case EmitterState.Stop:
-				val.Stop();
+				emitter.Stop();
 				break;
 			}
 		}

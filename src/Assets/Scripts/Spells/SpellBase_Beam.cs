@@ -320,8 +320,8 @@ namespace Assets.Scripts.Spells
 	  [PunRPC]
 	  private void PunDrawMainLine(bool deflect, Vector3 lastPoint)
 	  {
-		float num = (lastPoint - BeamRay.origin).magnitude;
-		m_numberOfPoints = Mathf.Clamp((int) num * 3, 5, 30);
+		float lineLength = (lastPoint - BeamRay.origin).magnitude;
+		m_numberOfPoints = Mathf.Clamp((int) lineLength * 3, 5, 30);
 		var positions = new Vector3[m_numberOfPoints];
 		MainLine.positionCount = m_numberOfPoints;
 		Noise = 0.05f;
@@ -399,8 +399,8 @@ namespace Assets.Scripts.Spells
 	  public bool HitSomething(out RaycastHit hit)
 	  {
 		var cleanPoint1 = BezCurve.GetCleanPoint(0.5f);
-		var vector3 = (BezCurve.GetCleanPoint(1f) - cleanPoint1).normalized;
-		return HitSomething(out hit, new Ray(cleanPoint1, vector3), m_effectiveRange);
+		var direction = (BezCurve.GetCleanPoint(1f) - cleanPoint1).normalized;
+		return HitSomething(out hit, new Ray(cleanPoint1, direction), m_effectiveRange);
 	  }
 
 	  public bool HitSomething(out RaycastHit hit, Ray ray, float range)
@@ -414,9 +414,9 @@ namespace Assets.Scripts.Spells
 			case "Player":
 			  if (m_hitDummy != null)
 				m_hitDummy = null;
-			  var componentInParent1 = hit.collider.GetComponentInParent<PlayerControl>();
-			  if (componentInParent1 != null)
-				m_hitWielder = componentInParent1.Wielder;
+			  var playerControl = hit.collider.GetComponentInParent<PlayerControl>();
+			  if (playerControl != null)
+				m_hitWielder = playerControl.Wielder;
 			  break;
 			case "Dummy":
 			  if (m_hitWielder != null)
@@ -433,11 +433,11 @@ namespace Assets.Scripts.Spells
 			  m_deflect = true;
 			  if (!m_hitShield)
 			  {
-				var componentInParent2 = hit.collider.GetComponentInParent<SpellBase_Defense>();
-				if(componentInParent2 != null)
+				var shield = hit.collider.GetComponentInParent<SpellBase_Defense>();
+				if(shield != null)
 				{
 				  m_hitShield = true;
-				  componentInParent2.OnSpellHit(m_currentDmg, hit.point);
+				  shield.OnSpellHit(m_currentDmg, hit.point);
 				}
 			  }
 			  break;

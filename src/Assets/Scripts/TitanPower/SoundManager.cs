@@ -411,8 +411,8 @@ public class SoundManager : PunSingleton<SoundManager>, Assets.Scripts.Interface
     /// </summary>
     private void FillPool()
     {
-        Sound[] transforms = GetComponentsInChildren<Sound>(true);
-        foreach (Sound child in transforms)
+        Sound[] sounds = GetComponentsInChildren<Sound>(true);
+        foreach (Sound child in sounds)
         {
             if (!m_sourcePool.Contains(child) && child.gameObject != gameObject)
             {

@@ -400,9 +400,9 @@ public class Wielder : Photon.PunBehaviour, IPauseObject
         }
         else
         {
-            Vector3 test = Player.CameraPivotTransform.parent.localPosition;
-            test.y = 1.43f;
-            DummyHeadPos = test;
+            Vector3 headLocalPos = Player.CameraPivotTransform.parent.localPosition;
+            headLocalPos.y = 1.43f;
+            DummyHeadPos = headLocalPos;
         }
 
         DummyHeadRot = Player.CameraPivotTransform.parent.localRotation * Player.CameraPivotTransform.localRotation;
@@ -565,16 +565,16 @@ public class Wielder : Photon.PunBehaviour, IPauseObject
         m_regenerateMana = false;
         m_checkFirstBlood = true;
 
-        PlayerProperty.SetPlayerProperty("HP", (int)100);
+        PlayerProperty.SetPlayerProperty("HP", 100);
 
         m_manaUsedTotal = 0f;
-        PlayerProperty.SetPlayerProperty("MA", (int)0);
+        PlayerProperty.SetPlayerProperty("MA", 0);
 
         DamageReceivedTotal = 0f;
-        PlayerProperty.SetPlayerProperty("DD", (int)0);
+        PlayerProperty.SetPlayerProperty("DD", 0);
 
         IsInvincible = false;
-        PlayerProperty.SetPlayerProperty("G0", (bool)false);
+        PlayerProperty.SetPlayerProperty("G0", false);
     }
 
     /// <summary>

@@ -80,7 +80,7 @@ public class Spell_Riccarang : SpellBase_Projectile
 		{
 			return;
 		}
-		Vector3[] array = new Vector3[2];
+		Vector3[] bounceTrajectory = new Vector3[2];
 		bool hitPlayer = false;
 		for (int i = 0; i < trajectoryCount; i++)
 		{
@@ -88,13 +88,13 @@ public class Spell_Riccarang : SpellBase_Projectile
 			{
 				m_trajectoryLines[i].positionCount = originalPoints.Length;
 				m_trajectoryLines[i].SetPositions(originalPoints);
-				array = GetBounceTrajectory(out hitPlayer, originalPoints);
+				bounceTrajectory = GetBounceTrajectory(out hitPlayer, originalPoints);
 			}
 			else
 			{
 				m_trajectoryLines[i].positionCount = 2;
-				m_trajectoryLines[i].SetPositions(array);
-				array = GetBounceTrajectory(out hitPlayer, array);
+				m_trajectoryLines[i].SetPositions(bounceTrajectory);
+				bounceTrajectory = GetBounceTrajectory(out hitPlayer, bounceTrajectory);
 			}
 			if (hitPlayer)
 			{

@@ -60,12 +60,11 @@ public class SpellSelectUI : MonoSingleton<SpellSelectUI> {
 		get
 		{
 			if (m_wandSlots.Count == 0) {
-				bool flag = true;
-				WandSlot[] componentsInChildren = GetComponentsInChildren<WandSlot>();
-				foreach (WandSlot wandSlot in componentsInChildren) {
+				bool firstSlot = true;
+				foreach (WandSlot wandSlot in GetComponentsInChildren<WandSlot>()) {
 					if (!m_wandSlots.ContainsKey(wandSlot)) {
-						m_wandSlots.Add(wandSlot, (Spell)(flag ? 1 : 0));
-						flag = false;
+						m_wandSlots.Add(wandSlot, firstSlot ? Spell.Spell_Teleport : Spell.None);
+						firstSlot = false;
 					}
 				}
 			}
@@ -190,8 +189,8 @@ public class SpellSelectUI : MonoSingleton<SpellSelectUI> {
 			m_wandRelicSlots = WorkshopWand.CurrentWand.GetComponentsInChildren<RelicSlotWand>();
 			m_wandRelicSlots = m_wandRelicSlots.OrderByDescending((RelicSlotWand go) => go.name).ToArray();
 		}
-		Transform transform = base.transform.RetrieveChild("Relics", false, false);
-		if (transform == null) {
+		Transform relicsRoot = base.transform.RetrieveChild("Relics", false, false);
+		if (relicsRoot == null) {
 			errorMsg = "No relics root found!";
 			return false;
 		}
@@ -240,9 +239,9 @@ public class SpellSelectUI : MonoSingleton<SpellSelectUI> {
 		if (relic == null) {
 			relic = WandSlots.ElementAt(0).Key.m_spellSlot.Relic;
 		}
-		Transform transform = WorkshopWand.CurrentWand.transform.RetrieveChild("relic_teleport", false, true);
-		if (transform != null) {
-			relic.TweakTransform(transform.position, transform.rotation, transform.localScale * 2f, 0.75f, false, false);
+		Transform teleportRelicSlot = WorkshopWand.CurrentWand.transform.RetrieveChild("relic_teleport", false, true);
+		if (teleportRelicSlot != null) {
+			relic.TweakTransform(teleportRelicSlot.position, teleportRelicSlot.rotation, teleportRelicSlot.localScale * 2f, 0.75f, false, false);
 		} else {
 			relic.TweakTransform(new Vector3(-0.625f, 0.924f, -1.3f), WorkshopWand.m_wandHandle.transform.rotation, Vector3.one * 0.45f, 0.75f, false, false);
 		}
