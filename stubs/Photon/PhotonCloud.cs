@@ -400,7 +400,7 @@ public static class PhotonCloud
         {
             template.SetActive(false);
         }
-        GameObject go = UnityEngine.Object.Instantiate(template, position, rotation) as GameObject;
+        GameObject go = UnityEngine.Object.Instantiate(template, position, rotation);
         if (wasActive)
         {
             template.SetActive(true);

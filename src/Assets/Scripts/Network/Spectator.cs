@@ -346,7 +346,7 @@ namespace Assets.Scripts.Network
         private void OnModeChange(int playerIndex = 0)
         {
             if (this.m_audioListener != null) this.m_audioListener.transform.localPosition = Vector3.zero;
-            playerIndex = (int)Mathf.Clamp(playerIndex, PlayerManager.Instance.WielderCount * -1, 0);
+            playerIndex = Mathf.Clamp(playerIndex, PlayerManager.Instance.WielderCount * -1, 0);
 
             switch (this.m_cameraMode)
             {
@@ -519,7 +519,7 @@ namespace Assets.Scripts.Network
             PunSingleton<SoundManager>.Instance.PlayMusic(string.Format("music_match_{0}", PlayerManager.Instance.Winner == null ? "tie" : "win"), 1f);
 
             this.SetCameraMode(CameraModes.SplitScreen);
-            this.UI.SetEndScreenActive(true, (int)Mathf.Clamp(PlayerManager.Instance.WinnerIndex, 0, 2));
+            this.UI.SetEndScreenActive(true, Mathf.Clamp(PlayerManager.Instance.WinnerIndex, 0, 2));
 
             if (PlayerManager.Instance.PlayerCount == 1 && !NetworkMain.IsExpectedConnectionType(ConnectionType.Debug))
             {

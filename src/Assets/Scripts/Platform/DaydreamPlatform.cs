@@ -73,7 +73,7 @@ namespace Assets.Scripts.Platform
 			{
 				if (m_play == null)
 				{
-					m_play = gameObject.GetComponent<PlayGames>() as PlayGames;
+					m_play = gameObject.GetComponent<PlayGames>();
 
 					if (m_play == null)
 					{

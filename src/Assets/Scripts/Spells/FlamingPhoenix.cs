@@ -234,7 +234,7 @@ namespace Assets.Scripts.Spells
                 {
                     if (Vector3.Dot(transform.forward, (TargetPosition - transform.position).normalized) > 0.9f)
                     {
-                        FlamingAttack((int)10, true);
+                        FlamingAttack(10, true);
                         return;
                     }
                 }

@@ -172,7 +172,7 @@ public class TurretOxymora : TurretBase
             }
         }
 
-        GameObject go = Instantiate(MonoSingleton<AssetHandler>.Instance.LoadAsset<GameObject>(AssetBundleType.Spells, GetPath(opponentId)), archPositions[0], Quaternion.LookRotation((archPositions[1] - archPositions[0]).normalized)) as GameObject;
+        GameObject go = Instantiate(MonoSingleton<AssetHandler>.Instance.LoadAsset<GameObject>(AssetBundleType.Spells, GetPath(opponentId)), archPositions[0], Quaternion.LookRotation((archPositions[1] - archPositions[0]).normalized));
         go.GetComponent<ProjectileMover>().Initialize(this, archPositions, moveSpeed, Mathf.FloorToInt(dmg * (opponentId == 0 ? 1f : -0.5f)), -1, PunSingleton<Assets.Scripts.TimeManager>.Instance.CurrentRoomTime - fireTime);
         if (Summoned != null && photonView.owner.isLocal)
         {

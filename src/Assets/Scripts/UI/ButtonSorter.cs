@@ -70,7 +70,7 @@ namespace Assets.Scripts.UI
             foreach (BtnOptions button in buttons)
             {
                 button.gameObject.SetActive(true);
-                button.GetComponent<RectTransform>().localPosition = new Vector3(0, position + (short)(++count) * m_spacing * (up ? 1 : -1), 0);
+                button.GetComponent<RectTransform>().localPosition = new Vector3(0, position + (++count) * m_spacing * (up ? 1 : -1), 0);
             }
         }
 

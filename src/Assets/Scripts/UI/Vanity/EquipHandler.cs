@@ -94,7 +94,7 @@ namespace Assets.Scripts.UI.Vanity
             if (this.m_itemName != null)
             {
                 this.m_itemName.text = ScriptLocalization.Get(vanityObj.Name);
-                ((Graphic)this.m_itemName).color = Colors.RarityColors[(int)vanityObj.Rarity];
+                this.m_itemName.color = Colors.RarityColors[(int)vanityObj.Rarity];
             }
 
             if (this.m_tooltip != null)
@@ -132,7 +132,7 @@ namespace Assets.Scripts.UI.Vanity
             }
 
             this.m_itemGroupName.text = name;
-            ((Graphic)this.m_itemGroupName).color = Colors.RarityColors[0];
+            this.m_itemGroupName.color = Colors.RarityColors[0];
             base.StopCoroutine("FadeColor");
             base.StartCoroutine("FadeColor");
         }
@@ -142,13 +142,13 @@ namespace Assets.Scripts.UI.Vanity
             WaitForSeconds wait = new WaitForSeconds(2f);
             yield return wait;
 
-            Color startColor = ((Graphic)m_itemGroupName).color;
+            Color startColor = m_itemGroupName.color;
             Color endColor = Color.clear;
             float time = 0f;
             while (time < 1f)
             {
                 time += Time.deltaTime / 0.5f;
-                ((Graphic)m_itemGroupName).color = Color.Lerp(startColor, endColor, time);
+                m_itemGroupName.color = Color.Lerp(startColor, endColor, time);
                 yield return null;
             }
         }
