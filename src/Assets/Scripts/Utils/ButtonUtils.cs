@@ -35,7 +35,7 @@ namespace Assets.Scripts.Utils
                     return string.Format("{0}:\n{1}", name, GetLocalizedString(enabled));
 
                 case Option.Grip:
-                    var grip = ((WandGrip) (enabled ? 1 : 0));
+                    var grip = enabled ? WandGrip.Barrel : WandGrip.Tripod;
                     return string.Format(
                         "{0}:\n{1}",
                         name,

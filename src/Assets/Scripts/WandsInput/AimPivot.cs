@@ -69,7 +69,7 @@ namespace Assets.Scripts.WandsInput
         private void WandGripUpdated(WandGrip wandGrip)
         {
             var modifiedEulers = transform.parent.localEulerAngles;
-            modifiedEulers.x = wandGrip == WandGrip.Wand ? m_startRotationX + -28f : m_startRotationX;
+            modifiedEulers.x = wandGrip == WandGrip.Wand ? m_startRotationX + PlayerAim.WandGripAngle : m_startRotationX;
             transform.parent.localRotation = Quaternion.Euler(modifiedEulers);
         }
 

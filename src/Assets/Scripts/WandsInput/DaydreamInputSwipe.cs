@@ -28,7 +28,7 @@ namespace Assets.Scripts.WandsInput
 
         private const float MinSwipeCenterOffset = 0.25f;
         private const float MinSwipeDistance = 0.707f;
-        private const float MinSwipeDistanceSqr = 0.49984902f;
+        private const float MinSwipeDistanceSqr = MinSwipeDistance * MinSwipeDistance;
         private bool m_firstSwipeInput;
 
         private InputState m_previousSwipeState = InputState.None;
