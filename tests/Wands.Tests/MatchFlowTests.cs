@@ -12,8 +12,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Job 19: the duel's flow in an arena, the local client being the master and the opponent a remote client;
-// job 27: the Basement's training dummy; job 28: survival waves; job 29: spectating.
+// The duel's flow in an arena, the local client being the master and the opponent a remote client;
+// the Basement's training dummy; survival waves; spectating.
 public class MatchFlowTests : WandsTest
 {
     const int SceneControlView = 1;

@@ -17,7 +17,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Jobs 13-16 (matchmaking from the Workshop mirror) and 18 (the Lobby), on the Photon stand-in with other clients in this process.
+// Matchmaking from the Workshop mirror and the Lobby, on the Photon stand-in with other clients in this process.
 public class MatchmakingTests : WandsTest
 {
     static readonly TypedLobby SqlLobby = new TypedLobby("lobby", LobbyType.SqlLobby);
@@ -26,7 +26,7 @@ public class MatchmakingTests : WandsTest
     InteractableGameObject m_mirrorHandle;
     Localize m_mirrorMessage;
 
-    // ---- jobs ----
+    // ---- matchmaking and the Lobby ----
 
     [Fact]
     public void QuickRankedDuelJoinsTheOpenCompetitiveRoomWithTheClosestRating()

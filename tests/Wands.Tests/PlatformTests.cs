@@ -21,7 +21,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// VR platforms: sign-in, licence/entitlement, voice chat, input and haptics, invites, achievements (jobs 1, 2, 6, 7, 17, 26).
+// VR platforms: sign-in, licence/entitlement, voice chat, input and haptics, invites, achievements.
 public class PlatformTests : WandsTest
 {
     /// <summary>The start (MainMenu as the host builds it), with the platform of the given type made by the PlatformHandler

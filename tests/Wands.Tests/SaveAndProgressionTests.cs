@@ -21,7 +21,7 @@ using Xunit;
 using static Program;
 using static TestArena;
 
-// Player data, saving and progression on the PlayFab stand-in (jobs 8, 10, 12, 23, 24, 25).
+// Player data, saving and progression on the PlayFab stand-in.
 public class SaveAndProgressionTests : WandsTest
 {
     /// <summary>The Steam user's PlayFab account as an earlier session left it (custom id = MD5 of the Steam id).</summary>
