@@ -184,32 +184,7 @@ public class MatchFlowTests : WandsTest
     [Fact]
     public void SurvivalSpawnsEnemiesAtFreeSpawnPointsAndMagicMissilesKillThem()
     {
-        SpellBase_Projectile missile = TestArena.SpellPrefab<SpellBase_Projectile>(Spell.Spell_MagicMissile);
-        missile.m_projectileBehaviour = ProjectileBehaviour.Straight;
-        missile.m_spellDmg = 30;
-        // survival is played alone: the local wielder only
-        TestArena arena = TestArena.Create();
-        arena.Spawn();
-        arena.Opponent.Leave();
-        arena.StartMatch();
-        var data = ScriptableObject.CreateInstance<Lobby.EnemyData>();
-        data.m_movementType = Lobby.MovementType.Stationary;
-        data.m_health = 50;
-        data.m_fireRate = 1000f;
-        GameObject prefab = Resources.Load<GameObject>("Enemies/SurvivalEnemy");
-        prefab.AddComponent<SphereCollider>().tag = "Destructable";
-        Program.Set(prefab.AddComponent<Lobby.Enemy>(), "m_enemyData", data);
-        GameObject manager = Program.Inactive("Survival");
-        GameObject points = Program.Child(manager, "SpawnPoints");
-        for (int i = 0; i < 3; i++)
-        {
-            Program.Child(points, "Point" + i).AddComponent<Lobby.SurvivalSpawnPoint>().transform.position = new Vector3(i * 4f, 2f, 20f);
-        }
-        var survival = manager.AddComponent<Lobby.SurvivalManager>();
-        Program.Set(survival, "m_spawnPointsRoot", points.transform);
-        Program.Set(survival, "m_enemyPrefab", prefab.GetComponent<Lobby.Enemy>());
-        Program.Set(survival, "m_spawnRate", 2f);
-        manager.SetActive(true);
+        TestArena arena = StartSurvival(3);
 
         // an enemy at once, then one every 2 s, each at a spawn point nobody holds
         EngineLoop.RunFrames(3 * 60);
@@ -331,31 +306,7 @@ public class MatchFlowTests : WandsTest
     [Fact]
     public void SurvivalKeepsSpawningWhenAllSpawnPointsWereHeldAndOneIsFreed()
     {
-        SpellBase_Projectile missile = TestArena.SpellPrefab<SpellBase_Projectile>(Spell.Spell_MagicMissile);
-        missile.m_projectileBehaviour = ProjectileBehaviour.Straight;
-        missile.m_spellDmg = 30;
-        TestArena arena = TestArena.Create();
-        arena.Spawn();
-        arena.Opponent.Leave();
-        arena.StartMatch();
-        var data = ScriptableObject.CreateInstance<Lobby.EnemyData>();
-        data.m_movementType = Lobby.MovementType.Stationary;
-        data.m_health = 50;
-        data.m_fireRate = 1000f;
-        GameObject prefab = Resources.Load<GameObject>("Enemies/SurvivalEnemy");
-        prefab.AddComponent<SphereCollider>().tag = "Destructable";
-        Program.Set(prefab.AddComponent<Lobby.Enemy>(), "m_enemyData", data);
-        GameObject manager = Program.Inactive("Survival");
-        GameObject points = Program.Child(manager, "SpawnPoints");
-        for (int i = 0; i < 2; i++)
-        {
-            Program.Child(points, "Point" + i).AddComponent<Lobby.SurvivalSpawnPoint>().transform.position = new Vector3(i * 4f, 2f, 20f);
-        }
-        var survival = manager.AddComponent<Lobby.SurvivalManager>();
-        Program.Set(survival, "m_spawnPointsRoot", points.transform);
-        Program.Set(survival, "m_enemyPrefab", prefab.GetComponent<Lobby.Enemy>());
-        Program.Set(survival, "m_spawnRate", 2f);
-        manager.SetActive(true);
+        TestArena arena = StartSurvival(2);
 
         // both spawn points are held after 2 s; the third spawn at 4 s finds none free
         EngineLoop.RunFrames(5 * 60);
@@ -371,5 +322,37 @@ public class MatchFlowTests : WandsTest
 
         // the freed point gets a new enemy at a later spawn
         Assert.True(EngineLoop.RunUntil(() => Object.FindObjectsOfType<Lobby.Enemy>().Length == 2, 5 * 60));
+    }
+
+    // Survival with magic missiles (30 damage), enemies of 50 health that don't shoot, and a spawn every 2 s.
+    private static TestArena StartSurvival(int spawnPoints)
+    {
+        SpellBase_Projectile missile = TestArena.SpellPrefab<SpellBase_Projectile>(Spell.Spell_MagicMissile);
+        missile.m_projectileBehaviour = ProjectileBehaviour.Straight;
+        missile.m_spellDmg = 30;
+        // survival is played alone: the local wielder only
+        TestArena arena = TestArena.Create();
+        arena.Spawn();
+        arena.Opponent.Leave();
+        arena.StartMatch();
+        var data = ScriptableObject.CreateInstance<Lobby.EnemyData>();
+        data.m_movementType = Lobby.MovementType.Stationary;
+        data.m_health = 50;
+        data.m_fireRate = 1000f;
+        GameObject prefab = Resources.Load<GameObject>("Enemies/SurvivalEnemy");
+        prefab.AddComponent<SphereCollider>().tag = "Destructable";
+        Program.Set(prefab.AddComponent<Lobby.Enemy>(), "m_enemyData", data);
+        GameObject manager = Program.Inactive("Survival");
+        GameObject points = Program.Child(manager, "SpawnPoints");
+        for (int i = 0; i < spawnPoints; i++)
+        {
+            Program.Child(points, "Point" + i).AddComponent<Lobby.SurvivalSpawnPoint>().transform.position = new Vector3(i * 4f, 2f, 20f);
+        }
+        var survival = manager.AddComponent<Lobby.SurvivalManager>();
+        Program.Set(survival, "m_spawnPointsRoot", points.transform);
+        Program.Set(survival, "m_enemyPrefab", prefab.GetComponent<Lobby.Enemy>());
+        Program.Set(survival, "m_spawnRate", 2f);
+        manager.SetActive(true);
+        return arena;
     }
 }

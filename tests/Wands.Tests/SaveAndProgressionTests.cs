@@ -448,24 +448,7 @@ public class SaveAndProgressionTests : WandsTest
     {
         SeedAccount(Save(12), 1600);
         // as from the Lobby: both duellists are in the ranked room with their ratings when the arena loads
-        var arena = new TestArena { Game = TestArena.BuildGameControl() };
-        PhotonNetwork.ConnectUsingSettings("1.1.02");
-        EngineLoop.RunUntil(() => PhotonNetwork.connectedAndReady, 120);
-        SceneManager.LoadScene("Lobby");
-        EngineLoop.RunFrames(1);
-        new GameObject("LobbyNetwork").AddComponent<Assets.Scripts.Network.NetworkScene>();
-        PhotonNetwork.player.SetCustomProperties(WielderProperties());
-        var props = new ExitGames.Client.Photon.Hashtable { { "C3", 1 }, { "C4", 2 }, { "C5", false }, { "C8", ArenaName }, { "G0", 0 }, { "P1", "Opponent" } };
-        PhotonNetwork.CreateRoom("arena", new RoomOptions { MaxPlayers = 2, CustomRoomProperties = props }, null);
-        EngineLoop.RunUntil(() => PhotonNetwork.inRoom, 120);
-        ExitGames.Client.Photon.Hashtable opponent = WielderProperties();
-        opponent["EL"] = 1550;
-        arena.Opponent = PhotonRemoteClient.Join(null, "Opponent", opponent);
-        EngineLoop.RunFrames(2);
-        PreparePrefabs();
-        EngineLoop.SceneContents[ArenaName] = () => arena.BuildSceneObjects(4);
-        SceneManager.LoadScene(ArenaName);
-        EngineLoop.RunFrames(1);
+        TestArena arena = TestArena.Create(4, new ExitGames.Client.Photon.Hashtable { { "C3", 1 }, { "P1", "Opponent" } }, new ExitGames.Client.Photon.Hashtable { { "EL", 1550 } });
         arena.Spawn();
         Assert.True(EngineLoop.RunUntil(() => arena.Scene.MatchStarted, 600));
 

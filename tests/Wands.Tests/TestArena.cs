@@ -42,12 +42,13 @@ public class TestArena
         }
     }
 
-    /// <summary>Builds the arena with tileCount tiles 3 m apart along z (the first two are the start tiles) and the room with the opponent.</summary>
-    public static TestArena Create(int tileCount = 4)
+    /// <summary>Builds the arena with tileCount tiles 3 m apart along z (the first two are the start tiles) and the room with the opponent;
+    /// room and opponent add to the properties the room and the opponent have from the Lobby.</summary>
+    public static TestArena Create(int tileCount = 4, Hashtable room = null, Hashtable opponent = null)
     {
         var arena = new TestArena();
         arena.Game = BuildGameControl();
-        arena.JoinRoomWithOpponent();
+        arena.JoinRoomWithOpponent(room ?? new Hashtable(), opponent ?? new Hashtable());
         PreparePrefabs();
         arena.BuildScene(tileCount);
         return arena;
@@ -71,7 +72,7 @@ public class TestArena
         return game;
     }
 
-    void JoinRoomWithOpponent()
+    void JoinRoomWithOpponent(Hashtable room, Hashtable opponent)
     {
         PhotonNetwork.ConnectUsingSettings("1.1.02");
         EngineLoop.RunUntil(() => PhotonNetwork.connectedAndReady, 120);
@@ -80,9 +81,18 @@ public class TestArena
         new GameObject("LobbyNetwork").AddComponent<NetworkScene>(); // the Lobby's NetworkMain follows who is in the room
         PhotonNetwork.player.SetCustomProperties(WielderProperties());
         var props = new Hashtable { { "C4", 2 }, { "C5", false }, { "C8", ArenaName }, { "G0", 0 } };
+        foreach (var property in room)
+        {
+            props[property.Key] = property.Value;
+        }
         PhotonNetwork.CreateRoom("arena", new RoomOptions { MaxPlayers = 2, CustomRoomProperties = props }, null);
         EngineLoop.RunUntil(() => PhotonNetwork.inRoom, 120);
-        Opponent = PhotonRemoteClient.Join(null, "Opponent", WielderProperties());
+        Hashtable opponentProps = WielderProperties();
+        foreach (var property in opponent)
+        {
+            opponentProps[property.Key] = property.Value;
+        }
+        Opponent = PhotonRemoteClient.Join(null, "Opponent", opponentProps);
         EngineLoop.RunFrames(2);
     }
 
