@@ -125,16 +125,16 @@ public class Relic : MonoBehaviour
             return;
         }
 
-        if(m_highlightIcon != null)
-        {
-            return;
-        }
-
         m_initialized = true;
 
         m_originalPos       = transform.position;
         m_originalRot       = transform.rotation;
         m_originalScale     = transform.localScale;
+
+        if(m_highlightIcon != null)
+        {
+            return;
+        }
 
         Renderer.material.renderQueue = 4000;
     }

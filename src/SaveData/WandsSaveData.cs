@@ -7,11 +7,12 @@ public sealed class WandsSaveData
     private Spell[] m_spellsUnlocked;
     private WandType[] m_wandsUnlocked;
 
-    public WandsSaveData(string pAccountID, Version pVersion, int pTierLevel,
+    public WandsSaveData(string pAccountID, Version pVersion, int pRelicDust, int pTierLevel,
                           Spell[] pUnlockedSpells, WandType[] pUnlockedWands, int pMatchesPlayed, int pMatchesWon, DateTime pSaveDate, DateTime pWinDate)
     {
         AccountID = pAccountID;
         Version = pVersion;
+        RelicDust = pRelicDust;
         UnlockTierLevel = pTierLevel;
 
         m_spellsUnlocked = new Spell[pUnlockedSpells.Length];

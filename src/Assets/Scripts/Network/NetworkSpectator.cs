@@ -60,9 +60,9 @@ namespace Assets.Scripts.Network
 		{
 			if (PhotonNetwork.room != null)
 			{
-				m_connectedRegion = (CloudRegionCode)SpectatorMenuUI.Instance.RegionIndex;
 				if (SpectatorMenuUI.Instance != null)
 				{
+					m_connectedRegion = (CloudRegionCode)SpectatorMenuUI.Instance.RegionIndex;
 					SpectatorMenuUI.Instance.m_refreshImage.gameObject.SetActive(true);
 				}
 				PhotonNetwork.LeaveRoom();

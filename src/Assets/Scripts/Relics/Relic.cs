@@ -66,13 +66,13 @@ namespace Assets.Scripts.Relics
 
             m_materials = MonoSingleton<AssetHandler>.Instance.ReplaceMaterials(m_materials);
 
-            if (m_highlightIcon != null)
-                return;
-
             m_initialized = true;
             m_originalPos = transform.position;
             m_originalRot = transform.rotation;
             m_originalScale = transform.localScale;
+
+            if (m_highlightIcon != null)
+                return;
         }
 
         private void Update()

@@ -269,7 +269,7 @@ namespace Assets.Scripts.WandsInput
             }
             else
             {
-                m_listener.OnSecondaryAxisInput(swipeState - 1);
+                m_listener.OnSecondaryAxisInput(swipeState & ~InputState.Down);
             }
         }
 

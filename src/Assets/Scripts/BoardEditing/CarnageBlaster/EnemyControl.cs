@@ -73,8 +73,8 @@ public class EnemyControl : MonoBehaviour, IDestructableObject
         }
 
         m_target.ChangeMana(m_manaReturn, false);
-        m_target = null;
         SpawnDestroyObj();
+        m_target = null;
     }
 
     void SpawnDestroyObj()
